@@ -1,0 +1,81 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System;
+
+[Serializable]
+public class GSLabelFont : MonoBehaviour
+{
+	public enum LetterType
+	{
+		Letter = 1,
+		Space = 2
+	}
+	
+	[Serializable]
+	public class Letter
+	{		
+		[SerializeField]
+		public int	iLetter;
+			
+		[SerializeField]
+		public LetterType type;
+
+		[SerializeField]
+		public int spriteId;
+		
+		[SerializeField]
+		public float spaceSize;
+		
+		public Letter(LetterType _type)
+		{
+			type = _type;
+		}
+	}
+	
+	//@fields
+	[SerializeField]
+	public List<Letter> letters;
+
+	[SerializeField]
+	public tk2dSpriteCollectionData spriteCollection;
+
+	/// <summary>
+	/// Returns the sprite bounds size for a letter, the configured width for a space, and zero for
+	/// a character that is not in the list.
+	/// </summary>
+	public Vector2 letterSize (char cLetter, bool untrimmed)
+	{
+		Letter ll = null;
+		
+		// Linear scan, and the first entry matching the character code wins, so a duplicate entry
+		// for the same character is never used.
+		foreach (Letter l in letters)
+		{
+			if (l.iLetter == cLetter)
+			{
+				ll = l;
+				break;
+			}
+		}
+		
+		if (ll == null)
+		{
+			return Vector2.zero;
+		}
+		
+		switch (ll.type)
+		{
+		case LetterType.Letter:
+			tk2dSpriteDefinition sprd = spriteCollection.spriteDefinitions[ll.spriteId];
+			// Untrimmed bounds include the transparent border that was cut away when the sprite
+			// was packed.
+			Bounds b = untrimmed ? sprd.GetUntrimmedBounds () : sprd.GetBounds ();
+			return new Vector2 (b.max.x - b.min.x, b.max.y - b.min.y);
+			
+		case LetterType.Space:
+			return new Vector2 (ll.spaceSize, 0.0f);
+		}
+
+		return Vector2.zero;
+	}
+}
