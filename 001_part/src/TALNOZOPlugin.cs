@@ -124,6 +124,48 @@ public static class TALNOZOPlugin
 		return talnozoLocalizedNative(key);
 	}
 
+	private static readonly DelegateLog s_delegateLog = __DelegateLog;
+	private static readonly DelegateLoadedTexture s_delegateLoadedTexture = TALNOZOCore.Processor.__DelegateLoadedTexture;
+	private static readonly DelegateApplicationAction s_delegateMemoryWarning = __DelegateMemoryWarning;
+	private static readonly DelegateApplicationAction s_delegateAdsRemoved = __DelegateAdsRemoved;
+	private static readonly DelegateApplicationActionBool s_delegateSoundsOn = __DelegateSoundsOn;
+	private static readonly DelegateInAppState s_delegateInAppState = EBRInApp.__DelegateInAppState;
+	private static readonly DelegateApplicationAction s_delegateInAppContinued = EBRInApp.__DelegateInAppContinued;
+
+	/// <summary>
+	/// Starts the native library and registers the callbacks it calls later (held in the fields above).
+	/// </summary>
+	public static void talnozoInitializeApplication()
+	{
+		talnozoInitialize_1();
+		talnozoInitialize_2(s_delegateLog, s_delegateLoadedTexture, s_delegateMemoryWarning, s_delegateAdsRemoved, s_delegateSoundsOn);
+		talnozoInitializeInApps(s_delegateInAppState, s_delegateInAppContinued);
+	}
+
+	[MonoPInvokeCallback(typeof(DelegateLog))]
+	private static void __DelegateLog(IntPtr message)
+	{
+		UnityEngine.Debug.Log(Marshal.PtrToStringAnsi(message));
+	}
+
+	[MonoPInvokeCallback(typeof(DelegateApplicationAction))]
+	private static void __DelegateMemoryWarning()
+	{
+		TALNOZOCore.Processor.shared.clearPictures();
+	}
+
+	[MonoPInvokeCallback(typeof(DelegateApplicationAction))]
+	private static void __DelegateAdsRemoved()
+	{
+		AdsManagerOld.adsRemoved = true;
+	}
+
+	[MonoPInvokeCallback(typeof(DelegateApplicationActionBool))]
+	private static void __DelegateSoundsOn(bool ison)
+	{
+		GSUtils.enableSounds = ison;
+	}
+
 	[DllImport("TALNOZOSystemANDROID")]
 	public static extern string talnozoVersion();
 	

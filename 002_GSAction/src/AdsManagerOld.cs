@@ -21,7 +21,7 @@ public abstract class AdsManagerOld
         set {
             _adsRemoved = value;
             AdsManagerSingleton.adsManager.SetAllAdsEnable(!value);
-            EBRPlugin.ebrSettingsSetBool("ads_removed", value);
+            TALNOZOPlugin.talnozoSettingsSetBool("ads_removed", value);
         }
     }
     
@@ -77,7 +77,7 @@ public abstract class AdsManagerOld
             allowUpdateNative = false;
             tickerNative = Time.time;
             
-            EBREvent.create("ad_native_potential").param<string >("placement", placement).log();
+            TALNOZOEvent.create("ad_native_potential").param<string >("placement", placement).log();
         }
     }
 

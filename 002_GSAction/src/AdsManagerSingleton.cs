@@ -1,5 +1,6 @@
 using CalroRex.Ads;
 using CalroRex.Gdpr;
+using Gdpr;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

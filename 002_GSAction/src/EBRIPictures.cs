@@ -19,6 +19,10 @@ public class EBRIPictures
         public bool isCompleted;
         public int dday;
         public string event_category;
+        public static class Category1
+        {
+            public const int regular = 1;
+        }
     }
     
     public List<Picture> pictures = new List<Picture>();

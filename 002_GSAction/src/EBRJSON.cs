@@ -13,7 +13,7 @@ public class EBRJson
 
     public static EBRJson settings(string path)
     {
-        return new EBRJson(EBRPlugin.ebrContentConfig(path));
+        return new EBRJson(TALNOZOPlugin.talnozoContentConfig(path));
     }
 
     /// <summary>
@@ -24,9 +24,9 @@ public class EBRJson
         return new EBRJson(IntPtr.Zero);
     }
 
-    public static EBRJson create(string sj)
+    public static EBRJson create(string sj = null)
     {
-        var result = new EBRJson(EBRPlugin.ebrContentBegin(sj));
+        var result = new EBRJson(TALNOZOPlugin.talnozoContentBegin(sj));
         result._isBuffer = true;
         return result;
     }
@@ -37,7 +37,7 @@ public class EBRJson
     ~EBRJson()
     {
         if(_isBuffer)
-            EBRPlugin.ebrContentEnd(_content);
+            TALNOZOPlugin.talnozoContentEnd(_content);
     }
 
     bool _isBuffer = false;
@@ -45,62 +45,62 @@ public class EBRJson
     public void reset()
     {
         // Drops the handle without freeing it, so a buffer wrapper will then pass zero to
-        // ebrContentEnd when collected.
+        // talnozoContentEnd when collected.
         _content = IntPtr.Zero;
     }
     public string buildString()
     {
         if (_content == IntPtr.Zero)
             return String.Empty;
-        return EBRPlugin.ebrContentCreate(_content);
+        return TALNOZOPlugin.talnozoContentCreate(_content);
     }
     public void copyFrom(EBRJson j)
     {
-        EBRPlugin.ebrContentCopy(_content, j._content);
+        TALNOZOPlugin.talnozoContentCopy(_content, j._content);
     }
     public bool empty { get { return _content == IntPtr.Zero; } }
-    public bool isNull { get { return EBRPlugin.ebrContentIsNull(_content); } }
-    public bool isObject { get { return EBRPlugin.ebrContentIsObject(_content); } }
-    public bool isArray { get { return EBRPlugin.ebrContentIsArray(_content); } }
-    public bool isString { get { return EBRPlugin.ebrContentIsString(_content); } }
+    public bool isNull { get { return TALNOZOPlugin.talnozoContentIsNull(_content); } }
+    public bool isObject { get { return TALNOZOPlugin.talnozoContentIsObject(_content); } }
+    public bool isArray { get { return TALNOZOPlugin.talnozoContentIsArray(_content); } }
+    public bool isString { get { return TALNOZOPlugin.talnozoContentIsString(_content); } }
     public EBRJson this[string name]
     {
-        get { return new EBRJson(EBRPlugin.ebrContentChildName(_content, name));}
+        get { return new EBRJson(TALNOZOPlugin.talnozoContentChildName(_content, name));}
     }
     public EBRJson this[int index]
     {
-        get { return new EBRJson(EBRPlugin.ebrContentChildIndex(_content, index));}        
+        get { return new EBRJson(TALNOZOPlugin.talnozoContentChildIndex(_content, index));}        
     }
 
     public string asString
     {
-        get { return EBRPlugin.ebrContentString(_content);}
-        set { EBRPlugin.ebrContentSetString(_content, value);}
+        get { return TALNOZOPlugin.talnozoContentString(_content);}
+        set { TALNOZOPlugin.talnozoContentSetString(_content, value);}
     }
     public int asInt
     {
-        get { return EBRPlugin.ebrContentInt(_content);}
-        set { EBRPlugin.ebrContentSetInt(_content, value);}
+        get { return TALNOZOPlugin.talnozoContentInt(_content);}
+        set { TALNOZOPlugin.talnozoContentSetInt(_content, value);}
     }
     public double asDouble
     {
-        get { return EBRPlugin.ebrContentDouble(_content);}
-        set { EBRPlugin.ebrContentSetDouble(_content, value);}
+        get { return TALNOZOPlugin.talnozoContentDouble(_content);}
+        set { TALNOZOPlugin.talnozoContentSetDouble(_content, value);}
     }
     public float asFloat
     {
-        get { return (float)EBRPlugin.ebrContentDouble(_content); }
-        set { EBRPlugin.ebrContentSetDouble(_content, (double)value); }
+        get { return (float)TALNOZOPlugin.talnozoContentDouble(_content); }
+        set { TALNOZOPlugin.talnozoContentSetDouble(_content, (double)value); }
     }
     public bool asBool
     {
         // Any nonzero integer value reads as true.
-        get { return (EBRPlugin.ebrContentInt(_content) == 0 ? false : true);}
+        get { return (TALNOZOPlugin.talnozoContentInt(_content) == 0 ? false : true);}
     }
-    public int count { get { return EBRPlugin.ebrContentCount(_content); } }
+    public int count { get { return TALNOZOPlugin.talnozoContentCount(_content); } }
     public EBRJson add()
     {
-        return new EBRJson(EBRPlugin.ebrContentChildAdd(_content));
+        return new EBRJson(TALNOZOPlugin.talnozoContentChildAdd(_content));
     }
     IntPtr _content = IntPtr.Zero;
 }

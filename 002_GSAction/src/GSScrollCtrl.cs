@@ -45,6 +45,10 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	// inernally 
 	[SerializeField] public bool cutChildButtons= true;
 	[NonSerialized] public int flags= 0;
+	public enum FLAGS
+	{
+		SNAP		= 1
+	};
 	
 	// core
 	private bool _wasActionAtBegan= false;

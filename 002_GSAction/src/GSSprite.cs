@@ -474,7 +474,7 @@ public class GSSprite : MonoBehaviour
             {
                 // Without 9-slice, the mask's own uvs are used as they are; they must hold as many
                 // entries as the mesh has vertices.
-                this.mesh.uv2 = _mask.uvs;
+                this.mesh.uv2 = _mask.get_uvs(false);
             }
         }
         else

@@ -617,7 +617,7 @@ public class GSTouchManager : MonoBehaviour
 	/// <summary>
 	/// Ends matching joins with no handover; nulls widen the match as in reassign.
 	/// </summary>
-	public uint cancelTouches(GSTouch touchCancel, GSTouchPerformer.IHandler performerHandler)
+	public uint cancelTouches(GSTouch touchCancel = null, GSTouchPerformer.IHandler performerHandler = null)
 	{
 		return this.reassign(touchCancel, performerHandler, null);
 	}

@@ -10,6 +10,7 @@ public static class GSUtils {
 	/// rightToLeft==true일 경우 좌우 반전. 아닌 경우 인자 리턴.
 	/// </summary>
 	public static bool rightToLeft = false;
+	public static readonly HideFlags hideFlags = HideFlags.HideAndDontSave;
 	public static float rtlNegative(float v) {
 		return rightToLeft ? -v : v;
 	}
@@ -126,7 +127,7 @@ public static class GSUtils {
 		return v;
 	}
 
-	public static void DestroyObject(UnityEngine.Object obj, bool withUndo) {
+	public static void DestroyObject(UnityEngine.Object obj, bool withUndo = false) {
 		if(obj == null) {
 			return;
 		}
@@ -225,7 +226,7 @@ public static class GSUtils {
 	/// </summary>
 	/// <param name="items">원본 리스트</param>
 	/// <param name="eitems">제거할 아이템들</param>
-	public static void removeItems<T>(ref List<T> items, System.Collections.Generic.IEnumerable<T> eitems, DelegateRemoveItem<T> delegateRemoveItem) 
+	public static void removeItems<T>(ref List<T> items, System.Collections.Generic.IEnumerable<T> eitems, DelegateRemoveItem<T> delegateRemoveItem = null) 
 	where T : IRemovableItem {
 		// Items absent from the list keep index 0. List items are stamped from 1, so those absent
 		// items sort first and the scan skips them.
@@ -272,9 +273,9 @@ public static class GSUtils {
 			return GSLayoutV2.DeviceValueType.PhonePortrait;
 		case GSPopupManager.Orientation.PadPortrait:
 			// isPro105 is checked before isPro, so it takes precedence when both are set.
-			return GSPopupManager.shared.isPro105 ? GSLayoutV2.DeviceValueType.PadPortraitPro3x4 : GSPopupManager.shared.isPro ? GSLayoutV2.DeviceValueType.PadPortraitPro : GSLayoutV2.DeviceValueType.PadPortrait;
+			return GSPopupManager.shared.isPro105 ? GSLayoutV2.DeviceValueType.PadPro105Portrait : GSPopupManager.shared.isPro ? GSLayoutV2.DeviceValueType.PadPro129Portrait : GSLayoutV2.DeviceValueType.PadPortrait;
 		case GSPopupManager.Orientation.PadLanscape:
-			return GSPopupManager.shared.isPro105 ? GSLayoutV2.DeviceValueType.PadLandscapePro3x4 : GSPopupManager.shared.isPro ? GSLayoutV2.DeviceValueType.PadLandscapePro : GSLayoutV2.DeviceValueType.PadLandscape;
+			return GSPopupManager.shared.isPro105 ? GSLayoutV2.DeviceValueType.PadPro105Landscape : GSPopupManager.shared.isPro ? GSLayoutV2.DeviceValueType.PadPro129Landscape : GSLayoutV2.DeviceValueType.PadLandscape;
 		}
 		
 		return GSLayoutV2.DeviceValueType.unknown;

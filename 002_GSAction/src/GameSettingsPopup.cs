@@ -94,7 +94,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
     public string inapp;
     private bool _isIphone;
     public Transform arrow;
-    private TALNOZOPlugin.FacebookLoginState _fbLoginState = TALNOZOPlugin.FacebookLoginState.NULL;
+    private TALNOZOPlugin.FacebookLoginState _fbLoginState = TALNOZOPlugin.FacebookLoginState.Except;
     private List<FacebookPhotoInfo> _fbPhotos = new List<FacebookPhotoInfo>();
     private List<PhotoInfo> _photos = new List<PhotoInfo>();
     private Vector2 _pictureSize = Vector2.one;
@@ -175,17 +175,17 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                         thSpriteIcon.clear();
                     }
 
-                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.FRAMED)
+                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.OwnLibrary)
                     {
                         GameUtils.activePictureId = thSpritePicture.picture_id;
                     }
-                    else if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.FB_PHOTO)
+                    else if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.Facebook)
                     {
                         // Facebook photos are registered in the local pack here, once they have
                         // loaded, so the crop and the game have a local picture id to use.
                         GameUtils.activePictureId = TALNOZOPlugin.talnozoSyspackAddPicture(thSpritePicture.address.fbphoto, GameUtils.activePictureType);
                     }
-                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.FB_PHOTO || GameUtils.activePictureType == TALNOZOPlugin.PictureType.CAMERA_PHOTO)
+                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.Facebook || GameUtils.activePictureType == TALNOZOPlugin.PictureType.OwnCamera)
                     {
                         _enablePincher(true, true);
                     }
@@ -216,17 +216,17 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         {
             __activeReceiver = this;
             _photos.Clear();
-            // WAIT_PERMISSION keeps the state unchanged, so the check runs again on every frame
+            // waitAuth keeps the state unchanged, so the check runs again on every frame
             // until the user answers.
             switch (TALNOZOPlugin.talnozoPhotosEnumerate(__DelegateEnumeratePhotos))
             {
-                case TALNOZOPlugin.enPhotosState.WAIT_PERMISSION: break;
-                case TALNOZOPlugin.enPhotosState.NO_PERMISSION:
+                case TALNOZOPlugin.enPhotosState.waitAuth: break;
+                case TALNOZOPlugin.enPhotosState.noAuth:
                     _gobjNoAccessPhotos.SetActive(true);
                     _loadingOwnPhotos.SetActive(false);
                     _wait = enWait.none;
                     break;
-                case TALNOZOPlugin.enPhotosState.READY:
+                case TALNOZOPlugin.enPhotosState.loaded:
                     _loadingOwnPhotos.SetActive(false);
                     _wait = enWait.none;
                     _buildOwnPhotos(false);
@@ -237,7 +237,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         else if (_wait == enWait.fbLogin)
         {
             string error = null;
-            TALNOZOPlugin.FacebookLoginState fbState = TALNOZOPlugin.talnozoFacebookLoginState(ref error, true);
+            TALNOZOPlugin.FacebookLoginState fbState = TALNOZOPlugin.talnozoFacebookLoginState(out error, true);
             // The UI is changed only when the login state changes, so the scroll list is not
             // rebuilt on every frame.
             if (fbState != _fbLoginState)
@@ -245,17 +245,17 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                 _fbLoginState = fbState;
                 switch (_fbLoginState)
                 {
-                    case TALNOZOPlugin.FacebookLoginState.WAIT_LOGIN:
+                    case TALNOZOPlugin.FacebookLoginState.None:
                         _fbBtnLogin.gameObject.SetActive(true);
                         _fbLoading.SetActive(false);
                         _scrollFacebook.gameObject.SetActive(false);
                         break;
-                    case TALNOZOPlugin.FacebookLoginState.LOGGING_IN:
+                    case TALNOZOPlugin.FacebookLoginState.SDKLogining:
                         _fbBtnLogin.gameObject.SetActive(false);
                         _fbLoading.SetActive(true);
                         _scrollFacebook.gameObject.SetActive(false);
                         break;
-                    case TALNOZOPlugin.FacebookLoginState.LOGGED_IN:
+                    case TALNOZOPlugin.FacebookLoginState.SDKLogged:
                         _wait = enWait.none;
                         _fbBtnLogin.gameObject.SetActive(false);
                         _fbLoading.SetActive(false);
@@ -327,19 +327,19 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         {
             switch (TALNOZOPlugin.talnozoCameraState())
             {
-                case TALNOZOPlugin.enPhotosState.WAIT_PERMISSION: break;
-                case TALNOZOPlugin.enPhotosState.NO_PERMISSION:
+                case TALNOZOPlugin.enPhotosState.waitAuth: break;
+                case TALNOZOPlugin.enPhotosState.noAuth:
                     _gobjNoAccessCamera.SetActive(true);
                     _btnTakeCamera.gameObject.SetActive(false);
                     _wait = enWait.none;
                     break;
-                case TALNOZOPlugin.enPhotosState.AVAILABLE:
+                case TALNOZOPlugin.enPhotosState.authorized:
                     _gobjNoAccessCamera.SetActive(false);
                     _btnTakeCamera.gameObject.SetActive(true);
                     break;
-                // READY means the camera has returned, so the state moves on to polling for the
+                // loaded means the camera has returned, so the state moves on to polling for the
                 // taken picture's id.
-                case TALNOZOPlugin.enPhotosState.READY: _wait = enWait.cameraPicture; break;
+                case TALNOZOPlugin.enPhotosState.loaded: _wait = enWait.cameraPicture; break;
             }
         }
         else if (_wait == enWait.cameraPicture)
@@ -352,7 +352,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                 _wait = enWait.none;
             else if (camId > 0)
             {
-                GameUtils.activePictureType = TALNOZOPlugin.PictureType.CAMERA_PHOTO;
+                GameUtils.activePictureType = TALNOZOPlugin.PictureType.OwnCamera;
                 GameUtils.activePictureId = camId;
                 _isMystery = false;
                 _isDaily = false;
@@ -396,12 +396,12 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
 
             thSpritePicture.allowDraw = true;
 
-            GameUtils.activeRotation = TALNOZOJson.settings("/game_rotation").asBool;
+            GameUtils.activeRotation = EBRJson.settings("/game_rotation").asBool;
             // The settings store the number of pieces per side, and GameSize is zero-based, so a
             // stored 6 becomes index 5, which is 36 pieces.
-            GameUtils.activeGameSize = (GameUtils.GameSize)TALNOZOJson.settings("/game_size").asInt - 1;
+            GameUtils.activeGameSize = (GameUtils.GameSize)EBRJson.settings("/game_size").asInt - 1;
 
-            if (TALNOZOJson.settings("/allow_user_settings").asBool)
+            if (EBRJson.settings("/allow_user_settings").asBool)
             {
                 GameUtils.activeRotation = TALNOZOPlugin.talnozoSettingsGetBool("game_rotation", GameUtils.activeRotation);
                 GameUtils.activeGameSize = (GameUtils.GameSize)(int)TALNOZOPlugin.talnozoSettingsGetInt("game_size", (uint)(int)GameUtils.activeGameSize);
@@ -410,7 +410,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
             // Both minimum sizes come from settings as a piece count per side, and the -1 turns
             // that into a GameSize index. The clamp to 2..19 keeps the index inside the range the
             // sizer is built for.
-            _minSize = (GameUtils.GameSize)((_isDaily ? TALNOZOJson.settings("/min_game_size_daily").asInt : TALNOZOJson.settings("/min_game_size_default").asInt) - 1);
+            _minSize = (GameUtils.GameSize)((_isDaily ? EBRJson.settings("/min_game_size_daily").asInt : EBRJson.settings("/min_game_size_default").asInt) - 1);
             // The index is clamped to 2..19, so the smallest offered grid is 3 × 3 and the largest
             // is 20 × 20.
             _minSize = (GameUtils.GameSize)Mathf.Clamp((int)_minSize, 2, 19);
@@ -721,7 +721,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         }
         else if (_fbBtnLogin != null && button == _fbBtnLogin.asHandler)
         {
-            _fbLoginState = TALNOZOPlugin.FacebookLoginState.WAIT_LOGIN;
+            _fbLoginState = TALNOZOPlugin.FacebookLoginState.None;
             _fbBtnLogin.gameObject.SetActive(true);
             _fbLoading.SetActive(false);
             _scrollFacebook.gameObject.SetActive(false);
@@ -754,7 +754,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                         PhotoInfo ip = gbutton.valueof<PhotoInfo>("photo");
                         setTempTexture(gbutton.GetComponent<UPJThreadedSprite>());
 
-                        GameUtils.activePictureType = TALNOZOPlugin.PictureType.FRAMED;
+                        GameUtils.activePictureType = TALNOZOPlugin.PictureType.OwnLibrary;
                         GameUtils.activePictureId = -1;
                         _isMystery = false;
                         _isDaily = false;
@@ -777,7 +777,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                         FacebookPhotoInfo pInfo = gbutton.valueof<FacebookPhotoInfo>("photo");
                         setTempTexture(gbutton.GetComponent<UPJThreadedSprite>());
 
-                        GameUtils.activePictureType = TALNOZOPlugin.PictureType.FB_PHOTO;
+                        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Facebook;
                         GameUtils.activePictureId = -1;
                         _isMystery = false;
                         _isDaily = false;
@@ -831,7 +831,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
     public void waitSPicture(int spicture_id, bool handle_time, bool isDaily)
     {
         _spicture_id = spicture_id;
-        GameUtils.activePictureType = TALNOZOPlugin.PictureType.SYSPACK;
+        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Pack;
         GameUtils.activePictureId = -1;
         _isMystery = false;
         _isDaily = isDaily;
@@ -867,7 +867,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
 
     public void loadIPicture(EBRIPictures.Picture pic)
     {
-        GameUtils.activePictureType = TALNOZOPlugin.PictureType.SYSPACK;
+        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Pack;
         GameUtils.activePictureId = pic.internal_id;
         _handle_time = false;
         _isMystery = pic.isMystery;
@@ -899,7 +899,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
 
     public void loadOwn()
     {
-        GameUtils.activePictureType = TALNOZOPlugin.PictureType.UNKNOWN;
+        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Except;
         GameUtils.activePictureId = -1;
         _isMystery = false;
         _isDaily = false;
@@ -947,7 +947,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         }
         else if (tbtn == _tbtnFacebook)
         {
-            _fbLoginState = TALNOZOPlugin.FacebookLoginState.WAIT_LOGIN;
+            _fbLoginState = TALNOZOPlugin.FacebookLoginState.None;
             _fbBtnLogin.gameObject.SetActive(true);
             _fbLoading.SetActive(false);
             _scrollFacebook.gameObject.SetActive(false);

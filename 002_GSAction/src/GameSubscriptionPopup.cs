@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Json = TALNOZOJson;
+using Json = EBRJson;
 using TALNOZOCore;
 public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, TouchPincher.IHandler, GSTouchPerformer.IHandler, UPJThreadedSprite.IHandler, GSLayoutV2.IHandler
 {
@@ -176,16 +176,16 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
                         thSpriteIcon.clear();
                     }
 
-                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.SYSPACK)
+                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.OwnLibrary)
                     {
                         GameUtils.activePictureId = thSpritePicture.picture_id;
                     }
-                    else if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.FBPHOTO)
+                    else if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.Facebook)
                     {
                         GameUtils.activePictureId = TALNOZOPlugin.talnozoSyspackAddPicture(thSpritePicture.address.fbphoto, GameUtils.activePictureType);
                     }
 
-                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.FBPHOTO || GameUtils.activePictureType == TALNOZOPlugin.PictureType.UNKNOWN_UPLOADED)
+                    if (GameUtils.activePictureType == TALNOZOPlugin.PictureType.Facebook || GameUtils.activePictureType == TALNOZOPlugin.PictureType.OwnCamera)
                     {
                         _enablePincher(true, true);
                     }
@@ -217,11 +217,11 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
             _photos.Clear();
             switch (TALNOZOPlugin.talnozoPhotosEnumerate(__DelegateEnumeratePhotos))
             {
-                case TALNOZOPlugin.enPhotosState.INITIALIZING:
+                case TALNOZOPlugin.enPhotosState.waitAuth:
                     {
                         break;
                     }
-                case TALNOZOPlugin.enPhotosState.DONE:
+                case TALNOZOPlugin.enPhotosState.loaded:
                     {
                         _wait = enWait.none;
                         break;
@@ -546,7 +546,7 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
     {
         _spicture_id = spicture_id;
 
-        GameUtils.activePictureType = TALNOZOPlugin.PictureType.UPLOADED;
+        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Pack;
         GameUtils.activePictureId = -1;
 
         _isMystery = false;
@@ -584,7 +584,7 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
     }
     public void loadIPicture(EBRIPictures.Picture pic)
     {
-        GameUtils.activePictureType = TALNOZOPlugin.PictureType.UPLOADED;
+        GameUtils.activePictureType = TALNOZOPlugin.PictureType.Pack;
         GameUtils.activePictureId = pic.internal_id;
         _handle_time = false;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using TALNOZOPlugin = TALNOZOCore.BridgePlugin;
 using TALNOZOLogs = TALNOZOCore.Logs;
 
 public static class GameUtils {
@@ -58,7 +57,7 @@ public static class GameUtils {
             // Reset first so a handle whose content is not ready reads as not loaded on this poll.
             _loaded = false;
             if (_lo != IntPtr.Zero) {
-                if (TALNOZOPlugin.talnozoContentState(_lo, out _content, out _stamp)) {
+                if (TALNOZOPlugin.talnozoContentState(_lo, ref _content, ref _stamp)) {
                     _loaded = true;
                 }
             } else {
@@ -137,7 +136,7 @@ public static class GameUtils {
     
     public static int activePictureId = -1;
     public static int activeSaveId = -1;
-    public static TALNOZOPlugin.PictureType activePictureType = TALNOZOPlugin.PictureType.puzzle;
+    public static TALNOZOPlugin.PictureType activePictureType = TALNOZOPlugin.PictureType.Pack;
     public static GameUtils.GameSize activeGameSize = GameSize._6x6;
     public static bool activeRotation = true;
     public static NextPictures activeNextPictures = null;
@@ -198,7 +197,7 @@ public static class GameUtils {
         // choose texture bank
         {
             bool has42 = false;
-            int maxSize = TALNOZOPlugin.talnozoGetMaxTextureSize(out has42);
+            int maxSize = TALNOZOPlugin.talnozoGetMaxTextureSize(ref has42);
             string name0 = null;
             // Phones always take the 4096 bank; other devices need both a 4096 max size and has42.
             if ((maxSize >= 4096 && has42) || isIphone) {
@@ -221,8 +220,8 @@ public static class GameUtils {
         }
         
         // setup application settings
-        GSUtils.enableMusic = TALNOZOCore.BridgePlugin.talnozoSettingsGetBool("enable_music", true);
-        GSUtils.enableSounds = TALNOZOCore.BridgePlugin.talnozoSettingsGetBool("enable_sounds", true);
+        GSUtils.enableMusic = TALNOZOPlugin.talnozoSettingsGetBool("enable_music", true);
+        GSUtils.enableSounds = TALNOZOPlugin.talnozoSettingsGetBool("enable_sounds", true);
         // If the localization lookup throws, English is used and right-to-left stays off.
         try {
             app_localization = AndroidLocalizedJava.instance.GetLocalizedJava("app_localization");
@@ -231,7 +230,7 @@ public static class GameUtils {
             app_localization = "en";
         }
         GSUtils.rightToLeft = app_localization == "ar";
-        AdsManagerOld.adsRemoved = TALNOZOCore.BridgePlugin.talnozoSettingsGetBool("ads_removed", false);
+        AdsManagerOld.adsRemoved = TALNOZOPlugin.talnozoSettingsGetBool("ads_removed", false);
     }
 
     private static bool _applicationEntered = false;
@@ -476,7 +475,7 @@ public static class GameUtils {
         while (buffElements.Count > 0) {
 		    // A single remaining element is taken directly without asking the plugin for a random
 		    // index.
-		    int index = (buffElements.Count == 1) ? 0 : TALNOZOCore.BridgePlugin.talnozoRandom(buffElements.Count);
+		    int index = (buffElements.Count == 1) ? 0 : TALNOZOPlugin.talnozoRandom(buffElements.Count);
 		    yield return buffElements[index];
             buffElements.RemoveAt(index);
         }

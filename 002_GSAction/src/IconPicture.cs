@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TALNOZOPlugin = TALNOZOCore.BridgePlugin;
 using TALNOZOCore;
 
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer), typeof(UPJThreadedSprite))]

@@ -33,7 +33,7 @@ public class NextPictures
 
     public List<Icon> icons = new List<Icon>();
 
-    public NextPictures(string link_name, int link_value, string source_type, int source_id, string event_from)
+    public NextPictures(string link_name = null, int link_value = 0, string source_type = null, int source_id = 0, string event_from = null)
     {
         this.link_name = link_name;
         this.link_value = link_value;
@@ -45,7 +45,7 @@ public class NextPictures
     /// <summary>
     /// The dday argument is not stored; the icon keeps dday at zero and isServer false.
     /// </summary>
-    public Icon addIPicture(int internal_id, string addr, int dday)
+    public Icon addIPicture(int internal_id, string addr, int dday = 0)
     {
         Icon ic = new Icon { internal_id = internal_id, addr = addr };
         icons.Add(ic);

@@ -6,7 +6,7 @@ using UnityEngine;
 public class PreviewPopup : MonoBehaviour, GSPopupManager.IHandler, GSLayoutV2.IHandler {
     [SerializeField] GSButton _btnClose;
 
-    [SerializeField] public EBRCore.UPJThreadedSprite thSpritePicture;
+    [SerializeField] public TALNOZOCore.UPJThreadedSprite thSpritePicture;
 
     public virtual GameObject popupGetRoot() {
         return gameObject;

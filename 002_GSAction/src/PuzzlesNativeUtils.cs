@@ -15,6 +15,6 @@ public static class PuzzlesNativeUtils
         // The message names a missing connection only when the device reports no network at all;
         // any other failure gets the generic error text.
         bool notReachable = Application.internetReachability == NetworkReachability.NotReachable;
-        EBRPlugin.ebrAlert1(notReachable ? L.text("no_internet_message") : L.text("some_error_occured"), L.text("pregame_error_ok"));
+        TALNOZOPlugin.talnozoAlert1(notReachable ? L.text("no_internet_message") : L.text("some_error_occured"), L.text("pregame_error_ok"));
     }
 }

@@ -27,7 +27,7 @@ public class RetryCtrl : MonoBehaviour
 
             if (event_placement != null)
             {
-                EBREvent.create("emptyScreen_shown").
+                TALNOZOEvent.create("emptyScreen_shown").
                     param<String>("placement", event_placement).
                     log();
             }

@@ -22,7 +22,8 @@ public enum enPictureState
 {
     none = 1,
     downloaded,
-    active
+    active,
+    fails
 }
 
 public enum AudioPickSubItemMode

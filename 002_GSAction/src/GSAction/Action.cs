@@ -238,7 +238,7 @@ namespace GSAction
         ///       base.reinit(target);
         ///       _start = getCurrentState(target);
         ///     }
-        public virtual void reinit(GameObject target)
+        public virtual void reinit(GameObject target = null)
         {
             // Everything, including cancel, is cleared so the same instance can be started again.
             _realProgressedTime = 0;
@@ -251,7 +251,7 @@ namespace GSAction
         }
 
         /// Update a action
-        public virtual void process(GameObject target, float dTime, bool autoReinit)
+        public virtual void process(GameObject target, float dTime, bool autoReinit = false)
         {
             if (_canceled)
             {

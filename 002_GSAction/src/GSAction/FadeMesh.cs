@@ -19,7 +19,7 @@ namespace GSAction
             fadeTo = fadeTo_;
         }
 
-        override public void reinit(GameObject target)
+        override public void reinit(GameObject target = null)
         {
             base.reinit(target);
             Color[] colors = _mesh.colors;

@@ -8,6 +8,7 @@ namespace GSAction
         X = 1,
         Y = 2,
         Z = 4,
+        XY = X + Y,
         /// <summary>
         /// Equals 7, with all three axis bits set.
         /// </summary>
@@ -19,13 +20,4 @@ namespace GSAction
         Relative,
         Absolute
     }
-
-    /// <summary>
-    /// Maps normalized time from 0 to 1 to a modified progress value.
-    /// </summary>
-    public delegate float Modifier(float time01);
-
-    public delegate void DelegateActionEnded(Action action);
-
-    public delegate void DelegateActionUpdated(Action action);
 }

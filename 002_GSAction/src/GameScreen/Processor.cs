@@ -8,6 +8,7 @@ using UnityEngine;
 using CalroRex.Utils;
 using Action = GSAction.Action;
 using Delegate = GSAction.Delegate;
+using Transform = UnityEngine.Transform;
 
 namespace GameScreen
 {
@@ -597,7 +598,7 @@ namespace GameScreen
             // Hint balance is stored globally, not per save. It falls back to the /hints_start
             // setting the first time and is written back immediately, so that default is
             // persisted.
-            _hintsCount = (int)TALNOZOPlugin.talnozoSettingsGetInt("hints_count", (uint)TALNOZOJson.settings("/hints_start").asInt);
+            _hintsCount = (int)TALNOZOPlugin.talnozoSettingsGetInt("hints_count", (uint)EBRJson.settings("/hints_start").asInt);
             TALNOZOPlugin.talnozoSettingsSetInt("hints_count", (uint)_hintsCount);
             int picture_id = 0;
             // An activeSaveId of -1 means a fresh game. Any other value resumes that save and is
@@ -624,7 +625,7 @@ namespace GameScreen
                 GameUtils.activePictureId = -1;
             }
 
-            TALNOZOPlugin.talnozoPictureInfo(picture_id, ref _dday, ref _spicture_id, ref _event_category);
+            TALNOZOPlugin.talnozoPictureInfo(picture_id, out _dday, out _spicture_id, out _event_category);
 
             UpdateHintsBadge();
 
@@ -923,11 +924,11 @@ namespace GameScreen
                 // Server-provided icons replace any from an earlier response. Local entries are
                 // kept.
                 GameUtils.activeNextPictures.icons.RemoveAll(obj => obj.isServer);
-                TALNOZOJson json = new TALNOZOJson(_loNextPictures.content);
-                TALNOZOJson pictures = json["pictures"];
+                EBRJson json = new EBRJson(_loNextPictures.content);
+                EBRJson pictures = json["pictures"];
                 for (int i = 0; i < pictures.count; i++)
                 {
-                    TALNOZOJson icon = pictures[i];
+                    EBRJson icon = pictures[i];
                     GameUtils.activeNextPictures.addSpicture(icon["picture_id"].asInt, icon["icon"].asString, icon["dday"].asInt, icon["event_type"].asString).isServer = true;
                 }
                 TALNOZOPlugin.talnozoSettingsSetString("game_nextPictures", GameUtils.activeNextPictures.save());
@@ -1122,7 +1123,7 @@ namespace GameScreen
         void OnShouldRewardDelegate()
         {
             Debug.Log("[GameProcessor] On Should RewardDelegate");
-            _hintsCount += (TALNOZOJson.settings("/hints_per_rewarded")).asInt;
+            _hintsCount += (EBRJson.settings("/hints_per_rewarded")).asInt;
             TALNOZOPlugin.talnozoSaveSetHintsCount(_saveid, _hintsCount, _hintsUsed);
             TALNOZOPlugin.talnozoSettingsSetInt("hints_count", (uint)_hintsCount);
             UpdateHintsBadge();
@@ -1629,7 +1630,7 @@ namespace GameScreen
                                 .param("time_5s", ((int)(_timer - _timerStartedAt) / 5) * 5)
                                 .param("rotation", GameUtils.activeRotation ? "on" : "off")
                                 .param("counter_puzzle", _hintsUsed)
-                                .param("hints", (TALNOZOJson.settings("/hints_per_rewarded")).asInt)
+                                .param("hints", (EBRJson.settings("/hints_per_rewarded")).asInt)
                                 .log();
 
                             AdsManagerOld.shared.rewardedShow("game_hint");

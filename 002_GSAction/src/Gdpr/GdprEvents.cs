@@ -72,6 +72,13 @@ namespace Gdpr
                 .log();
         }
 
+        public static void GdprOnNewSession()
+        {
+            TALNOZOEvent.create("ad_gdpr_new_session")
+                .param("eu", _isEu? "yes" : "no")
+                .log();
+        }
+
         public static void GdprPresonalizeScreen()
         {
             TALNOZOEvent.create("ad_gdpr_personalize_screen_opened")

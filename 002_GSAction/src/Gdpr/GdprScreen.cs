@@ -59,6 +59,8 @@ namespace Gdpr
                 return;
             }
             IsInited = true;
+            _acceptButtonCallback = acceptCallback;
+            _hyperlinkCallback = hyperlinkCallback;
         }
 
         private void ShowSplash(bool value)
@@ -120,7 +122,7 @@ namespace Gdpr
             }
         }
 
-        public void Show(int currentScreen, bool isPopupActive)
+        public void Show(int currentScreen, bool isPopupActive = false)
         {
             // The object is activated before the switch because Unity cannot start a coroutine on
             // an inactive object, and screens 1 and 2 may start InitFirst.

@@ -36,7 +36,7 @@ namespace MainScene
         /// picks the look: "d" daily icon, "m" mystery icon, "c" or "t" category block, and any
         /// other value leaves only the background visible as before.
         /// </summary>
-        public void initializeLabel(TALNOZOJson jLabel)
+        public void initializeLabel(EBRJson jLabel)
         {
             if(jLabel.empty || jLabel.isNull)
             {
@@ -112,7 +112,7 @@ namespace MainScene
         /// Only a null value hides the date; any other value is read as an int and formatted by the
         /// native layer.
         /// </summary>
-        public void initializeDDay(TALNOZOJson jDDay)
+        public void initializeDDay(EBRJson jDDay)
         {
             if(jDDay.isNull)
             {

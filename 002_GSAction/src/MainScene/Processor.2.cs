@@ -14,202 +14,12 @@ namespace MainScene
 		AdsManagerOld.IHandler,
 		GSPopupManager.IHandler
 	{
-		[SerializeField]
-		private GSColorMesh _colorMeshSceneLoader;
-
-		[SerializeField]
-		private TextButton _tbtnDiscover;
-
-		[SerializeField]
-		private TextButton _tbtnDaily;
-
-		[SerializeField]
-		private TextButton _tbtnCategories;
-
-		[SerializeField]
-		private TextButton _tbtnMyPuzzles;
-
-		[SerializeField]
-		private GameSettingsPopup _popupGameSettings;
-
-		[SerializeField]
-		private GameSubscriptionPopup _subPopup;
-
-		[SerializeField]
-		private InAppPopup _popupInApp;
-
-		[SerializeField]
-		private PopoverPopup _popupPopover;
-
-		[SerializeField]
-		private PreviewPopup _popupPreivew;
-
-		[SerializeField]
-		private ViewController _vcDiscover;
-
-		[SerializeField]
-		private ViewController _vcFilter;
-
-		[SerializeField]
-		private ViewController _vcCollection;
-
-		[SerializeField]
-		private ViewController _vcDailyContent;
-
-		[SerializeField]
-		private ViewController _vcCategoryContent;
-
-		[SerializeField]
-		private ViewController _vcCategoryCollection;
-
-		[SerializeField]
-		private ViewController _vcMyPuzzles;
-
-		[SerializeField]
-		private TextButton _tbtnDailyToday;
-
-		private GSPopupManager _popupManager;
-
-		private int _activeCollectionId;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollMainDiscover;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollDaily;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollDailyContent;
-
-		[SerializeField]
-		private Transform _trTopLeft;
-
-		[SerializeField]
-		private Transform _trBottomRight;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRoot;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootInApp;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootGameSettings;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootSubsctiption;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootSubsctiptionIphone;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootPopover;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutRootPreview;
-
-		[SerializeField]
-		private GSLayoutV2 _layoutGameSettingsIPhone;
-
-		[SerializeField]
-		private GSLayoutV2[] _layoutCategoriesWidth;
-
-		[SerializeField]
-		private GSLayoutV2[] _layoutFooterSpaces;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollFilter;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollCollection;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollCategoryCollection;
-
-		[SerializeField]
-		private CollectionHeader _collectionHeader;
-
-		[SerializeField]
-		private CollectionHeader _collectionCategoryHeader;
-
-		private bool _isActiveCollectionCategory;
-
-		private EBRCollections.Collection _activeCollection;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollCategories;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollCategoryContent;
-
-		private int _activeCategory;
-
-		[SerializeField]
-		private TabsCtrl _myPuzzles_tabsCtrl;
-
-		[SerializeField]
-		private TextButton _tbtnMyPuzzles_MyPuzzles;
-
-		[SerializeField]
-		private TextButton _tbtnMyPuzzles_Collections;
-
-		[SerializeField]
-		private TextButton _tbtnMyPuzzles_InProgress;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollMyPuzzles;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollMyCollections;
-
-		[SerializeField]
-		private GSScrollCtrl _scrollInProgress;
-
-		[SerializeField]
-		private Animator _dailyList;
-
-		[SerializeField]
-		private Animator _animDeletePuzzle;
-
-		[SerializeField]
-		private Animator _animPreview;
-
-		[SerializeField]
-		private Animator _animStart;
-
-		[SerializeField]
-		private GameObject _adBanner;
-
-		private PuzzlesStore _store;
-
-		private float _spaceLeftRight;
-
-		private bool _isPhone;
-
-		private bool _isAnimDeletePuzzleNotNull;
-
-		private GameUtils.LoadObject _loMain;
-
-		private GameUtils.LoadObject _loCategory;
-
-		private GameUtils.LoadObject _loCollection;
-
-		private List<Dictionary<string, object>> _previousEditSelected;
-
-		public List<Dictionary<string, object>> _editSelected;
-
-		private EBRIPictures _pictures;
-
-		private EBRCollections _collections;
-
-		private EBRInProgress _saves;
-
 		private void Update()
 		{
 			// Runs every frame before the link checks, so content requested by a link in the
 			// previous frame is applied as soon as it arrives.
 			_processLoadings();
-			CheckBanner(initBannerVisibleWithPopup: false);
+			CheckBanner(isAndroid: false);
 
 			// Incoming links are handled only while no scene is loading or ending and the popups
 			// on top can be closed automatically; otherwise they stay pending and are retried next
@@ -220,22 +30,22 @@ namespace MainScene
 				// with true only after the popups are closed, and that second read returns the id
 				// and consumes the link. The branches are exclusive, so at most one link is
 				// handled per frame and the rest wait for later frames.
-				if (EBRPlugin.ebrLinkGet("discover", false) != 0)
+				if (TALNOZOPlugin.talnozoLinkGet("discover", false) != 0)
 				{
 					_autoClosePopups();
-					EBRPlugin.ebrLinkGet("discover", true);
+					TALNOZOPlugin.talnozoLinkGet("discover", true);
 
 					_vcDiscover.DismissAll();
-					_loMain.load(EBRPlugin.ebrContentLoadMain());
+					_loMain.load(TALNOZOPlugin.talnozoContentLoadMain());
 					_onClickTabButton(_tbtnDiscover.button);
 				}
-				else if (EBRPlugin.ebrLinkGet("daily", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("daily", false) != 0)
 				{
 					_autoClosePopups();
-					EBRPlugin.ebrLinkGet("daily", true);
+					TALNOZOPlugin.talnozoLinkGet("daily", true);
 
 					_vcDailyContent.DismissAll();
-					_loMain.load(EBRPlugin.ebrContentLoadMain());
+					_loMain.load(TALNOZOPlugin.talnozoContentLoadMain());
 
 					if (_isPhone)
 					{
@@ -248,28 +58,28 @@ namespace MainScene
 						_onClickTabButton(_tbtnDaily.button);
 					}
 				}
-				else if (EBRPlugin.ebrLinkGet("mypuzzles", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("mypuzzles", false) != 0)
 				{
 					_autoClosePopups();
-					EBRPlugin.ebrLinkGet("mypuzzles", true);
+					TALNOZOPlugin.talnozoLinkGet("mypuzzles", true);
 
 					_vcMyPuzzles.DismissAll();
 					_onClickTabButton(_tbtnMyPuzzles.button);
 					_onClickTabMyPuzzlesButton(_tbtnMyPuzzles_MyPuzzles);
 				}
-				else if (EBRPlugin.ebrLinkGet("inprogress", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("inprogress", false) != 0)
 				{
 					_autoClosePopups();
-					EBRPlugin.ebrLinkGet("inprogress", true);
+					TALNOZOPlugin.talnozoLinkGet("inprogress", true);
 
 					_vcMyPuzzles.DismissAll();
 					_onClickTabButton(_tbtnMyPuzzles.button);
 					_onClickTabMyPuzzlesButton(_tbtnMyPuzzles_InProgress);
 				}
-				else if (EBRPlugin.ebrLinkGet("collection-game", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("collection-game", false) != 0)
 				{
 					_autoClosePopups();
-					var idCollection = EBRPlugin.ebrLinkGet("collection-game", true);
+					var idCollection = TALNOZOPlugin.talnozoLinkGet("collection-game", true);
 
 					_vcMyPuzzles.DismissAll();
 					_onClickTabButton(_tbtnMyPuzzles.button);
@@ -298,7 +108,7 @@ namespace MainScene
 							// so a second link to the same collection does not download it again.
 							if (!_activeCollection.isDownloaded)
 							{
-								EBRPlugin.ebrCollectionDownload(_activeCollection.collection_id);
+								TALNOZOPlugin.talnozoCollectionDownload(_activeCollection.collection_id);
 							}
 
 							break;
@@ -306,20 +116,20 @@ namespace MainScene
 					}
 
 				}
-				else if (EBRPlugin.ebrLinkGet("collection", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("collection", false) != 0)
 				{
 					_autoClosePopups();
-					var idCollection = EBRPlugin.ebrLinkGet("collection", true);
+					var idCollection = TALNOZOPlugin.talnozoLinkGet("collection", true);
 
 					_vcDiscover.DismissAll();
-					_loMain.load(EBRPlugin.ebrContentLoadMain());
+					_loMain.load(TALNOZOPlugin.talnozoContentLoadMain());
 					_onClickTabButton(_tbtnDiscover.button);
 
 					_activeCollectionId = idCollection;
 					// The collection is loaded by id in the background. The header, title and
 					// active collection are reset so nothing from a previously shown collection
 					// appears while the load is pending.
-					_loCollection.load(EBRPlugin.ebrContentLoadCollection(_activeCollectionId));
+					_loCollection.load(TALNOZOPlugin.talnozoContentLoadCollection(_activeCollectionId));
 
 					_collectionHeader.reset();
 					_vcCollection.SetTitle(string.Empty, false);
@@ -332,7 +142,7 @@ namespace MainScene
 
 					_screenNameForTimeEvent(_popupManager.commonHandler, _vcCollection);
 
-					EBREvent
+					TALNOZOEvent
 						.create("store_collection_preview")
 						.param("id", _activeCollectionId)
 						.param("from", "deeplink")
@@ -340,13 +150,13 @@ namespace MainScene
 
 					// Records the deeplink as the purchase source, so a purchase made from this
 					// preview is attributed to the link.
-					EBREvent.ebrEventSet_store_collection_purchase_from("deeplink");
+					TALNOZOEvent.talnozoEventSet_store_collection_purchase_from("deeplink");
 
 				}
-				else if (EBRPlugin.ebrLinkGet("category", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("category", false) != 0)
 				{
 					_autoClosePopups();
-					var category = EBRPlugin.ebrLinkGet("category", true);
+					var category = TALNOZOPlugin.talnozoLinkGet("category", true);
 
 					_activeCategory = category;
 					_onClickTabButton(_tbtnCategories.button);
@@ -372,17 +182,17 @@ namespace MainScene
 					_vcCategoryContent.SetTitle(string.Empty, false);
 					_vcCategoryContent.DismissAll();
 
-					_loCategory.load(EBRPlugin.ebrContentLoadCategory(category));
+					_loCategory.load(TALNOZOPlugin.talnozoContentLoadCategory(category));
 					// Called again right away so a category that is already available is applied
 					// in this frame instead of the next.
 					_processLoadings();
 				}
-				else if (EBRPlugin.ebrLinkGet("picture", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("picture", false) != 0)
 				{
 					_autoClosePopups();
 
-					var idPicture = EBRPlugin.ebrLinkGet("picture", true);
-					EBRPlugin.ebrSPictureDownload(idPicture, null);
+					var idPicture = TALNOZOPlugin.talnozoLinkGet("picture", true);
+					TALNOZOPlugin.talnozoSPictureDownload(idPicture, null);
 
 					// The settings popup and the subscription popup are prepared the same way, so
 					// whichever one OpenSettingsPopup shows waits for the same picture and gets
@@ -399,21 +209,21 @@ namespace MainScene
 
 					OpenSettingsPopup(_popupGameSettings.inapp);
 				}
-				else if (EBRPlugin.ebrLinkGet("daily-picture", false) != 0)
+				else if (TALNOZOPlugin.talnozoLinkGet("daily-picture", false) != 0)
 				{
 					_autoClosePopups();
 
-					var idPicture = EBRPlugin.ebrLinkGet("daily-picture", true);
+					var idPicture = TALNOZOPlugin.talnozoLinkGet("daily-picture", true);
 
 					_vcDailyContent.SetTitle(string.Empty, false);
 					_tbtnDailyToday.gameObject.SetActive(false);
 					_vcDailyContent.SetTitleLineVisible(true);
 					_vcDailyContent.DismissAll();
 
-					_loMain.load(EBRPlugin.ebrContentLoadMain());
+					_loMain.load(TALNOZOPlugin.talnozoContentLoadMain());
 					_onClickTabButton(_tbtnDaily.button);
 
-					EBRPlugin.ebrSPictureDownload(idPicture, null);
+					TALNOZOPlugin.talnozoSPictureDownload(idPicture, null);
 
 					_popupGameSettings.setTempTexture(null);
 					_popupGameSettings.waitSPicture(idPicture, false, true);
@@ -584,7 +394,7 @@ namespace MainScene
 			{
 				// The status bar hidden by the preview popup is shown again when the preview
 				// closes.
-				EBRPlugin.IsStatusBar = true; 
+				TALNOZOPlugin.IsStatusBar = true; 
 			}
 
 			if (!opened)
@@ -613,7 +423,7 @@ namespace MainScene
 					ebrScreenName = "discover-preview";
 				}
 
-				EBRPlugin.ebrSetActiveScreen(ebrScreenName);
+				TALNOZOPlugin.talnozoSetActiveScreen(ebrScreenName);
 				_screenNameForTimeEvent(popup, null);
 			}
 		}
@@ -622,7 +432,7 @@ namespace MainScene
 		{
 			if ((popup == _popupPreivew) && closed)
 			{
-				EBRPlugin.IsStatusBar = true;
+				TALNOZOPlugin.IsStatusBar = true;
 			}
 
 			if (popup == _popupInApp && closed)
@@ -665,7 +475,7 @@ namespace MainScene
 					screenName = "discover-preview";
 				}
 
-				EBRPlugin.ebrSetActiveScreen(screenName);
+				TALNOZOPlugin.talnozoSetActiveScreen(screenName);
 				_screenNameForTimeEvent(popupHandler, null);
 			}
 		}
@@ -743,7 +553,7 @@ namespace MainScene
 
 			if (_isPhone)
 			{
-				AdsManagerOld.updateBannerVisible(visible: true, visibleWithPopup: false, forceUpdateBannerFrame: false);
+				AdsManagerOld.updateBannerVisible(shouldShow: true, fromIphone: false, force: false);
 
 				// Once ads are removed, the banner object is destroyed on the next phone
 				// re-layout.

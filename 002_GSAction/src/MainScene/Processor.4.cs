@@ -1,4 +1,4 @@
-using EBRCore;
+using TALNOZOCore;
 using GameSize;
 using Newtonsoft.Json;
 using System;
@@ -34,30 +34,30 @@ namespace MainScene
 					else
 					{
 						EBRIPictures.Picture picture = btn.valueof<EBRIPictures.Picture>("ipicture", null);
-						EBREvent.ebrEventSet_store_puzzle_purchase_from(btn.valueof<string>("event_from", null), btn.valueof<string>("event_category", null));
+						TALNOZOEvent.talnozoEventSet_store_puzzle_purchase_from(btn.valueof<string>("event_from", null), btn.valueof<string>("event_category", null));
 						if (_editMode)
 						{
 							_clickEditItem(btn.values, btn.GetComponent<IconPicture>());
 						}
 						else
 						{
-							EBRInProgress.Item item = btn.valueof<EBRInProgress.Item>("event_from_save", null);
+							TALNOZOInProgress.Item item = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
 							if (item != null)
 							{
 								// Completion is reported in whole percent rounded down to a
 								// multiple of 5, e.g. 0.87 gives 87, then 85.
-								EBREvent.create("popup_inprogress_startNew").param("percent", (int)(item.completed * 100f) / 5 * 5).log();
+								TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(item.completed * 100f) / 5 * 5).log();
 							}
 							else
 							{
 								string text2 = btn.valueof<string>("event_name", null);
 								if (text2 != null)
 								{
-									EBREvent.create(text2).log();
+									TALNOZOEvent.create(text2).log();
 								}
 								else
 								{
-									EBREvent.create("store_puzzlePreview_tap").param("id", picture.spicture_id).param("from", btn.valueof<string>("event_from", null))
+									TALNOZOEvent.create("store_puzzlePreview_tap").param("id", picture.spicture_id).param("from", btn.valueof<string>("event_from", null))
 										.param("category", btn.valueof<string>("event_category", null))
 										.param("paid", "false")
 										.param("type", picture.isMystery ? "mystery" : "normal")
@@ -82,26 +82,26 @@ namespace MainScene
 				}
 				else if (!_editMode)
 				{
-					EBREvent.ebrEventSet_store_puzzle_purchase_from(btn.valueof<string>("event_from", null), btn.valueof<string>("event_category", null));
+					TALNOZOEvent.talnozoEventSet_store_puzzle_purchase_from(btn.valueof<string>("event_from", null), btn.valueof<string>("event_category", null));
 					// The numeric id is read once and passed to both the download request and the
 					// two popups, so all three wait on the same picture.
 					int num = btn.valueofs("spicture_id", 0);
 					_reloadData();
-					EBRInProgress.Item item2 = btn.valueof<EBRInProgress.Item>("event_from_save", null);
+					TALNOZOInProgress.Item item2 = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
 					if (item2 != null)
 					{
-						EBREvent.create("popup_inprogress_startNew").param("percent", (int)(item2.completed * 100f) / 5 * 5).log();
+						TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(item2.completed * 100f) / 5 * 5).log();
 					}
 					else
 					{
 						string text3 = btn.valueof<string>("event_name", null);
 						if (text3 != null)
 						{
-							EBREvent.create(text3).log();
+							TALNOZOEvent.create(text3).log();
 						}
 						else
 						{
-							EBREvent.create("store_puzzlePreview_tap").param("id", btn.valueofs("spicture_id", 0)).param("from", btn.valueof<string>("event_from", null))
+							TALNOZOEvent.create("store_puzzlePreview_tap").param("id", btn.valueofs("spicture_id", 0)).param("from", btn.valueof<string>("event_from", null))
 								.param("category", btn.valueof<string>("event_category", null))
 								.param("type", btn.valueof<string>("event_picture_type", null))
 								.param("paid", "false")
@@ -110,13 +110,13 @@ namespace MainScene
 					}
 					// The download is started before the popups wait on the id, so they can pick
 					// it up when it arrives.
-					EBRPlugin.ebrSPictureDownload(num, btn.valueof<string>("jContent", null));
+					TALNOZOPlugin.talnozoSPictureDownload(num, btn.valueof<string>("jContent", null));
 					_popupGameSettings.setTempTexture(_tempSpriteOf(btn));
-					_popupGameSettings.waitSPicture(num, bdailyHistory: true, btn.valueofs("dday", 0) != 0);
+					_popupGameSettings.waitSPicture(num, handle_time: true, btn.valueofs("dday", 0) != 0);
 					_popupGameSettings.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
 					_popupGameSettings.inapp = null;
 					_subPopup.setTempTexture(_tempSpriteOf(btn));
-					_subPopup.waitSPicture(num, bdailyHistory: true, btn.valueofs("dday", 0) != 0);
+					_subPopup.waitSPicture(num, handle_time: true, btn.valueofs("dday", 0) != 0);
 					_subPopup.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
 					_subPopup.inapp = null;
 					OpenSettingsPopup(_popupGameSettings.inapp);
@@ -128,8 +128,8 @@ namespace MainScene
 		{
 			// Uses the save stored by _savePopover; calling this before a save popover has run
 			// leaves _save unset.
-			EBRInProgress.Item save = _save;
-			EBREvent.create("popup_inprogress_continue").param("percent", (int)(save.completed * 100f) / 5 * 5).log();
+			TALNOZOInProgress.Item save = _save;
+			TALNOZOEvent.create("popup_inprogress_continue").param("percent", (int)(save.completed * 100f) / 5 * 5).log();
 			GameUtils.activeRotation = save.rotation;
 			GameUtils.activeGameSize = save.size;
 			GameUtils.activeSaveId = save.save_id;
@@ -150,10 +150,10 @@ namespace MainScene
 		/// </summary>
 		private bool _savePopover(GSButton btn)
 		{
-			EBRInProgress.Item save = btn.valueof<EBRInProgress.Item>("save", null);
+			TALNOZOInProgress.Item save = btn.valueof<TALNOZOInProgress.Item>("save", null);
 			if (save != null)
 			{
-				EBREvent.create("popup_inprogress_shown").param("percent", (int)(save.completed * 100f) / 5 * 5).param("from", btn.valueof<string>("event_from", null))
+				TALNOZOEvent.create("popup_inprogress_shown").param("percent", (int)(save.completed * 100f) / 5 * 5).param("from", btn.valueof<string>("event_from", null))
 					.log();
 				// On anything other than iPhone the full animated popup is used; only the
 				// iPhone/non-phone case takes the popover route.
@@ -225,7 +225,7 @@ namespace MainScene
 					_popupPopover.popoverLayout(btn.GetComponent<GSTouchPerformer>());
 					_popupPopover.delegateCloseBackground = delegate
 					{
-						EBREvent.create("popup_inprogress_close").param("percent", (int)(save.completed * 100f) / 5 * 5).log();
+						TALNOZOEvent.create("popup_inprogress_close").param("percent", (int)(save.completed * 100f) / 5 * 5).log();
 					};
 					_popupManager.popupOpen(_popupPopover);
 				}
@@ -283,14 +283,14 @@ namespace MainScene
 				GameSubscriptionPopup.ShowCount = num;
 				GSPauseObject.resume(_subPopup.transform);
 				_popupManager.popupOpen(_subPopup, animated);
-				EBREvent.create("sub_unlockscreen").param("cnt", num).param("from", GetScreenNameForTimeEvent())
+				TALNOZOEvent.create("sub_unlockscreen").param("cnt", num).param("from", GetScreenNameForTimeEvent())
 					.log();
 			}
 		}
 
 		private void _mysteryPopover(EBRIPictures.Picture ipicture, GSButton btn)
 		{
-			EBREvent.create("popup_mystery_shown").param("from", btn.valueof<string>("event_from", null)).log();
+			TALNOZOEvent.create("popup_mystery_shown").param("from", btn.valueof<string>("event_from", null)).log();
 			bool flag = false;
 			if (!GameUtils.isIphone)
 			{
@@ -358,7 +358,7 @@ namespace MainScene
 				_popupPopover.popoverLayout(component);
 				_popupPopover.delegateCloseBackground = delegate
 				{
-					EBREvent.create("popup_mystery_close").log();
+					TALNOZOEvent.create("popup_mystery_close").log();
 				};
 				_popupManager.popupOpen(_popupPopover);
 			}
@@ -495,26 +495,26 @@ namespace MainScene
 						{
 							iconPicture = _poolPictures.instantiatePool(item2.gobj.transform, new Vector3(num8, 0f, 0f)).GetComponent<IconPicture>();
 							iconPicture.layout.layoutChilds(num6, num6);
-							EBRInProgress.Item item3 = _buildLabel(iconPicture, eBRJson);
+							TALNOZOInProgress.Item item3 = _buildLabel(iconPicture, eBRJson);
 							iconPicture.updateLabel();
 							iconPicture.button.values = _parseLink(eBRJson, null, item3, nextPictures);
 						}
 						// The tap event records the position within the row, counted from 1.
-						iconPicture.button.values["event1"] = EBREvent.create("categories_itemTap").param("orientation", (GSPopupManager.shared.layoutOrientation != GSPopupManager.Orientation.PadLanscape) ? "portrait" : "landscape")
+						iconPicture.button.values["event1"] = TALNOZOEvent.create("categories_itemTap").param("orientation", (GSPopupManager.shared.layoutOrientation != GSPopupManager.Orientation.PadLanscape) ? "portrait" : "landscape")
 							.param("number", i + 1)
 							.param("name", category)
 							.param("type", _event_content_type(eBRJson))
 							.param("id", _event_content_id(eBRJson));
 						item2.addPooledItem(iconPicture.GetComponent<GSInstantiatePoolItem>());
 						iconPicture.thSprite.priority = 100f;
-						EBRCore.Processor.shared.loadSpriteUrl(iconPicture.thSprite, eBRJson["icon"].asString);
+						TALNOZOCore.Processor.shared.loadSpriteUrl(iconPicture.thSprite, eBRJson["icon"].asString);
 						if (collectionItem != null)
 						{
 							collectionItem.updateLabel();
 							// Prices are shown only to users outside the subscription test groups;
 							// shouldDownload is false so scrolling does not trigger store
 							// requests.
-							if (PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_none || PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_out)
+							if (PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_off || PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_out)
 							{
 								collectionItem.iconPicture.storeId = eBRJson["inapp"].asString;
 								collectionItem.iconPicture.StoreProperty = _store;
@@ -638,12 +638,12 @@ namespace MainScene
 			_loDaily.cancel();
 			if (button == _tbtnCategories.button.asHandler && _activeCategory != 0 && !_isPhone)
 			{
-				_loCategory.load(EBRPlugin.ebrContentLoadCategory(_activeCategory));
+				_loCategory.load(TALNOZOPlugin.talnozoContentLoadCategory(_activeCategory));
 				_processLoadings();
 			}
 			if ((button == _tbtnDaily.button.asHandler && _activeDailyMonth != 0) || shouldWaitForDaily)
 			{
-				_loDaily.load(EBRPlugin.ebrContentLoadDaily(_activeDailyMonth));
+				_loDaily.load(TALNOZOPlugin.talnozoContentLoadDaily(_activeDailyMonth));
 				_processLoadings();
 			}
 			_buildMainDiscover(button != _tbtnDiscover.button.asHandler);
@@ -663,7 +663,7 @@ namespace MainScene
 			{
 				_onClickTabMyPuzzlesButton(_tbtnMyPuzzles_MyPuzzles);
 			}
-			_turnEditMode(off: false);
+			_turnEditMode(edit: false);
 			_screenNameForTimeEvent(_popupManager.commonHandler);
 		}
 
@@ -694,34 +694,34 @@ namespace MainScene
 			_buildMyPuzzles(button != _tbtnMyPuzzles_MyPuzzles);
 			_buildMyCollections(button != _tbtnMyPuzzles_Collections);
 			_buildInProgress(button != _tbtnMyPuzzles_InProgress);
-			_turnEditMode(off: false);
+			_turnEditMode(edit: false);
 		}
 
 		private void _processLoadings()
 		{
-			// Each section is rebuilt unanimated while its data is still loading, so placeholders
+			// Each section is rebuilt in full while its data is still loading, so placeholders
 			// show the current progress.
 			if (!_loMain.loaded)
 			{
-				_buildMainDiscover(aanimated: false);
-				_buildDailyList(aanimated: false);
-				BuildCategories(aanimated: false);
+				_buildMainDiscover(only_clear: false);
+				_buildDailyList(only_clear: false);
+				BuildCategories(only_clear: false);
 			}
 			if (!_loCategory.loaded && _loCategory.loading)
 			{
-				BuildCategoryContent(aanimated: false);
+				BuildCategoryContent(only_clear: false);
 			}
 			if (!_loCollection.loaded && _loCollection.loading)
 			{
 				_loCollection.update();
 				if (_activeCollection == null)
 				{
-					_buildCollection(aanimated: false, _isActiveCollectionCategory);
+					_buildCollection(only_clear: false, _isActiveCollectionCategory);
 				}
 			}
 			if (!_loDaily.loaded && _loDaily.loading)
 			{
-				_buildDailyContent(aanimated: false);
+				_buildDailyContent(only_clear: false);
 			}
 		}
 	}

@@ -37,7 +37,7 @@ namespace MainScene
 				return;
 
 #region --- parse ---
-			var main = new TALNOZOJson(_loMain.content);
+			var main = new EBRJson(_loMain.content);
 			var store = main["store"];
 			var filters = store["filters"];
 #endregion
@@ -74,7 +74,7 @@ namespace MainScene
 					actualSection.layout.dWidth.defaultValue = width; 
 					actualSection.layout.layoutChilds();
 					actualSection.scroll.poolItems = _poolFeaturedItems;
-					actualSection.scroll.flags = (uint)GSScrollCtrl.FLAGS.SNAP;
+					actualSection.scroll.flags = (int)GSScrollCtrl.FLAGS.SNAP;
 					actualSection.scroll.handler = this;
 					var collectns = filter["items"];
 					// Leading padding item. A matching trailing one is added after the loop.
@@ -193,7 +193,7 @@ namespace MainScene
 					sectionit.addPooledItem(pitem);
 
 					actualPicturesSection.scroll.poolItems = _poolPictures;
-					actualPicturesSection.scroll.flags = (uint)GSScrollCtrl.FLAGS.SNAP;
+					actualPicturesSection.scroll.flags = (int)GSScrollCtrl.FLAGS.SNAP;
 					actualPicturesSection.scroll.handler = this;
 					var pictures = filter["items"];
 
@@ -267,7 +267,7 @@ namespace MainScene
 					sectionit.addPooledItem(pitem);
 
 					actualPicturesSection.scroll.poolItems = _poolCollectionsItems;
-					actualPicturesSection.scroll.flags = (uint)GSScrollCtrl.FLAGS.SNAP;
+					actualPicturesSection.scroll.flags = (int)GSScrollCtrl.FLAGS.SNAP;
 					actualPicturesSection.scroll.handler = this;
 					var pictures = filter["items"];
 					actualPicturesSection.scroll.addItem(null, _spaceLeftRight); // spaceLeftRight = left padding
@@ -422,9 +422,9 @@ namespace MainScene
 			_turnEditMode(false);
 		}
 
-		public TALNOZOJson GetDailyJson()
+		public EBRJson GetDailyJson()
 		{
-			TALNOZOJson main = new TALNOZOJson(_loMain.content);
+			EBRJson main = new EBRJson(_loMain.content);
 			return main["daily"];
 		}
 
@@ -452,7 +452,7 @@ namespace MainScene
 			if (!_loMain.loaded || _loMain.content == IntPtr.Zero)
 				return;
 
-			var main = new TALNOZOJson(_loMain.content);
+			var main = new EBRJson(_loMain.content);
 			var daily = main["daily"];
 
 			float width = _scrollDaily.size.x;

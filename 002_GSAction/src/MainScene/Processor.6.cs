@@ -54,11 +54,11 @@ namespace MainScene {
                 _dailyContentHeader.icon.updateLabel(false);
                 nexts.event_from = "dailyToday";
                 _dailyContentHeader.icon.button.values = _parseLink(active, null, save, nexts);
-                _dailyContentHeader.icon.button.values["event1"] = EBREvent.create("daily_todaySection_icon");
+                _dailyContentHeader.icon.button.values["event1"] = TALNOZOEvent.create("daily_todaySection_icon");
                 _dailyContentHeader.icon.thSprite.priority = 100.0f;
 
-                EBRCore.Processor.shared.loadSpriteUrl(_dailyContentHeader.icon.thSprite, active["icon"].asString, null);
-                _dailyContentHeader.tDate.text = EBRPlugin.ebrLocalizedDate(active["dday"].asInt, false);
+                TALNOZOCore.Processor.shared.loadSpriteUrl(_dailyContentHeader.icon.thSprite, active["icon"].asString, null);
+                _dailyContentHeader.tDate.text = TALNOZOPlugin.talnozoLocalizedDate(active["dday"].asInt, false);
 
                 if( done ) {
                     _dailyContentHeader.btnPlay.gameObject.SetActive(false);
@@ -72,18 +72,18 @@ namespace MainScene {
                         _dailyContentHeader.btnPlay.values = new Dictionary<string, object>{
                             { "ltype", "save" }, { "save", save }
                         };
-                        _dailyContentHeader.btnPlay.values["event1"] = EBREvent.create("daily_todaySection_continue");
+                        _dailyContentHeader.btnPlay.values["event1"] = TALNOZOEvent.create("daily_todaySection_continue");
                     }
                     else {
                         _dailyContentHeader.btnPlay.values = _parseLink(active, null, save, nexts);
-                        _dailyContentHeader.btnPlay.values["event1"] = EBREvent.create("daily_todaySection_play");
+                        _dailyContentHeader.btnPlay.values["event1"] = TALNOZOEvent.create("daily_todaySection_play");
                     }
 
                     _dailyContentHeader.btnPlay.values["link_sprite"] = _dailyContentHeader.icon.thSprite;
                 }
             }
 
-            _vcDailyContent.SetTitle(active.isNull ? EBRPlugin.ebrLocalizedDate(_activeDailyMonth % 100 * 100, true) : string.Empty, false);
+            _vcDailyContent.SetTitle(active.isNull ? TALNOZOPlugin.talnozoLocalizedDate(_activeDailyMonth % 100 * 100, true) : string.Empty, false);
             _tbtnDailyToday.gameObject.SetActive(_isPhone? false : active.isNull);
 
             _vcDailyContent.SetTitleLineVisible(active.isNull);
@@ -136,7 +136,7 @@ namespace MainScene {
                 p.thSprite.priority = 100.0f;
                 p.tDaily.gameObject.SetActive(true);
                 p.tDaily.text = string.Format("{0}", item["dday"].asInt % 100);
-                EBRCore.Processor.shared.loadSpriteUrl(p.thSprite, item["icon"].asString, null);
+                TALNOZOCore.Processor.shared.loadSpriteUrl(p.thSprite, item["icon"].asString, null);
 
                 if( ++cnt >= col) cnt = 0;
             }
@@ -178,7 +178,7 @@ namespace MainScene {
                 p.thSprite.priority = 100.0f;
                 p.tDaily.gameObject.SetActive(true);
                 p.tDaily.text = string.Format("{0}", _day);
-                EBRCore.Processor.shared.loadSpriteUrl(p.thSprite, j["tomorrow"]["icon"].asString, null);
+                TALNOZOCore.Processor.shared.loadSpriteUrl(p.thSprite, j["tomorrow"]["icon"].asString, null);
 
                 if( ++cnt >= col) cnt = 0;
 
@@ -276,7 +276,7 @@ namespace MainScene {
                         _activeCategory = item["category_id"].asInt;
                         _vcCategoryContent.SetTitle(item["name"].asString, false);
                         _vcCategoryContent.DismissAll();
-                        _loCategory.load(EBRPlugin.ebrContentLoadCategory(_activeCategory));
+                        _loCategory.load(TALNOZOPlugin.talnozoContentLoadCategory(_activeCategory));
                         break;
                     }
                 }
@@ -295,13 +295,13 @@ namespace MainScene {
                 cit.layout.dWidth.defaultValue = wp;
                 cit.layout.layoutChilds();
 
-                var ts = cit.icon.GetComponent<EBRCore.UPJThreadedSprite>();
+                var ts = cit.icon.GetComponent<TALNOZOCore.UPJThreadedSprite>();
                 ts.priority = 101.0f;
                 string imgurl = item["icon"].asString;
                 if (_isPhone) {
                     imgurl = imgurl.Remove(imgurl.Length - 2, 2) + "64";
                 }
-                EBRCore.Processor.shared.loadSpriteUrl(ts, imgurl, null);
+                TALNOZOCore.Processor.shared.loadSpriteUrl(ts, imgurl, null);
 
                 var button = item2.gobj.GetComponent<GSButton>();
                 var categoryName = item["name"].asString;
@@ -321,7 +321,7 @@ namespace MainScene {
                 }
 
                 button.values = new Dictionary<string, object> { { "ltype", "category" }, { "category", id }, { "name", categoryName} };
-                button.values["event1"] = EBREvent.create("categories_category")
+                button.values["event1"] = TALNOZOEvent.create("categories_category")
                         .param("name", item["event_name"].asString)
                         .param("number_y", cnt++);
 
@@ -518,7 +518,7 @@ namespace MainScene {
 
                             p.layout.layoutChilds(ws, ws);
                             p.thSprite.priority = 110.0f;
-                            EBRCore.Processor.shared.loadSpriteUrl(p.thSprite, item2["icon"].asString, null);
+                            TALNOZOCore.Processor.shared.loadSpriteUrl(p.thSprite, item2["icon"].asString, null);
 
                             var save = _buildLabel(p, item2);
                             p.updateLabel(false);
@@ -567,7 +567,7 @@ namespace MainScene {
                             cm.iconPicture.layout.layoutChilds(ws, ws2);
                             cm.iconPicture.layout.layoutChilds(ws, ws2);
                             cm.iconPicture.thSprite.priority = 110.0f;
-                            EBRCore.Processor.shared.loadSpriteUrl(cm.iconPicture.thSprite, item2["icon"].asString, null);
+                            TALNOZOCore.Processor.shared.loadSpriteUrl(cm.iconPicture.thSprite, item2["icon"].asString, null);
 
                             cm.updateLabel();
                             cm.iconPicture.button.values = _parseLink(item2, null, null, new NextPictures(null, 0, null, 0, "discoverSection"));
@@ -575,7 +575,7 @@ namespace MainScene {
                             if (_collections.byid(item2["collection_id"].asInt) == null && cm != null)
                             {
                                 cm.IsLocked = true;
-                                if (PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_in_1 || PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_out)
+                                if (PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_off || PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_out)
                                 {
                                     cm.iconPicture.storeId = item2["inapp"].asString;
                                     cm.iconPicture.StoreProperty = _store;
@@ -639,7 +639,7 @@ namespace MainScene {
                 scroller.addItem(ch.gameObject, chTopSpace);
 
                 if (_activeCollection.isDownloaded) {
-                   EBRCore.Processor.shared.loadSpriteFile(ch.thSprite, _activeCollection.featured);
+                   TALNOZOCore.Processor.shared.loadSpriteFile(ch.thSprite, _activeCollection.featured);
                 }
                 else ch.thSprite.clear();
 
@@ -700,7 +700,7 @@ namespace MainScene {
 
                         var save = _buildCompletedLabelI(p, item.internal_id);
 
-                        EBRCore.Processor.shared.loadSpriteFile(p.thSprite, item.icon);
+                        TALNOZOCore.Processor.shared.loadSpriteFile(p.thSprite, item.icon);
                         p.gobjMystery.SetActive(item.isMystery);
                         p.updateLabel(false);
                         p.button.values = new Dictionary<string, object>{

@@ -29,7 +29,7 @@ namespace MainScene
             vc.SetBackColor ( new Color ( 160 / 255f, 160 / 255f, 160 / 255f, 1 ) );
             vc.SetTitle ( localizedField ( jItem["names"] ), false );
 
-            EBRCollections.Collection co = _collections.byid ( _activeCollectionId );
+            TALNOZOCollections.Collection co = _collections.byid ( _activeCollectionId );
             AbSubscribtionKey key = PuzzlesAbSubscriptionManager.SubsGroup;
 
             if ( co != null || PuzzlesAbSubscriptionManager.IsSubsBought || key == AbSubscribtionKey.ab_subs_unlim )
@@ -54,11 +54,11 @@ namespace MainScene
                             {"ltype", "inapp"},
                             {"spicture_id", 0},
                             {"inapp",  purchaseInApp },
-                            {"event1", isCategory ? EBREvent.create ( "categories_collectionPreview_buy" ).param ( "place", "promo" ).param ( "id", _activeCollectionId ) : null}
+                            {"event1", isCategory ? TALNOZOEvent.create ( "categories_collectionPreview_buy" ).param ( "place", "promo" ).param ( "id", _activeCollectionId ) : null}
                         };
 
                         vc.btnCTA.button.values = new Dictionary<string, object> ( header.btnPrice.button.values );
-                        vc.btnCTA.button.values["event1"] = isCategory ? EBREvent.create ( "categories_collectionPreview_buy" ).param ( "place", "appbar" ).param ( "id", _activeCollectionId ) : null;
+                        vc.btnCTA.button.values["event1"] = isCategory ? TALNOZOEvent.create ( "categories_collectionPreview_buy" ).param ( "place", "appbar" ).param ( "id", _activeCollectionId ) : null;
 
 
                     }
@@ -77,10 +77,10 @@ namespace MainScene
 						{"ltype", "inapp"},
 						{"spicture_id", 0},
 						{"inapp", jItem["inapp"].asString},
-						{"event1", isCategory ? EBREvent.create ( "categories_collectionPreview_buy" ).param ( "place", "promo" ).param ( "id", _activeCollectionId ) : null}
+						{"event1", isCategory ? TALNOZOEvent.create ( "categories_collectionPreview_buy" ).param ( "place", "promo" ).param ( "id", _activeCollectionId ) : null}
 					};
 					
-					if ( !EBRPlugin.IsIapPurchased(inap) ) {
+					if ( !TALNOZOPlugin.IsIapPurchased(inap) ) {
 					
 						{
 							header.btnPrice.gameObject.SetActive ( true );
@@ -93,7 +93,7 @@ namespace MainScene
 						vc.btnCTA.text = price;
 
 						vc.btnCTA.button.values = new Dictionary<string, object> ( values );
-						vc.btnCTA.button.values["event1"] = isCategory ? EBREvent.create ( "categories_collectionPreview_buy" ).param ( "place", "appbar" ).param ( "id", _activeCollectionId ) : null;							
+						vc.btnCTA.button.values["event1"] = isCategory ? TALNOZOEvent.create ( "categories_collectionPreview_buy" ).param ( "place", "appbar" ).param ( "id", _activeCollectionId ) : null;							
 						
 							
 					} else {					
@@ -116,9 +116,9 @@ namespace MainScene
                 headerAdd = 4.2f + _statusBarHeight;
             }
 
-            scrollCtrl.addItem ( header.gameObject, height: headerAdd );
+            scrollCtrl.addItem ( header.gameObject, sizeNew: headerAdd );
 
-            EBRCore.Processor.shared.loadSpriteUrl ( header.thSprite, jItem["featured"].asString, "image_loadingTime_promo" );
+            TALNOZOCore.Processor.shared.loadSpriteUrl ( header.thSprite, jItem["featured"].asString, "image_loadingTime_promo" );
 
             int count = isCategory ? GameUtils.device ( 4, 2, 6, 4, 2 ) : GameUtils.device ( 6, 4, 8, 6, 2 );
             float elementSpace = GameUtils.device ( 32, 32, 32, 32, 32 ) * GameUtils.PT;
@@ -157,9 +157,9 @@ namespace MainScene
                 ipicture.layout.layoutChilds ( elementWidth, elementWidth );
                 ipicture.thSprite.priority = 110.0f;
 
-                EBRCore.Processor.shared.loadSpriteUrl ( ipicture.thSprite, jPicture["icon"].asString );
+                TALNOZOCore.Processor.shared.loadSpriteUrl ( ipicture.thSprite, jPicture["icon"].asString );
 
-                EBRInProgress.Item save = _buildLabel ( ipicture, jPicture );
+                TALNOZOInProgress.Item save = _buildLabel ( ipicture, jPicture );
                 ipicture.updateLabel ( false );
 
                 ipicture.button.values = new Dictionary<string, object> {
@@ -254,9 +254,9 @@ namespace MainScene
 
                         ipicture.layout.layoutChilds ( elementWidth, elementWidth );
 
-                        EBRInProgress.Item save = _buildCompletedLabelI ( ipicture, picture.internal_id );
+                        TALNOZOInProgress.Item save = _buildCompletedLabelI ( ipicture, picture.internal_id );
 
-                        EBRCore.Processor.shared.loadSpriteFile ( ipicture.thSprite, picture.icon );
+                        TALNOZOCore.Processor.shared.loadSpriteFile ( ipicture.thSprite, picture.icon );
                         ipicture.updateLabel ( false );
 
                         ipicture.gobjMystery.SetActive ( picture.isMystery );
@@ -337,7 +337,7 @@ namespace MainScene
 
             for ( int i = 0; i < _saves.items.Count; i++ )
             {
-                EBRInProgress.Item item = _saves.items[i];
+                TALNOZOInProgress.Item item = _saves.items[i];
                 if ( k == 0 )
                 {
                     if ( i == 0 )
@@ -358,7 +358,7 @@ namespace MainScene
 
                 _buildCompletedLabel ( ipicture, item );
 
-                EBRCore.Processor.shared.loadSpriteFile ( ipicture.thSprite, item.icon );
+                TALNOZOCore.Processor.shared.loadSpriteFile ( ipicture.thSprite, item.icon );
 
                 ipicture.gobjMystery.SetActive ( item.isMystery );
                 ipicture.updateLabel ( false );
@@ -413,7 +413,7 @@ namespace MainScene
 
             for ( int i = 0; i < _collections.collections.Count; i++ )
             {
-                EBRCollections.Collection collection = _collections.collections[i];
+                TALNOZOCollections.Collection collection = _collections.collections[i];
 
                 if ( k == 0 )
                 {
@@ -444,7 +444,7 @@ namespace MainScene
                     condollectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
                     condollectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
 
-                    EBRCore.Processor.shared.loadSpriteFile (
+                    TALNOZOCore.Processor.shared.loadSpriteFile (
                         condollectionItem.iconPicture.thSprite,
                         collection.icon
                     );
@@ -482,7 +482,7 @@ namespace MainScene
             _scrollMyCollections.scrollToLastOffset ();
         }
 
-        private Dictionary<string, object> _parseLink ( EBRJson jItem, string exltype, EBRInProgress.Item save, NextPictures nextPictures )
+        private Dictionary<string, object> _parseLink ( EBRJson jItem, string exltype, TALNOZOInProgress.Item save, NextPictures nextPictures )
         {
             string ltype = jItem["ltype"].isString ? jItem["ltype"].asString : string.Empty;
 
@@ -678,8 +678,8 @@ namespace MainScene
                 }
                 else if ( ltype == "save" )
                 {
-                    EBRInProgress.Item ititem = item["save"] as EBRInProgress.Item;
-                    EBRInProgress.Item itvalues = values["save"] as EBRInProgress.Item;
+                    TALNOZOInProgress.Item ititem = item["save"] as TALNOZOInProgress.Item;
+                    TALNOZOInProgress.Item itvalues = values["save"] as TALNOZOInProgress.Item;
 
                     if ( itvalues.save_id == ititem.save_id )
                     {
@@ -690,8 +690,8 @@ namespace MainScene
                 }
                 else if ( ltype == "collection-game" )
                 {
-                    EBRCollections.Collection ititem = item["collection"] as EBRCollections.Collection;
-                    EBRCollections.Collection itvalues = values["collection"] as EBRCollections.Collection;
+                    TALNOZOCollections.Collection ititem = item["collection"] as TALNOZOCollections.Collection;
+                    TALNOZOCollections.Collection itvalues = values["collection"] as TALNOZOCollections.Collection;
 
                     if ( itvalues.collection_id == ititem.collection_id )
                     {
@@ -715,11 +715,11 @@ namespace MainScene
 
                     if ( item.pooledItems != null )
                     {
-                        for ( int i = 0; i < item.pooledItems.Length; i++ )
+                        for ( int i = 0; i < item.pooledItems.Count; i++ )
                         {
                             IconPicture iconPicture = item.pooledItems[i].GetComponent<IconPicture> ();
                             if ( iconPicture != null )
-                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.none );
+                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.hide );
                         }
                     }
                 }
@@ -732,12 +732,12 @@ namespace MainScene
 
                     if ( item.pooledItems != null )
                     {
-                        for ( int i = 0; i < item.pooledItems.Length; i++ )
+                        for ( int i = 0; i < item.pooledItems.Count; i++ )
                         {
                             IconPicture iconPicture = item.pooledItems[i].GetComponent<IconPicture> ();
 
                             if ( iconPicture != null )
-                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.none );
+                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.hide );
                         }
                     }
                 }
@@ -750,12 +750,12 @@ namespace MainScene
 
                     if ( item.pooledItems != null )
                     {
-                        for ( int i = 0; i < item.pooledItems.Length; i++ )
+                        for ( int i = 0; i < item.pooledItems.Count; i++ )
                         {
                             IconPicture iconPicture = item.pooledItems[i].GetComponent<IconPicture> ();
 
                             if ( iconPicture != null )
-                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.none );
+                                iconPicture.setSelector ( _editMode ? ( _containsPreviousSelected ( iconPicture.GetComponent<GSButton>().values ) ? IconPicture.enSelect.on : IconPicture.enSelect.off ) : IconPicture.enSelect.hide );
                         }
                     }
                 }
@@ -765,12 +765,12 @@ namespace MainScene
         }
 
 
-        private EBRInProgress.Item _buildLabel ( IconPicture iconPicture, EBRJson jItem )
+        private TALNOZOInProgress.Item _buildLabel ( IconPicture iconPicture, EBRJson jItem )
         {
             return _buildLabel (iconPicture, jItem, out _);
         }
 
-        private EBRInProgress.Item _buildLabel ( IconPicture iconPicture, EBRJson jItem, out bool isCompleted )
+        private TALNOZOInProgress.Item _buildLabel ( IconPicture iconPicture, EBRJson jItem, out bool isCompleted )
         {
             if ( iconPicture.gobjMystery != null )
             {
@@ -780,7 +780,7 @@ namespace MainScene
 
             iconPicture.labelType = IconPicture.enLabelType.none;
 
-            EBRInProgress.Item save = _buildCompletedLabelS ( iconPicture, jItem["picture_id"].asInt, out isCompleted );
+            TALNOZOInProgress.Item save = _buildCompletedLabelS ( iconPicture, jItem["picture_id"].asInt, out isCompleted );
 
             if ( save != null )
                 return save;
@@ -835,16 +835,16 @@ namespace MainScene
             return false;
         }
 
-        private EBRInProgress.Item _buildCompletedLabelS ( IconPicture iconPicture, int spicture_id )
+        private TALNOZOInProgress.Item _buildCompletedLabelS ( IconPicture iconPicture, int spicture_id )
         {
             return _buildCompletedLabelS ( iconPicture, spicture_id, out _);
         }
         
-        private EBRInProgress.Item _buildCompletedLabelS ( IconPicture iconPicture, int spicture_id, out bool isCompleted )
+        private TALNOZOInProgress.Item _buildCompletedLabelS ( IconPicture iconPicture, int spicture_id, out bool isCompleted )
         {
             isCompleted = false;
             
-            foreach ( EBRInProgress.Item save in _saves.items )
+            foreach ( TALNOZOInProgress.Item save in _saves.items )
             {
                 if ( save.picture != null && save.picture.spicture_id == spicture_id )
                 {
@@ -880,9 +880,9 @@ namespace MainScene
             }
         }
 
-        private EBRInProgress.Item _buildCompletedLabelI ( IconPicture iconPicture, int picture_id )
+        private TALNOZOInProgress.Item _buildCompletedLabelI ( IconPicture iconPicture, int picture_id )
         {
-            foreach ( EBRInProgress.Item save in _saves.items )
+            foreach ( TALNOZOInProgress.Item save in _saves.items )
             {
                 if ( save.picture_id == picture_id )
                 {

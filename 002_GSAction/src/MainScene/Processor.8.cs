@@ -76,7 +76,7 @@ namespace MainScene
         
         
         
-        TALNOZOEvent _event4featured1(TALNOZOJson j, int number)
+        TALNOZOEvent _event4featured1(EBRJson j, int number)
         {
             string ltype = j["ltype"].isString ? j["ltype"].asString : string.Empty;
             if(ltype == "picture" || ltype == "inapp")
@@ -87,7 +87,7 @@ namespace MainScene
             else
                 return null;
         }
-        TALNOZOEvent _event4featured2(TALNOZOJson j, int number)
+        TALNOZOEvent _event4featured2(EBRJson j, int number)
         {
             string ltype = j["ltype"].isString ? j["ltype"].asString : string.Empty;
             if(ltype == "picture" || ltype == "inapp")
@@ -107,7 +107,7 @@ namespace MainScene
                 return null;
         }
         
-        int _event_content_id(TALNOZOJson jItem)
+        int _event_content_id(EBRJson jItem)
         {
             string ltype = jItem["ltype"].isString ? jItem["ltype"].asString : string.Empty;
             if(ltype == "picture")
@@ -123,7 +123,7 @@ namespace MainScene
                 return jItem["picture_id"].asInt;
             return 0;
         }        
-        string _event_content_type(TALNOZOJson jItem)
+        string _event_content_type(EBRJson jItem)
         {
             string ltype = jItem["ltype"].isString ? jItem["ltype"].asString : string.Empty;
             if(ltype == "collection")
@@ -143,7 +143,7 @@ namespace MainScene
         }        
 
 
-        public string _screenNameForTimeEvent(GSPopupManager.IHandler popup, ViewController vc)
+        public string _screenNameForTimeEvent(GSPopupManager.IHandler popup, ViewController vc = null)
         {
             string screen_name = string.Empty;
             if(popup == _popupGameSettings) screen_name = "preview_popup";

@@ -3,7 +3,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using CalroRex.EasyStore;
-using EasyStoreMock;
+using CalroRex.EasyStore.EasyStoreMock;
 
 namespace CalroRex.EasyStore.Demo
 {

@@ -1,0 +1,108 @@
+// Stand-in for UnityEngine's AndroidJavaObject / AndroidJavaClass (Unity does not run here): a Java
+// class is its C# stand-in whose full name equals the Java class name (nested classes: '$' -> '+'),
+// found in the loaded assemblies (stubs/Java). Calls go by reflection on public methods by name and
+// argument count; a Java object returned or read as AndroidJavaObject wraps the C# object.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public sealed class AndroidJavaException : Exception
+    {
+        public AndroidJavaException(string message, Exception inner = null) : base(message, inner) { }
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        static readonly Dictionary<string, Type> Classes = new Dictionary<string, Type>();
+        readonly Type _class;
+        readonly object _object;
+
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            _class = FindClass(className);
+            args = Unwrap(args);
+            var ctor = _class.GetConstructors().FirstOrDefault(c => Fits(c.GetParameters(), args))
+                       ?? throw new AndroidJavaException("java.lang.NoSuchMethodError: no constructor of " + className + " with " + args.Length + " arguments");
+            _object = Guard(() => ctor.Invoke(args));
+        }
+
+        internal AndroidJavaObject(Type cls, object obj) { _class = cls; _object = obj; }
+
+        public void Call(string methodName, params object[] args) => Run(false, methodName, args);
+        public ReturnType Call<ReturnType>(string methodName, params object[] args) => Wrap<ReturnType>(Run(false, methodName, args));
+        public void CallStatic(string methodName, params object[] args) => Run(true, methodName, args);
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => Wrap<ReturnType>(Run(true, methodName, args));
+        public FieldType Get<FieldType>(string fieldName) => Wrap<FieldType>(Field(false, fieldName, false, null));
+        public void Set<FieldType>(string fieldName, FieldType val) => Field(false, fieldName, true, Unwrap(new object[] { val })[0]);
+        public FieldType GetStatic<FieldType>(string fieldName) => Wrap<FieldType>(Field(true, fieldName, false, null));
+
+        public void Dispose()
+        {
+        }
+
+        internal static Type FindClass(string className)
+        {
+            lock (Classes)
+            {
+                if (Classes.TryGetValue(className, out var t)) return t;
+                string name = className.Replace('/', '.').Replace('$', '+');
+                t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null)
+                    ?? throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+                return Classes[className] = t;
+            }
+        }
+
+        object Run(bool isStatic, string methodName, object[] args)
+        {
+            args = Unwrap(args ?? new object[0]);
+            var flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
+            var type = isStatic || _object == null ? _class : _object.GetType();
+            var method = type.GetMethods(flags).FirstOrDefault(m => m.Name == methodName && Fits(m.GetParameters(), args))
+                         ?? throw new AndroidJavaException("java.lang.NoSuchMethodError: no " + (isStatic ? "static " : "")
+                                                           + "method " + methodName + " with " + args.Length + " arguments in class " + type.FullName);
+            return Guard(() => method.Invoke(isStatic ? null : _object, args));
+        }
+
+        object Field(bool isStatic, string name, bool write, object value)
+        {
+            var flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
+            var type = isStatic || _object == null ? _class : _object.GetType();
+            object target = isStatic ? null : _object;
+            var f = type.GetField(name, flags);
+            var p = f == null ? type.GetProperty(name, flags) : null;
+            if (f == null && p == null)
+                throw new AndroidJavaException("java.lang.NoSuchFieldError: no " + (isStatic ? "static " : "") + "field " + name + " in class " + type.FullName);
+            if (!write) return f != null ? f.GetValue(target) : p.GetValue(target);
+            if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
+            return null;
+        }
+
+        static bool Fits(ParameterInfo[] ps, object[] args) =>
+            ps.Length == args.Length && ps.Select((p, i) => args[i] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok);
+
+        static object[] Unwrap(object[] args) => args.Select(a => a is AndroidJavaObject j ? j._object : a).ToArray();
+
+        static T Wrap<T>(object r)
+        {
+            if (typeof(T) == typeof(AndroidJavaObject)) return r == null ? default : (T)(object)new AndroidJavaObject(r.GetType(), r);
+            return r == null ? default : r is T t ? t : (T)Convert.ChangeType(r, typeof(T));
+        }
+
+        static object Guard(Func<object> call)
+        {
+            try { return call(); }
+            catch (TargetInvocationException e)
+            {
+                throw new AndroidJavaException(e.InnerException.GetType().FullName + ": " + e.InnerException.Message, e.InnerException);
+            }
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(FindClass(className), null) { }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for TextMesh Pro's UI text (com.unity.textmeshpro; Unity does not run here): the text is
+// kept as data, nothing is drawn.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+}
