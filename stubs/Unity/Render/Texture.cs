@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Texture, Texture2D and Sprite (Unity does not run here): blank images
+// Stand-in for UnityEngine's Texture, Texture2D, Sprite and GL (Unity does not run here): blank images
 // that only know their size.
 namespace UnityEngine
 {
@@ -28,5 +28,14 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
+    }
+
+    // GL.IssuePluginEvent calls the native render callback with the event id, as the render thread would.
+    public static class GL
+    {
+        public static unsafe void IssuePluginEvent(System.IntPtr callback, int eventID)
+        {
+            ((delegate* unmanaged<int, void>)callback)(eventID);
+        }
     }
 }
