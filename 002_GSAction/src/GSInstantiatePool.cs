@@ -23,8 +23,8 @@ public class GSInstantiatePool : MonoBehaviour
         GSInstantiatePoolItem item;
         if (_unused.Count > 0)
         {
-            item = _unused[_unused.Count - 1];
-            _unused.RemoveAt(_unused.Count - 1);
+            item = _unused[0];
+            _unused.RemoveAt(0);
         }
         else
         {

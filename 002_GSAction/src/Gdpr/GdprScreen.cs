@@ -63,6 +63,16 @@ namespace Gdpr
             _hyperlinkCallback = hyperlinkCallback;
         }
 
+        public void OnAcceptButtonClick()
+        {
+            _acceptButtonCallback();
+        }
+
+        public void OnLinkClick(string link)
+        {
+            _hyperlinkCallback(link);
+        }
+
         private void ShowSplash(bool value)
         {
             _icon.gameObject.SetActive(value);

@@ -76,7 +76,7 @@ namespace UnityEngine
                 return s_data;
             }
         }
-        static string Get(string key, string kind) => Data.TryGetValue(key, out var v) && v[0] == kind ? v[1] : null;
+        static string Get(string key, string kind) => key != null && Data.TryGetValue(key, out var v) && v[0] == kind ? v[1] : null;
         public static void SetInt(string key, int value) => Data[key] = new[] { "int", value.ToString(CultureInfo.InvariantCulture) };
         public static void SetFloat(string key, float value) => Data[key] = new[] { "float", value.ToString("R", CultureInfo.InvariantCulture) };
         public static void SetString(string key, string value) => Data[key] = new[] { "string", value };
