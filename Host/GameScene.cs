@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using System.Text;
 using GameScreen;
-using UPJThreadedSprite = TALNOZOCore.UPJThreadedSprite;
 using Processor = GameScreen.Processor;
 using UnityEngine;
 using UnityEngine.UI;
@@ -90,10 +88,10 @@ namespace Host
             var settings = new GSLayoutV2[4];
             for (int i = 0; i < 4; i++)
             {
-                var args = new object[] { "gameSettings " + i, null };
-                settings[i] = (GSLayoutV2)typeof(MainMenu).GetMethod("SettingsPopup", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+                GameSettingsPopup gs;
+                settings[i] = MainMenu.SettingsPopup("gameSettings " + i, out gs);
                 settings[i].gameObject.SetActive(false);
-                results[i] = Result(i, (GameSettingsPopup)args[1]);
+                results[i] = Result(i, gs);
             }
             var loading = Kit.Add<EmptyPopup>("popupLoading");
             loading.gameObject.AddComponent<GSPauseObject>();

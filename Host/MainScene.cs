@@ -388,7 +388,7 @@ namespace Host
             return l;
         }
 
-        static GSLayoutV2 SettingsPopup(string name, out GameSettingsPopup popup)
+        internal static GSLayoutV2 SettingsPopup(string name, out GameSettingsPopup popup)
         {
             var root = PopupRoot(name);
             root.gameObject.AddComponent<Animator>();

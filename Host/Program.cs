@@ -63,9 +63,9 @@ namespace Host
             for (int i = 0; i < n; i++) Engine.Frame(FrameTime);
         }
 
-        static Touch MakeTouch(Vector2 at, Vector2 delta, TouchPhase phase)
+        static Touch MakeTouch(Vector2 at, Vector2 delta, TouchPhase phase, int finger = 0)
         {
-            return new Touch { fingerId = 0, position = at, deltaPosition = delta, phase = phase, tapCount = 1, deltaTime = FrameTime };
+            return new Touch { fingerId = finger, position = at, deltaPosition = delta, phase = phase, tapCount = 1, deltaTime = FrameTime };
         }
 
         public static void Tap(float x, float y)
@@ -94,6 +94,19 @@ namespace Host
             Frames(2);
         }
 
+        /// Two fingers about (x, y), moving from d1 to d2 pixels apart.
+        public static void Pinch(float x, float y, float d1, float d2, int steps = 10)
+        {
+            for (int i = 0; i <= steps + 1; i++)
+            {
+                float d = Mathf.Lerp(d1, d2, (float)Mathf.Min(i, steps) / steps) / 2;
+                var phase = i == 0 ? TouchPhase.Began : i > steps ? TouchPhase.Ended : TouchPhase.Moved;
+                Engine.SetTouches(MakeTouch(new Vector2(x - d, y), Vector2.zero, phase), MakeTouch(new Vector2(x + d, y), Vector2.zero, phase, 1));
+                Frames(1);
+            }
+            Frames(1);
+        }
+
         /// Runs one command line; false on quit.
         public static bool Execute(string line, TextWriter o)
         {
@@ -111,8 +124,9 @@ namespace Host
                         else if (!Screens.TapNamed(string.Join(" ", w.Skip(1)))) o.WriteLine("no touch target named '" + string.Join(" ", w.Skip(1)) + "'");
                         break;
                     case "drag": Drag(f(1), f(2), f(3), f(4)); break;
+                    case "pinch": Pinch(f(1), f(2), f(3), f(4)); break;
                     case "screen": o.Write(Screens.Describe()); break;
-                    default: o.WriteLine("commands: frames N, tap NAME, tap X Y, drag X1 Y1 X2 Y2, screen, quit"); break;
+                    default: o.WriteLine("commands: frames N, tap NAME, tap X Y, drag X1 Y1 X2 Y2, pinch X Y D1 D2, screen, quit"); break;
                 }
             }
             catch (Exception e)

@@ -181,19 +181,7 @@ public class GameSceneTests
     // Two fingers on the board, from distance d0 to d1 about the point (540, 1000).
     static void Pinch(float d0, float d1)
     {
-        for (int i = 0; i <= 10; i++)
-        {
-            float d = d0 + (d1 - d0) * i / 10;
-            var phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
-            Engine.SetTouches(
-                new Touch { fingerId = 0, position = new Vector2(540 - d / 2, 1000), phase = phase, tapCount = 1, deltaTime = Player.FrameTime },
-                new Touch { fingerId = 1, position = new Vector2(540 + d / 2, 1000), phase = phase, tapCount = 1, deltaTime = Player.FrameTime });
-            Player.Frames(1);
-        }
-        Engine.SetTouches(
-            new Touch { fingerId = 0, position = new Vector2(540 - d1 / 2, 1000), phase = TouchPhase.Ended, tapCount = 1, deltaTime = Player.FrameTime },
-            new Touch { fingerId = 1, position = new Vector2(540 + d1 / 2, 1000), phase = TouchPhase.Ended, tapCount = 1, deltaTime = Player.FrameTime });
-        Player.Frames(2);
+        Player.Pinch(540, 1000, d0, d1);
     }
 
     [Fact]
