@@ -52,7 +52,7 @@ namespace Host
             return open.Count > 1 && open[open.Count - 1].popupGetRoot() != null ? open[open.Count - 1].popupGetRoot().transform : null;
         }
 
-        /// The touch targets a player can touch (active, not paused, in the top popup while one is open), each with its screen box (x, y, width, height).
+        /// The touch targets a player can touch (active, not paused, buttons enabled, in the top popup while one is open), each with its screen box (x, y, width, height).
         public static List<KeyValuePair<GSTouchPerformer, Rect>> Targets()
         {
             var list = new List<KeyValuePair<GSTouchPerformer, Rect>>();
@@ -60,7 +60,8 @@ namespace Host
             foreach (var p in UnityEngine.Object.FindObjectsOfType<GSTouchPerformer>())
             {
                 var cam = cameraFor(p.gameObject);
-                if (!p.isActive || cam == null || p.boxSize == Vector2.zero || p.GetComponent<GSPauseObject>().isPaused
+                var button = p.GetComponent<GSButton>();
+                if (!p.isActive || cam == null || p.boxSize == Vector2.zero || p.GetComponent<GSPauseObject>().isPaused || (button != null && !button.isEnabled)
                     || (top != null && !p.transform.IsChildOf(top))) continue;
                 Vector3 a = cam.WorldToScreenPoint(p.transform.TransformPoint(p.boxCenter - p.boxSize * 0.5f));
                 Vector3 b = cam.WorldToScreenPoint(p.transform.TransformPoint(p.boxCenter + p.boxSize * 0.5f));
