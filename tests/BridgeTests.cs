@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Host;
 using TALNOZOCore;
 using UnityEngine;
@@ -10,9 +9,6 @@ using P = TALNOZOPlugin;
 // The native library's stand-in as the game reaches it through TALNOZOPlugin.
 public class BridgeTests
 {
-    [DllImport("libc")]
-    static extern int setenv(string name, string value, int overwrite);
-
     public BridgeTests()
     {
         Scenery.Reset();
@@ -110,7 +106,7 @@ public class BridgeTests
         Assert.Equal(0, P.talnozoLinkGet("collection", false));
 
         // A later run on the first folder finds what was set there.
-        setenv("PUZZLES_DATA", first, 1);
+        TestData.Use(first);
         Assert.False(P.talnozoSettingsGetBool("enable_music", true));
         Assert.Equal(5u, P.talnozoSettingsGetInt("game_size", 3));
         Assert.Equal("wood", P.talnozoSettingsGetString("background", "none"));

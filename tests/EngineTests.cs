@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Reflection;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -31,7 +30,7 @@ static class Scenery
     {
         Engine.Reset();
         if (GSPopupManager.shared != null) GSPopupManager.destroyPopupManager();
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestData.ForgetActiveScene();
         GSUtils.rightToLeft = false;
     }
 

@@ -17,7 +17,7 @@ public class GameSceneTests
         TestData.Fresh();
         Engine.Reset();
         UnityEngine.Random.InitState(1);
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestData.ForgetActiveScene();
         GameUtils.activePictureId = GameUtils.activeSaveId = -1;
         GameUtils.gameSelfLoadTexture = GameUtils.iconSelfLoadTexture = null;
         GameUtils.activeNextPictures = null;
@@ -92,15 +92,6 @@ public class GameSceneTests
             : r == PuzzleElement.Rotation.Down ? PuzzleElement.Rotation.Left : PuzzleElement.Rotation.Up;
     }
 
-    // What the engine's log said while run ran.
-    static string Logged(Action run)
-    {
-        var old = Engine.Log;
-        var w = new System.IO.StringWriter();
-        Engine.Log = w;
-        try { run(); } finally { Engine.Log = old; }
-        return w.ToString();
-    }
 
     [Fact]
     public void DeckScrollsGivesPiecesOutAndTakesThemBack()
@@ -218,7 +209,7 @@ public class GameSceneTests
         Tap("btnHint");
         Assert.Equal(0u, TALNOZOPlugin.talnozoSettingsGetInt("hints_count", 9));
         int inDeck = Field<List<PuzzleElement>>("_scrollElements").Count;
-        string log = Logged(() => Tap("btnHint"));
+        string log = TestData.Logged(() => Tap("btnHint"));
         Assert.Contains("gameScreen_hint_zero", log);
         Assert.Equal(inDeck, Field<List<PuzzleElement>>("_scrollElements").Count);
         Assert.Equal(0, Field<int>("_hintsCount"));
@@ -274,7 +265,7 @@ public class GameSceneTests
         Player.Frames(5);
 
         Engine.Reset();
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestData.ForgetActiveScene();
         var saves = new TALNOZOInProgress();
         saves.load();
         var save = saves.items[0];
@@ -295,7 +286,7 @@ public class GameSceneTests
     {
         Start(3);
         int picture = Field<GameResultPopup>("_popupGameResult").solvedPictureId;
-        string log = Logged(() =>
+        string log = TestData.Logged(() =>
         {
             foreach (var pe in new List<PuzzleElement>(Field<List<PuzzleElement>>("_scrollElements"))) TakeOut(pe, RightPlace(pe));
         });

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -14,12 +13,18 @@ public class MainSceneTests
     // A fresh data folder and engine, the program started at its first scene and run into the menu.
     void Start()
     {
+        Begin();
+        Player.Frames(40);
+    }
+
+    // The program started at its first scene on a fresh data folder and engine.
+    void Begin()
+    {
         TestData.Fresh();
         Engine.Reset();
         Engine.Log = _log;
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestData.ForgetActiveScene();
         Player.Start(Program.FirstScene);
-        Player.Frames(40);
     }
 
     static string Screen() { return Screens.Describe(); }
@@ -75,11 +80,7 @@ public class MainSceneTests
     [Fact]
     public void StartShowsTheSplashThenTheMenuWithDiscoverFilled()
     {
-        TestData.Fresh();
-        Engine.Reset();
-        Engine.Log = _log;
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        Player.Start(Program.FirstScene);
+        Begin();
         Assert.Contains("scene: 0_Gdpr", Screen());
         Assert.Contains("button: accept", Screen());
         Player.Frames(40);
@@ -93,10 +94,7 @@ public class MainSceneTests
     [Fact]
     public void TheSplashAcceptIsTapped()
     {
-        TestData.Fresh();
-        Engine.Reset();
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        Player.Start(Program.FirstScene);
+        Begin();
         Assert.True(Screens.TapNamed("accept"));
         Assert.True(Object.FindObjectOfType<Gdpr.GdprScreenController>().IsFirstScreenAccepted);
         Player.Frames(40);

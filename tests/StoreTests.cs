@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CalroRex.EasyStore.Demo;
 using com.calrorex.billing.unity;
 using Host;
@@ -27,14 +26,6 @@ public class StoreTests : IDisposable
         if (AdsManagerOld.adsRemoved) AdsManagerOld.adsRemoved = false;
     }
 
-    static string Logged(Action run)
-    {
-        var old = Engine.Log;
-        var w = new System.IO.StringWriter();
-        Engine.Log = w;
-        try { run(); } finally { Engine.Log = old; }
-        return w.ToString();
-    }
 
     // The first scene (it keeps the ads manager), then the store as the main menu first asks for it.
     PuzzlesStore Store()
@@ -84,14 +75,14 @@ public class StoreTests : IDisposable
             AdsManagerOld.shared.placementShow("game_end", AdsManagerOld.PlacementInterstitial);
             AdsManagerOld.shared.rewardedCache();
         };
-        Assert.Equal(3, Logged(ads).Split('\n').Count(l => l.Contains("AdNetwork")));
+        Assert.Equal(3, TestData.Logged(ads).Split('\n').Count(l => l.Contains("AdNetwork")));
         BillingPlugin.ApproveNextPurchase();
         store.BuyProduct(PuzzlesStore.REMOVE_ADS);
         Player.Frames(3);
         Assert.True(store.IsIapPurchased(PuzzlesStore.REMOVE_ADS));
         Assert.True(AdsManagerOld.adsRemoved);
         Assert.True(TALNOZOPlugin.talnozoSettingsGetBool("ads_removed", false));
-        Assert.DoesNotContain("AdNetwork", Logged(ads));
+        Assert.DoesNotContain("AdNetwork", TestData.Logged(ads));
     }
 
     // GameScreen.Processor: with no hints left it asks for a rewarded ad and polls it; the hint badge turns
@@ -100,12 +91,12 @@ public class StoreTests : IDisposable
     public void WithNoHintsLeftTheHintBadgeStaysZeroUnderNoFill()
     {
         Player.Start(Program.FirstScene);
-        typeof(GSSceneLoader).GetField("_activeScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestData.ForgetActiveScene();
         GameUtils.activePictureId = GameUtils.activeSaveId = -1;
         GameUtils.gameSelfLoadTexture = GameUtils.iconSelfLoadTexture = null;
         GameUtils.activeNextPictures = null;
         TALNOZOPlugin.talnozoSettingsSetInt("hints_count", 0);
-        string log = Logged(() => { UnityEngine.SceneManagement.SceneManager.LoadScene("3_GameScene"); Player.Frames(150); });
+        string log = TestData.Logged(() => { UnityEngine.SceneManagement.SceneManager.LoadScene("3_GameScene"); Player.Frames(150); });
         Assert.Contains("AdNetwork: rewarded", log);
         var badge = UnityEngine.Object.FindObjectsOfType<GSUIText>().First(t => t.name == "hintCounter");
         Assert.Equal("0", badge.text);
