@@ -26,7 +26,7 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
     [SerializeField] int _pressedSpriteId = -1;
 
     [System.NonSerialized] public List<IHandler> handlers = new List<IHandler>();
-    [System.NonSerialized] public Dictionary<string, object> values = new Dictionary<string, object>();
+    [System.NonSerialized] readonly GSValues _values = new GSValues { values = new Dictionary<string, object>() };
 
     GSTouchPerformer _performer;
     GSTouch _touch;
@@ -97,18 +97,20 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
         }
     }
 
+    public Dictionary<string, object> values
+    {
+        get { return _values.values; }
+        set { _values.values = value; }
+    }
+
     public T valueof<T>(string name, T defaultValue = null) where T : class
     {
-        object v;
-        if (values == null || !values.TryGetValue(name, out v)) return defaultValue;
-        return v as T;
+        return _values.getat(name, defaultValue);
     }
 
     public T valueofs<T>(string name, T defaultValue) where T : struct
     {
-        object v;
-        if (values == null || !values.TryGetValue(name, out v)) return defaultValue;
-        return (T)v;
+        return _values.getats(name, defaultValue);
     }
 
     /// <summary>
