@@ -326,6 +326,7 @@ namespace Host
             var go = Obj(name, parent, typeof(GSPauseObject));
             var layout = Layout(go, 0, 0, GSLayoutV2.enAnchor.fill);
             var header = Layout(go.transform, "-header-", 0, headerHeight);
+            header.transform.localPosition = new Vector3(0, 0, -1);
             var trTitle = Obj("title", header.transform).transform;
             var back = TextButton(header.transform, "back", "", 1.5f, headerHeight, -4.4f, 0);
             var arrow = Sprite(back.transform, "arrow", 0.4f, 0.6f);

@@ -43,6 +43,7 @@ namespace Host
             p["_topLines"] = new List<GSLayoutV2>();
 
             var footer = Kit.Layout(root.transform, "footer", 0, 1.6f, Anchor.bottom);
+            footer.transform.localPosition = new Vector3(0, 0, -1);
             p["_footer"] = footer;
             p["_layoutFooterSpaces"] = new GSLayoutV2[0];
             p["_layoutCategoriesWidth"] = new GSLayoutV2[0];
@@ -299,9 +300,7 @@ namespace Host
             {
                 var s = go.AddComponent<FeaturedSection>();
                 s.layout = Kit.Layout(go, 10.8f, 7.2f);
-                s.scroll = Kit.Scroll(go.transform, "scroll", 10.8f, 6, GSScrollCtrl.enDirection.FloatX);
-                s.scroll.GetComponent<GSLayoutV2>().dAnchor.defaultValue = Anchor.top;
-                s.scroll.GetComponent<GSLayoutV2>().dHeight.defaultValue = 6;
+                s.scroll = SideRow(go.transform, 6);
             });
             p["_poolPicturesSection"] = Kit.Pool(pools, "picturesSection", go =>
             {
@@ -313,9 +312,7 @@ namespace Host
                 var name = Kit.Layout(head.transform, "name", 0, 0, Anchor.fill);
                 s.textName = Kit.Text(name.transform, "textName");
                 s.btnMore = Kit.Button(head.transform, "see all", 2, 1.2f, 4.2f, 0);
-                s.scroll = Kit.Scroll(go.transform, "scroll", 10.8f, 5, GSScrollCtrl.enDirection.FloatX);
-                s.scroll.GetComponent<GSLayoutV2>().dAnchor.defaultValue = Anchor.top;
-                s.scroll.GetComponent<GSLayoutV2>().dHeight.defaultValue = 5;
+                s.scroll = SideRow(go.transform, 5);
                 s.line = Kit.ColorMesh(go.transform, "line", 10.8f, 0.02f);
                 Kit.Layout(s.line.gameObject, 0, 0.3f);
             });
@@ -326,6 +323,18 @@ namespace Host
                 e.layout = Kit.Layout(go, 2, 2);
                 e.tDay = Kit.Text(go.transform, "day");
             });
+        }
+
+        /// A sideways row of a section inside the page's scroll: in front of the page, so a press is offered to it
+        /// first, and moving only once the drag goes sideways, so an up-and-down drag still moves the page.
+        static GSScrollCtrl SideRow(Transform parent, float height)
+        {
+            var s = Kit.Scroll(parent, "scroll", 10.8f, height, GSScrollCtrl.enDirection.FloatX);
+            s.transform.localPosition = new Vector3(0, 0, -0.1f);
+            s.moveOnlyAfterDirection = true;
+            s.GetComponent<GSLayoutV2>().dAnchor.defaultValue = Anchor.top;
+            s.GetComponent<GSLayoutV2>().dHeight.defaultValue = height;
+            return s;
         }
 
         // ---- popups ----

@@ -45,7 +45,8 @@ public class MainSceneTests
         Assert.Fail("no button " + ltype + " " + id + " on screen:\n" + Screen());
     }
 
-    static void ScrollDown() { Player.Drag(540, 400, 540, 1000); Player.Frames(60); }
+    // Waits until the page stops: a press on a moving page only stops it.
+    static void ScrollDown() { Player.Drag(540, 400, 540, 1000); Player.Frames(150); }
 
     // What the native library lists: pictures (internal id by server id) and saves.
     static int InternalId(int spictureId)
@@ -110,6 +111,28 @@ public class MainSceneTests
         string screen = Screen();
         Assert.Contains("text: Mountains", screen);
         foreach (int id in new[] { 1101, 1102, 1103, 1104 }) Assert.Contains("[inapp " + id + "]", screen);
+    }
+
+    [Fact]
+    public void ASidewaysDragMovesADiscoverRowAndBringsAFurtherItemIntoView()
+    {
+        Start();
+        Assert.DoesNotContain("[inapp 1004]", Screen());
+        Player.Drag(1000, 550, 200, 550);
+        Player.Frames(150);
+        Assert.Contains("[inapp 1004]", Screen());
+    }
+
+    [Fact]
+    public void ATapOnTheSelectedTabOpensNothingFromTheListBehindIt()
+    {
+        Start();
+        var tab = new Vector2(135, 60);
+        Assert.Contains(Screens.Targets(), t => t.Key.name == "collection(Clone)" && t.Value.Contains(tab));
+        Player.Tap(tab.x, tab.y);
+        Player.Frames(40);
+        Assert.DoesNotContain("itemTap", _log.ToString());
+        Assert.Contains("text: New puzzles", Screen());
     }
 
     [Fact]

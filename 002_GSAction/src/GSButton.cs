@@ -67,7 +67,8 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
     public int pressedSpriteId { set { _pressedSpriteId = value; } }
 
     /// <summary>
-    /// Disabling lets go of a held press; a disabled button takes no press.
+    /// Disabling lets go of a held press; a disabled button holds a press without showing or clicking
+    /// it, so the press reaches nothing behind it.
     /// </summary>
     public bool isEnabled
     {
@@ -160,8 +161,9 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
 
     public bool touchBegan(GSTouchPerformer touchPerformer, GSTouch touch, ReadOnlyCollection<GSTouchPerformer> casted)
     {
-        if (!_isEnabled || _touch != null) return false;
+        if (_touch != null) return false;
         _touch = touch;
+        if (!_isEnabled) return true;
         foreach (var h in _listeners()) h.buttonBegan(this);
         pressed = true;
         return true;
@@ -170,7 +172,7 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
     public void touchMoved(GSTouchPerformer touchPerformer, GSTouch touch, bool isRayCast)
     {
         if (touch != _touch) return;
-        pressed = isRayCast || _isInside(touch);
+        pressed = _isEnabled && (isRayCast || _isInside(touch));
     }
 
     /// <summary>
@@ -183,7 +185,7 @@ public class GSButton : MonoBehaviour, GSTouchPerformer.IHandler
         bool click = _isEnabled && touch.phase == TouchPhase.Ended && (isRayCast || _isInside(touch));
         pressed = false;
         if (!click) return;
-        if (!string.IsNullOrEmpty(defaultButtonClickSound)) AudioController.Play(defaultButtonClickSound);
+        GSUtils.PlaySound(defaultButtonClickSound);
         foreach (var h in _listeners()) h.buttonClick(this);
     }
 
