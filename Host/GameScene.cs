@@ -17,14 +17,11 @@ namespace Host
 
         public static void GameScene()
         {
-            Engine.Tags.Add("game_load_texture");
-            Engine.Tags.Add("game_load_texture_mystery");
             for (var s = GameUtils.GameSize._3x3; s <= GameUtils.GameSize._20x20; s++)
             {
                 var size = s;
                 Engine.ResourceBuilders[CollectionName(size)] = () => Collection(size);
             }
-            GameDefaults();
 
             var cam = Kit.Camera(z: -100);
             var tl = Kit.Add<tk2dCameraAnchor>("topLeft", cam.transform);
@@ -122,44 +119,6 @@ namespace Host
                 "_workPlace", workPlace.transform, "_trTopLeft", tl.transform, "_trBottomRight", br.transform,
                 "_trAnchorControls", anchorControls.transform, "_rootElements", elements, "_gameBackgroundSprite", background,
                 "_shaderElements", Shader.Find("Puzzles/Mask"), "_shaderAccent", Shader.Find("Puzzles/Accent"));
-        }
-
-        /// Sets what the settings popup sets when nothing did (a direct start): the content's first
-        /// picture, the game size and rotation from the settings, and the picture's texture object.
-        static void GameDefaults()
-        {
-            if (AdsManagerSingleton.adsManager == null)
-            {
-                var ads = Kit.Obj("AdsManagerSingleton", null, typeof(CalroRex.Gdpr.GdprController));
-                Kit.Set(ads.AddComponent<AdsManagerSingleton>(), "_gdprController", ads.GetComponent<CalroRex.Gdpr.GdprController>());
-            }
-            if (GameUtils.activeSaveId != -1 || GameUtils.activePictureId != -1) return;
-            TALNOZOPlugin.talnozoInitializeApplication();
-            GameUtils.activeRotation = EBRJson.settings("/game_rotation").asBool;
-            GameUtils.activeGameSize = (GameUtils.GameSize)EBRJson.settings("/game_size").asInt - 1;
-            if (EBRJson.settings("/allow_user_settings").asBool)
-            {
-                GameUtils.activeRotation = TALNOZOPlugin.talnozoSettingsGetBool("game_rotation", GameUtils.activeRotation);
-                GameUtils.activeGameSize = (GameUtils.GameSize)(int)TALNOZOPlugin.talnozoSettingsGetInt("game_size", (uint)(int)GameUtils.activeGameSize);
-            }
-            var min = (GameUtils.GameSize)Mathf.Clamp(EBRJson.settings("/min_game_size_default").asInt - 1, 2, 19);
-            if (GameUtils.activeGameSize < min) GameUtils.activeGameSize = min;
-
-            var main = new GameUtils.LoadObject();
-            main.load(TALNOZOPlugin.talnozoContentLoadMain());
-            while (!main.loaded) main.update();
-            int spicture = new EBRJson(main.content)["store"]["filters"][0]["items"][0]["picture_id"].asInt;
-            TALNOZOPlugin.talnozoSPictureDownload(spicture, null);
-            TALNOZOPlugin.talnozoUpdate();
-            TALNOZOPlugin.talnozoSPictureActivate(spicture);
-            var library = new EBRIPictures();
-            library.load();
-            GameUtils.activePictureId = library.pictures.Find(x => x.spicture_id == spicture).internal_id;
-
-            var texture = Kit.Picture(null, "game_load_texture");
-            texture.gameObject.tag = "game_load_texture";
-            texture.allowUnloadWhenInactive = false;
-            TALNOZOCore.Processor.shared.loadSpriteFile(texture, TALNOZOPlugin.talnozoPictureKey(GameUtils.activePictureId));
         }
 
         static string CollectionName(GameUtils.GameSize size)

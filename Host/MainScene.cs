@@ -14,12 +14,6 @@ namespace Host
         {
             Engine.Tags.Add("game_load_texture");
             Engine.Tags.Add("game_load_texture_mystery");
-            if (AdsManagerSingleton.adsManager == null)
-            {
-                // Started at this scene (--scene): the ads manager the splash scene keeps is made here.
-                var ads = Kit.Obj("AdsManagerSingleton", null, typeof(CalroRex.Gdpr.GdprController));
-                Kit.Set(ads.AddComponent<AdsManagerSingleton>(), "_gdprController", ads.GetComponent<CalroRex.Gdpr.GdprController>());
-            }
             Kit.Camera();
             var processor = Kit.Obj("MainScene", null, typeof(GSPauseObject)).AddComponent<Processor>();
             Kit.TouchManager(processor);

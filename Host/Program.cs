@@ -13,6 +13,8 @@ namespace Host
     public static class Program
     {
         public const string FirstScene = "0_Gdpr";
+        // The scenes that run on their own; the others are reached through them.
+        public static readonly string[] Starts = { FirstScene, "EasyStoreDemo" };
 
         public static int Main(string[] args)
         {
@@ -21,11 +23,10 @@ namespace Host
             {
                 if (args[i] == "--scene") scene = args[i + 1];
             }
-            Player.Register();
-            if (!Engine.SceneBuilders.ContainsKey(scene))
+            if (Array.IndexOf(Starts, scene) < 0)
             {
-                Console.WriteLine("unknown scene '" + scene + "'; scenes: " + string.Join(", ", Engine.SceneBuilders.Keys));
-                return Engine.SceneBuilders.Count == 0 ? 0 : 2;
+                Console.WriteLine("scene '" + scene + "' does not start on its own; --scene takes: " + string.Join(", ", Starts));
+                return 2;
             }
             Player.Start(scene);
             string line;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Host;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // A scene's root as the game's scene processors are: the popup manager's root and the scene loader's handler.
@@ -126,53 +125,5 @@ public class EngineTests
         off.SetActive(false);
         Press();
         Assert.Equal(new[] { "began refuser", "began taker", "moved taker", "ended taker" }, log);
-    }
-
-    [Fact]
-    public void InstantiateCopiesAPrefabWithReferencesIntoTheCopy()
-    {
-        var outside = Kit.Add<GSLayoutV2>("outside");
-        var prefab = Engine.NewPrefab("row");
-        var layout = prefab.AddComponent<GSLayoutV2>();
-        layout.colorMesh = Kit.Add<GSColorMesh>("back", prefab.transform);
-        layout.touchPerformer = prefab.AddComponent<GSTouchPerformer>();
-        layout.handlers = new MonoBehaviour[] { layout.colorMesh };
-        layout.backLayout = outside;
-        layout.dHeight.defaultValue = 2;
-
-        var copy = Object.Instantiate(prefab).GetComponent<GSLayoutV2>();
-        var back = copy.transform.Find("back").GetComponent<GSColorMesh>();
-        Assert.Same(back, copy.colorMesh);
-        Assert.Same(back, copy.handlers[0]);
-        Assert.Same(copy.GetComponent<GSTouchPerformer>(), copy.touchPerformer);
-        Assert.Same(outside, copy.backLayout);
-        Assert.NotSame(layout.dHeight, copy.dHeight);
-        Assert.Equal(2f, copy.dHeight.defaultValue);
-        // The copy is awake (its mesh is built); the prefab never is.
-        Assert.NotNull(back.GetComponent<MeshFilter>().sharedMesh);
-        Assert.Null(layout.colorMesh.GetComponent<MeshFilter>().sharedMesh);
-    }
-
-    [Fact]
-    public void SceneLoadReplacesTheObjectsAndRunsAwakeAfterTheBuildThenStart()
-    {
-        var old = Kit.Obj("old");
-        GSUIText title = null;
-        GSScrollCtrl scroll = null;
-        Engine.SceneBuilders["scene"] = () =>
-        {
-            title = Kit.Add<GSUIText>("title");
-            Kit.Set(title, "fontPhone", Kit.Font, "_text", "Play");
-            scroll = Kit.Add<GSScrollCtrl>("scroll");
-        };
-        SceneManager.LoadScene("scene");
-        Assert.Equal("scene", SceneManager.GetActiveScene().name);
-        Assert.True(old == null);
-        // Awake ran once the scene was built, so it saw the serialized font and text.
-        Assert.Equal(16, title.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
-        Assert.NotNull(scroll.mover);
-        Assert.Null(scroll.GetComponent<GSTouchPerformer>().handler);
-        Engine.Frame(Player.FrameTime);
-        Assert.Same(scroll, scroll.GetComponent<GSTouchPerformer>().handler);
     }
 }

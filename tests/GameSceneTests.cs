@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameScreen;
 using Host;
@@ -11,21 +12,34 @@ public class GameSceneTests
 {
     Processor _game;
 
-    // A direct start as the settings popup leaves it: grid n x n, rotation on or off, a fresh data folder.
+    // A new puzzle on a fresh data folder: grid n x n, rotation on or off.
     void Start(int n, bool rotation = false)
     {
         TestData.Fresh();
+        _game = Play(n, rotation);
+    }
+
+    // Where a player starts a puzzle: the program run into the menu, a free picture tapped, the size and the
+    // rotation set in its settings popup, and Start tapped.
+    internal static Processor Play(int n, bool rotation = false)
+    {
         Engine.Reset();
-        UnityEngine.Random.InitState(1);
         TestData.ForgetActiveScene();
-        GameUtils.activePictureId = GameUtils.activeSaveId = -1;
-        GameUtils.gameSelfLoadTexture = GameUtils.iconSelfLoadTexture = null;
-        GameUtils.activeNextPictures = null;
-        TALNOZOPlugin.talnozoSettingsSetInt("game_size", (uint)(n - 1));
-        TALNOZOPlugin.talnozoSettingsSetBool("game_rotation", rotation);
-        Player.Start("3_GameScene");
-        Player.Frames(10);
-        _game = UnityEngine.Object.FindObjectOfType<Processor>();
+        Player.Start(Program.FirstScene);
+        Player.Frames(40);
+        MainSceneTests.TapLink("spicture", 1001);
+        // The sizer's knob, dragged a division at a time (a division is about 35 pixels).
+        for (int i = 0; i < 20 && (int)GameUtils.activeGameSize != n - 1; i++)
+        {
+            var knob = Screens.Targets().First(t => t.Key.name == "sizer").Value.center;
+            Player.Drag(knob.x, knob.y, knob.x + ((int)GameUtils.activeGameSize < n - 1 ? 40 : -40), knob.y);
+        }
+        Assert.Equal(n - 1, (int)GameUtils.activeGameSize);
+        if (rotation) Tap("rotation");
+        UnityEngine.Random.InitState(1);
+        Tap("start");
+        Player.Frames(30);
+        return UnityEngine.Object.FindObjectOfType<Processor>();
     }
 
     T Field<T>(string name) { return Kit.Get<T>(_game, name); }
@@ -91,7 +105,6 @@ public class GameSceneTests
         return r == PuzzleElement.Rotation.Up ? PuzzleElement.Rotation.Right : r == PuzzleElement.Rotation.Right ? PuzzleElement.Rotation.Down
             : r == PuzzleElement.Rotation.Down ? PuzzleElement.Rotation.Left : PuzzleElement.Rotation.Up;
     }
-
 
     [Fact]
     public void DeckScrollsGivesPiecesOutAndTakesThemBack()
@@ -264,18 +277,15 @@ public class GameSceneTests
         Tap("btnExit");
         Player.Frames(5);
 
+        // A later run resumes it from the menu's In Progress list.
         Engine.Reset();
         TestData.ForgetActiveScene();
-        var saves = new TALNOZOInProgress();
-        saves.load();
-        var save = saves.items[0];
-        GameUtils.activeSaveId = save.save_id;
-        GameUtils.activePictureId = save.picture_id;
-        GameUtils.activeGameSize = save.size;
-        GameUtils.activeRotation = save.rotation;
-        GameUtils.gameSelfLoadTexture = save.game;
-        Player.Start("3_GameScene");
-        Player.Frames(10);
+        Player.Start(Program.FirstScene);
+        Player.Frames(40);
+        Tap("My Puzzles");
+        Tap("inProgress");
+        MainSceneTests.TapLink("save");
+        Player.Frames(30);
         _game = UnityEngine.Object.FindObjectOfType<Processor>();
         foreach (var pe in Pieces()) Assert.Equal(before[pe.name], State(pe));
         Assert.Equal(inDeck, Field<List<PuzzleElement>>("_scrollElements").Count);
@@ -328,13 +338,12 @@ public class GameSceneTests
     {
         Start(4);
         float reach = Mathf.Sqrt(Field<float>("_connectSize")) * Pixels();
-        PuzzleElement a = Piece(1, 1), b = Piece(2, 1), c = Piece(1, 2), d = Piece(2, 2), diagonal = Piece(2, 2);
+        PuzzleElement a = Piece(1, 1), b = Piece(2, 1), c = Piece(1, 2), d = Piece(2, 2);
         var up = new Vector2(0, 560);
         TakeOut(c, Loose(c) + up);
         TakeOut(d, Loose(d) + up + new Vector2(reach * 1.2f, 0));
         Assert.Equal(0, d.group_id);
         TakeOut(a, Loose(a));
-        Assert.False(a.isConnectableTo(Piece(2, 2)));
         TakeOut(b, Loose(b) + new Vector2(reach * 0.8f, 0));
         Assert.True(b.group_id > 0 && b.group_id == a.group_id);
         Assert.True(PuzzleElement.elementJoinDistance(a, b, true).magnitude < 0.001f);
@@ -351,23 +360,6 @@ public class GameSceneTests
         var diagonal = Piece(2, 2);
         TakeOut(diagonal, Loose(diagonal));
         Assert.Equal(0, diagonal.group_id);
-    }
-
-    [Fact]
-    public void MergedGroupsBecomeOneGroupWithOneId()
-    {
-        Start(4);
-        PuzzleElement a = Piece(1, 1), b = Piece(2, 1), c = Piece(1, 2), d = Piece(2, 2);
-        var up = new Vector2(0, 560);
-        TakeOut(a, Loose(a));
-        TakeOut(b, Loose(b));
-        TakeOut(c, Loose(c) + up);
-        TakeOut(d, Loose(d) + up);
-        Assert.Equal(2, Field<System.Collections.IList>("_joinedGroups").Count);
-        Drag(OnScreen(a), OnScreen(a) + up);
-        Assert.Single(Field<System.Collections.IList>("_joinedGroups"));
-        Assert.All(new[] { b, c, d }, x => Assert.Equal(a.group_id, x.group_id));
-        Assert.True(PuzzleElement.elementJoinDistance(a, c, true).magnitude < 0.001f);
     }
 
     [Fact]

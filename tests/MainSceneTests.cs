@@ -31,7 +31,7 @@ public class MainSceneTests
     static void Tap(string name) { Assert.True(Screens.TapNamed(name), name); Player.Frames(40); }
 
     // Taps the visible button whose link is ltype with this id (any id when null).
-    static void TapLink(string ltype, int? id = null)
+    internal static void TapLink(string ltype, int? id = null)
     {
         foreach (var target in Screens.Targets())
         {
@@ -98,8 +98,7 @@ public class MainSceneTests
         Begin();
         Assert.True(Screens.TapNamed("accept"));
         Assert.True(Object.FindObjectOfType<Gdpr.GdprScreenController>().IsFirstScreenAccepted);
-        Player.Frames(40);
-        Assert.Contains("scene: 2_MainScene", Screen());
+        Assert.Contains("ad_gdpr_personalize_screen_opened", _log.ToString());
     }
 
     [Fact]

@@ -90,13 +90,8 @@ public class StoreTests : IDisposable
     [Fact]
     public void WithNoHintsLeftTheHintBadgeStaysZeroUnderNoFill()
     {
-        Player.Start(Program.FirstScene);
-        TestData.ForgetActiveScene();
-        GameUtils.activePictureId = GameUtils.activeSaveId = -1;
-        GameUtils.gameSelfLoadTexture = GameUtils.iconSelfLoadTexture = null;
-        GameUtils.activeNextPictures = null;
         TALNOZOPlugin.talnozoSettingsSetInt("hints_count", 0);
-        string log = TestData.Logged(() => { UnityEngine.SceneManagement.SceneManager.LoadScene("3_GameScene"); Player.Frames(150); });
+        string log = TestData.Logged(() => { GameSceneTests.Play(3); Player.Frames(120); });
         Assert.Contains("AdNetwork: rewarded", log);
         var badge = UnityEngine.Object.FindObjectsOfType<GSUIText>().First(t => t.name == "hintCounter");
         Assert.Equal("0", badge.text);

@@ -133,7 +133,8 @@ public static class TALNOZOPlugin
 	private static readonly DelegateApplicationAction s_delegateInAppContinued = EBRInApp.__DelegateInAppContinued;
 
 	/// <summary>
-	/// Starts the native library and registers the callbacks it calls later (held in the fields above).
+	/// Starts the native library and registers its callbacks; the static fields above keep the
+	/// delegates alive while native code holds them.
 	/// </summary>
 	public static void talnozoInitializeApplication()
 	{

@@ -47,7 +47,7 @@ public class GSColorMesh : MonoBehaviour
         if (_mesh == null)
         {
             GetComponent<MeshFilter>().mesh = _mesh = new Mesh();
-            _mesh.hideFlags = HideFlags.HideAndDontSave;
+            _mesh.hideFlags = GSUtils.hideFlags;
             _mesh.name = "GSColorMesh mesh";
         }
         // Bottom-left, top-left, bottom-right, top-right, as in GSSprite.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 public static partial class GSUITextUtils
 {
-    // The font's kerning pairs are not to be had: with an empty table no pair is adjusted.
+    // No kerning pairs: each pair of letters keeps its glyphs' own spacing.
     static GSUITextUtils()
     {
         kerningDataRegular = new Dictionary<uint, double>();

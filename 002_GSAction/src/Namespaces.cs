@@ -1,8 +1,6 @@
-// Namespaces that the game names only in `using` directives; nothing in them is used.
 namespace GSAnchor { }
 namespace GSAssets { }
 namespace GSActionTargets { }
-namespace tk2dLayout { }
 namespace GSEC { }
 namespace GameSize { }
 namespace Tools { }

@@ -1,6 +1,5 @@
 // Stand-in for the app's Android Java class com.calrorex.puzzles.Helper, reached through
 // AndroidJavaClass (Android does not run here).
-using System;
 using UnityEngine;
 
 namespace com.calrorex.puzzles
@@ -13,12 +12,8 @@ namespace com.calrorex.puzzles
 
         public bool coreInitialized { get; private set; }
 
-        // "phone" unless the device setting PUZZLES_DEVICE names another type (e.g. "tablet").
-        public static string GetDeviceTypeStatic()
-        {
-            string device = Environment.GetEnvironmentVariable("PUZZLES_DEVICE");
-            return string.IsNullOrWhiteSpace(device) ? "phone" : device.Trim().ToLowerInvariant();
-        }
+        // The device the host plays is a phone.
+        public static string GetDeviceTypeStatic() => "phone";
 
         // The screen the app is on, kept for the crash and analytics reports.
         public static void SetAppScreen(string screenName)

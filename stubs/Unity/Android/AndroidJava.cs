@@ -20,24 +20,12 @@ namespace UnityEngine
         readonly Type _class;
         readonly object _object;
 
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            _class = FindClass(className);
-            args = Unwrap(args);
-            var ctor = _class.GetConstructors().FirstOrDefault(c => Fits(c.GetParameters(), args))
-                       ?? throw new AndroidJavaException("java.lang.NoSuchMethodError: no constructor of " + className + " with " + args.Length + " arguments");
-            _object = Guard(() => ctor.Invoke(args));
-        }
-
         internal AndroidJavaObject(Type cls, object obj) { _class = cls; _object = obj; }
 
         public void Call(string methodName, params object[] args) => Run(false, methodName, args);
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) => Wrap<ReturnType>(Run(false, methodName, args));
         public void CallStatic(string methodName, params object[] args) => Run(true, methodName, args);
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => Wrap<ReturnType>(Run(true, methodName, args));
-        public FieldType Get<FieldType>(string fieldName) => Wrap<FieldType>(Field(false, fieldName, false, null));
-        public void Set<FieldType>(string fieldName, FieldType val) => Field(false, fieldName, true, Unwrap(new object[] { val })[0]);
-        public FieldType GetStatic<FieldType>(string fieldName) => Wrap<FieldType>(Field(true, fieldName, false, null));
+        public FieldType GetStatic<FieldType>(string fieldName) => Wrap<FieldType>(StaticField(fieldName));
 
         public void Dispose()
         {
@@ -66,18 +54,14 @@ namespace UnityEngine
             return Guard(() => method.Invoke(isStatic ? null : _object, args));
         }
 
-        object Field(bool isStatic, string name, bool write, object value)
+        object StaticField(string name)
         {
-            var flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
-            var type = isStatic || _object == null ? _class : _object.GetType();
-            object target = isStatic ? null : _object;
-            var f = type.GetField(name, flags);
-            var p = f == null ? type.GetProperty(name, flags) : null;
+            var flags = BindingFlags.Public | BindingFlags.Static;
+            var f = _class.GetField(name, flags);
+            var p = f == null ? _class.GetProperty(name, flags) : null;
             if (f == null && p == null)
-                throw new AndroidJavaException("java.lang.NoSuchFieldError: no " + (isStatic ? "static " : "") + "field " + name + " in class " + type.FullName);
-            if (!write) return f != null ? f.GetValue(target) : p.GetValue(target);
-            if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
-            return null;
+                throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field " + name + " in class " + _class.FullName);
+            return f != null ? f.GetValue(null) : p.GetValue(null);
         }
 
         static bool Fits(ParameterInfo[] ps, object[] args) =>

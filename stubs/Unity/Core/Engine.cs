@@ -1,6 +1,8 @@
 // Engine: NOT a Unity name. The runner that plays Unity's player loop for the host and tests, since Unity
 // does not run here: frames (Start, Update, coroutines, LateUpdate, end of frame, destroys, scene loads),
-// Awake/OnEnable/OnDisable/OnDestroy, the deferred-awake build mode, Instantiate's deep copy, input setters.
+// Awake/OnEnable/OnDisable/OnDestroy, the deferred-awake build mode, Instantiate's deep copy, screen and touch
+// setters. Also the stand-ins for Unity's Time, Input (touches, mouse), Screen, the orthographic Camera and
+// SceneManager.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,16 +34,6 @@ namespace UnityEngine
         static int s_defer, s_tick;
         static List<Behaviour> s_deferred = new List<Behaviour>();
 
-        public static List<GameObject> Roots
-        {
-            get
-            {
-                var l = new List<GameObject>();
-                foreach (var t in s_roots) if (!t.m_destroyed && !t.m_go.m_destroyed) l.Add(t.m_go);
-                return l;
-            }
-        }
-
         // Runs build with Awake/OnEnable queued, then runs them in creation order (as a scene load does).
         public static void Build(Action build)
         {
@@ -66,11 +58,9 @@ namespace UnityEngine
             return go;
         }
 
-        public static void SetScreen(int width, int height) { Screen.s_w = width; Screen.s_h = height; Screen.s_safe = null; }
-        public static void SetSafeArea(Rect safeArea) => Screen.s_safe = safeArea;
+        public static void SetScreen(int width, int height) { Screen.s_w = width; Screen.s_h = height; }
         // Touches last one frame: set them before each Frame that should see them.
         public static void SetTouches(params Touch[] touches) => Input.s_touches = touches ?? new Touch[0];
-        public static void SetMouse(Vector3 position, bool button0Down) { Input.s_mouse = position; Input.s_button[0] = button0Down; }
 
         public static void Frame(float dt)
         {
@@ -120,7 +110,6 @@ namespace UnityEngine
             PlayerPrefs.s_data = null; Resources.s_cache.Clear(); QuitRequested = false;
         }
 
-        public static void Focus(bool hasFocus) { foreach (var b in s_behaviours.ToArray()) if (b.m_awoken && !b.m_destroyed) Call(b, "OnApplicationFocus", hasFocus); }
         public static void Quit()
         {
             foreach (var b in s_behaviours.ToArray()) if (b.m_awoken && !b.m_destroyed) Call(b, "OnApplicationQuit");
@@ -141,7 +130,6 @@ namespace UnityEngine
             }
             foreach (var t in s_roots.ToArray()) if (!t.m_destroyed && !t.m_go.m_dontDestroy) DestroyNow(t.m_go);
             s_scene = name;
-            Time.s_levelStart = Time.s_time;
             Build(build);
         }
 
@@ -469,11 +457,10 @@ namespace UnityEngine
         public static float time => (float)s_time;
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => (float)(s_time - s_levelStart);
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        internal static double s_time, s_levelStart;
+        internal static double s_time;
 
         internal static void Advance(float dt)
         {
@@ -487,7 +474,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             deltaTime = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
-            s_time = s_levelStart = 0;
+            s_time = 0;
             frameCount = 0; timeScale = 1f; maximumDeltaTime = 1f / 3f;
         }
     }
@@ -511,8 +498,6 @@ namespace UnityEngine
         internal static bool[] s_button = new bool[3], s_prev = new bool[3];
         public static Touch[] touches => (Touch[])s_touches.Clone();
         public static int touchCount => s_touches.Length;
-        public static Touch GetTouch(int index) => s_touches[index];
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition => s_mouse;
         public static bool GetMouseButton(int button) => s_button[button];
         public static bool GetMouseButtonDown(int button) => s_button[button] && !s_prev[button];
@@ -526,11 +511,10 @@ namespace UnityEngine
     public sealed class Screen
     {
         internal static int s_w = 1080, s_h = 1920;
-        internal static Rect? s_safe;
         public static int width => s_w;
         public static int height => s_h;
         public static float dpi => 420f;
-        public static Rect safeArea => s_safe ?? new Rect(0f, 0f, s_w, s_h);
+        public static Rect safeArea => new Rect(0f, 0f, s_w, s_h);
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
@@ -546,14 +530,10 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
         public int pixelWidth => (int)(Screen.width * rect.width);
         public int pixelHeight => (int)(Screen.height * rect.height);
-        public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
         float UnitsPerPixel => 2f * orthographicSize / pixelHeight;
         Vector2 Centre => pixelRect.center;
@@ -580,7 +560,6 @@ namespace UnityEngine
                 return sorted.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
         public static Camera main { get { foreach (var c in allCameras) if (c.CompareTag("MainCamera")) return c; return null; } }
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace, exception.StackTrace ?? "");
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
     }
 
@@ -87,8 +86,6 @@ namespace UnityEngine
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
         public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) => Data.Remove(key);
-        public static void DeleteAll() => Data.Clear();
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
     }
 
@@ -98,7 +95,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { m_text = text ?? ""; }
         public string text => m_text;
-        public byte[] bytes => Encoding.UTF8.GetBytes(m_text);
     }
 
     // Assets are blank placeholders made on first load (Engine.ResourceBuilders may supply them).
@@ -131,10 +127,9 @@ namespace UnityEngine
 
     public sealed class QualitySettings : Object
     {
-        static int s_level = 2;
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_level = index;
+        // Nothing is drawn here, so the level is not kept.
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public class UnityException : SystemException
@@ -258,12 +253,9 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Assertions
 {
+    // Present so that `using UnityEngine.Assertions;` binds.
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.LogError("Assertion failed. " + message);
-        }
     }
 }
 
@@ -281,8 +273,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction> m_Calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
-        public void RemoveAllListeners() => m_Calls.Clear();
         public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
     }
 
@@ -291,8 +281,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
-        public void RemoveAllListeners() => m_Calls.Clear();
         public void Invoke(T0 arg0) { foreach (var c in m_Calls.ToArray()) c(arg0); }
     }
 }

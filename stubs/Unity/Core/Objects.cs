@@ -25,7 +25,6 @@ namespace UnityEngine
             set { if (this is Component c) c.m_go.m_name = value; else m_name = value; }
         }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_id;
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override int GetHashCode() => m_id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
@@ -192,7 +191,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             var a = FindGameObjectsWithTag(tag);
@@ -233,7 +231,6 @@ namespace UnityEngine
             get => m_enabled;
             set { if (m_enabled == value) return; m_enabled = value; Engine.Refresh(this); }
         }
-        public bool isActiveAndEnabled => m_enabled && m_go != null && m_go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -258,7 +255,6 @@ namespace UnityEngine
             foreach (var c in Engine.s_routines) if (c.m_owner == this && c.m_stack.Contains(routine)) c.m_done = true;
         }
         public void StopAllCoroutines() { foreach (var c in Engine.s_routines) if (c.m_owner == this) c.m_done = true; }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }

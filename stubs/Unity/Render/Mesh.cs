@@ -13,7 +13,6 @@ namespace UnityEngine
         internal Object owner; // the MeshFilter whose own instance this is
 
         public Bounds bounds { get; set; }
-        public int vertexCount => _vertices.Length;
 
         public Vector3[] vertices
         {
