@@ -23,9 +23,7 @@ public class GameSceneTests
     // rotation set in its settings popup, and Start tapped.
     internal static Processor Play(int n, bool rotation = false)
     {
-        Engine.Reset();
-        TestData.ForgetActiveScene();
-        Player.Start(Program.FirstScene);
+        MainSceneTests.Launch();
         Player.Frames(40);
         MainSceneTests.TapLink("spicture", 1001);
         // The sizer's knob, dragged a division at a time (a division is about 35 pixels).
@@ -278,9 +276,7 @@ public class GameSceneTests
         Player.Frames(5);
 
         // A later run resumes it from the menu's In Progress list.
-        Engine.Reset();
-        TestData.ForgetActiveScene();
-        Player.Start(Program.FirstScene);
+        MainSceneTests.Launch();
         Player.Frames(40);
         Tap("My Puzzles");
         Tap("inProgress");

@@ -21,8 +21,14 @@ public class MainSceneTests
     void Begin()
     {
         TestData.Fresh();
-        Engine.Reset();
         Engine.Log = _log;
+        Launch();
+    }
+
+    // The program started at its first scene on a fresh engine, on the data folder in use.
+    internal static void Launch()
+    {
+        Engine.Reset();
         TestData.ForgetActiveScene();
         Player.Start(Program.FirstScene);
     }
