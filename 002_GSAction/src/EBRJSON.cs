@@ -44,8 +44,10 @@ public class EBRJson
     public IntPtr content { get { return _content; } }
     public void reset()
     {
-        // Drops the handle without freeing it, so a buffer wrapper will then pass zero to
-        // talnozoContentEnd when collected.
+        // A buffer wrapper frees its buffer here, so nothing is left for the finalizer.
+        if (_isBuffer)
+            TALNOZOPlugin.talnozoContentEnd(_content);
+        _isBuffer = false;
         _content = IntPtr.Zero;
     }
     public string buildString()

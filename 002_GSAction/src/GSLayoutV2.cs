@@ -626,8 +626,8 @@ public class GSLayoutV2 : MonoBehaviour {
 						Vector2 vb = lc.dAnchorPoint.getActual ();
 						
 						lc.transform.localPosition = new Vector3 (
-							(remainw - x0 - lc.cwidth) * 0.5f - (this.cwidth) * rlanchor (va.x) + (lc.cwidth) * rlanchor (vb.x) - lc.extraLeft,
-							(remainh - y0 - lc.cheight) * 0.5f - (this.cheight) * va.y + (lc.cheight) * vb.y - lc.extraBottom,
+							x0 + (remainw - x0 - lc.cwidth) * 0.5f - (this.cwidth) * rlanchor (va.x) + (lc.cwidth) * rlanchor (vb.x) - lc.extraLeft,
+							y0 + (remainh - y0 - lc.cheight) * 0.5f - (this.cheight) * va.y + (lc.cheight) * vb.y - lc.extraBottom,
 							lc.transform.localPosition.z);
 					}
 					

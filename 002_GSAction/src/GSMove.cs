@@ -35,14 +35,15 @@ public class GSMove : MonoBehaviour {
 			List<Vector3> path = destinationPath;
 			if (destinationObject != null)
 			{
-				// A deactivated target ends the move and raises the end callback.
+				// A deactivated target ends the move and raises the end callback, after the stop, so
+				// the callback can start a new move.
 				if (!destinationObject.activeSelf)
 				{
+					stop ();
 					if (actionEndMove != null)
 					{
 						actionEndMove (this);
 					}
-					stop ();
 				}
 				else
 				{
@@ -82,11 +83,12 @@ public class GSMove : MonoBehaviour {
 				// moveByPath.
 				if (path.Count == 0)
 				{
+					transform.position = prevp;
+					stop ();
 					if (actionEndMove != null)
 					{
 						actionEndMove (this);
 					}
-					stop ();
 				}
 			}
 		}

@@ -166,9 +166,9 @@ public class GSPopupManager
 					return ;
 				}
 				else if (piOpen.visibilityState == VisibilityState.Hiding) {
-					// A popup that is still hiding can be reopened. Its close action is cancelled
-					// so the close delegate never runs and never removes the entry, then a fresh
-					// entry is added for the same handler.
+					// A popup that is still hiding can be reopened. Cancelling its close action runs
+					// the close delegate at once, which removes the entry, then a fresh entry is
+					// added for the same handler.
 					piOpen.activeAction.cancelAction();
 					piOpen.activeAction = null;
 				}
@@ -373,10 +373,9 @@ public class GSPopupManager
 			popupAnimator.Play("stuff" + depth);
 		}
 
-		// Replaces the action that holds the ended delegate. The first action keeps running and
-		// still fires that delegate, but cancelAction on this entry now reaches only this empty
-		// action.
-		pi.activeAction = GSActionHelper.RunAction(gobj, new GSAction.Delegate(popupTime, (action, target) => {
+		// An empty action runs beside the first for the same time. The entry keeps the first, so
+		// cancelAction on it still reaches the ended delegate.
+		GSActionHelper.RunAction(gobj, new GSAction.Delegate(popupTime, (action, target) => {
 		}));
 
 		// layout apply
@@ -410,11 +409,12 @@ public class GSPopupManager
 			piClose.activeAction = null;
 		}
 		else if (piClose.visibilityState == VisibilityState.Hiding) {
-			// A second animated close while hiding is ignored. An unanimated close falls through
-			// and finishes immediately, though the running fade is not cancelled here.
-			if (animated) {
-				return ;
+			// A second animated close while hiding is ignored. An unanimated close cancels the
+			// running fade, which runs its close delegate and finishes the close at once.
+			if (!animated) {
+				piClose.activeAction.cancelAction();
 			}
+			return ;
 		}
 
 		PopupInfo piResume = null;
@@ -529,9 +529,10 @@ public class GSPopupManager
 			piClose.activeAction = null;
 		}
 		else if (piClose.visibilityState == VisibilityState.Hiding) {
-			if (animated) {
-				return ;
+			if (!animated) {
+				piClose.activeAction.cancelAction();
 			}
+			return ;
 		}
 
 		PopupInfo piResume = null;
@@ -618,9 +619,9 @@ public class GSPopupManager
 				var popupAnimator = UnityEngine.Object.FindObjectOfType<GameSubscriptionPopup>().GetComponent<Animator>();
 				popupAnimator.Play("hide_stuff" + depth2);
 			}
-			// Overwrites the action that holds delegateActionEnded, so a later cancel reaches only
-			// this empty action while the first one still completes the close.
-			piClose.activeAction = GSActionHelper.RunAction(piClose.handler.popupGetRoot(), new GSAction.Delegate(popupTime, (action, target) => {
+			// An empty action runs beside the first; the entry keeps the one that holds
+			// delegateActionEnded, so a later cancel still completes the close.
+			GSActionHelper.RunAction(piClose.handler.popupGetRoot(), new GSAction.Delegate(popupTime, (action, target) => {
 			}));
 
 		}

@@ -267,8 +267,8 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			float position= 0;
 			switch (direction)
 			{
-				case enDirection.FloatX: 	position = pos.x;	break;
-				case enDirection.FloatY: 	position = pos.y;	break;
+				case enDirection.FloatX: 	case enDirection.StrongX:	position = pos.x;	break;
+				case enDirection.FloatY: 	case enDirection.StrongY:	position = pos.y;	break;
 			}
 			if (_animationTime <= _t1)
 			{
@@ -305,8 +305,8 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			// set position
 			switch (direction)
 			{
-				case enDirection.FloatX: 	pos.x = position;	break;
-				case enDirection.FloatY: 	pos.y = position;	break;
+				case enDirection.FloatX: 	case enDirection.StrongX:	pos.x = position;	break;
+				case enDirection.FloatY: 	case enDirection.StrongY:	pos.y = position;	break;
 			}
 			_mover.localPosition = new Vector3(pos.x, pos.y, _mover.localPosition.z);
 			_onScrolling(null, _actionUser, !_animation);
@@ -631,6 +631,17 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 				min = s.y / 2;
 				max = Mathf.Max(s.y / 2, _activeSize - s.y / 2);
 				break;
+			// Strong modes stop with an item centred, from the first item to the last.
+			case enDirection.StrongX:
+				viewport = _mover.localPosition.x;
+				min = GSUtils.rightToLeft ? _sizeFirst2 : _sizeLast2 - _activeSize;
+				max = GSUtils.rightToLeft ? _activeSize - _sizeLast2 : -_sizeFirst2;
+				break;
+			case enDirection.StrongY:
+				viewport = _mover.localPosition.y;
+				min = _sizeFirst2;
+				max = _activeSize - _sizeLast2;
+				break;
 		}
 		_needBack = false;
 		_animation_start = viewport;
@@ -764,8 +775,8 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			Vector2     pos2= Vector2.zero;
 			switch (direction)
 			{
-				case enDirection.FloatX: 	pos2.x = viewport;	break;
-				case enDirection.FloatY: 	pos2.y = viewport;	break;
+				case enDirection.FloatX: 	case enDirection.StrongX:	pos2.x = viewport;	break;
+				case enDirection.FloatY: 	case enDirection.StrongY:	pos2.y = viewport;	break;
 			}
 			_mover.localPosition = pos2;
 			_onScrolling(null, user, true);
@@ -792,7 +803,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		{
 			switch (direction)
 			{
-				case enDirection.FloatX:	return _mover.localPosition.x + item.offsetFromMover - item.size*0.5f  - s.x*0.5f;
+				case enDirection.FloatX:	return _mover.localPosition.x + item.offsetFromMover - item.size*0.5f  + s.x*0.5f;
 				case enDirection.FloatY:	return -(_mover.localPosition.y + item.offsetFromMover + item.size*0.5f) + s.y*0.5f;
 				case enDirection.StrongX:	return _mover.localPosition.x + item.offsetFromMover - item.size*0.5f;
 				case enDirection.StrongY:	return -(_mover.localPosition.y + item.offsetFromMover + item.size*0.5f);
@@ -859,9 +870,9 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		Vector2         s= size;
 		switch (direction)
 		{
-			case enDirection.FloatX: 	_reposition2(animated, false, true, -sizeFromBegin - s.x/2, 0);				break;
+			case enDirection.FloatX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
 			case enDirection.FloatY:	_reposition2(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
-			case enDirection.StrongX: 	_reposition2(animated, false, true, -sizeFromBegin - item.size*0.5f, 0);		break;
+			case enDirection.StrongX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);		break;
 			case enDirection.StrongY:	_reposition2(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);		break;
 		}
 	}
@@ -886,9 +897,9 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		Vector2         s= size;
 		switch (direction)
 		{
-			case enDirection.FloatX: 	_reposition2(animated, false, true, -sizeFromBegin - s.x/2, 0);				break;
+			case enDirection.FloatX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
 			case enDirection.FloatY:	_reposition2(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
-			case enDirection.StrongX: 	_reposition2(animated, false, true, -sizeFromBegin - item.size*0.5f, 0);	break;
+			case enDirection.StrongX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);	break;
 			case enDirection.StrongY:	_reposition2(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);	break;
 		}
 	}

@@ -561,7 +561,7 @@ public class GSTouchManager : MonoBehaviour
 
 		// A touch not in the tracked list is still handled by itself so a caller can end a press
 		// that was never stored.
-		List<GSTouch> touches = _touches.Contains(touchReAssign)
+		List<GSTouch> touches = touchReAssign == null || _touches.Contains(touchReAssign)
 			? _touches
 			: (
 				touchReAssign != null

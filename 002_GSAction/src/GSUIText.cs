@@ -181,8 +181,8 @@ public class GSUIText : MonoBehaviour
 
 		bool emptyLine = true;
 		
-		// Right-to-left text is shaped first, then reversed so wrapping walks it in reading order.
-		// Each line is reversed back once wrapping is done.
+		// Right-to-left text is shaped first, then reversed so wrapping walks it in reading order;
+		// the lines are put back in their order. Each line is reversed back once wrapping is done.
 		if (GSUtils.rightToLeft)
 		{
 			string temp = string.Empty;
@@ -191,7 +191,9 @@ public class GSUIText : MonoBehaviour
 				temp += text1[text1.Length - 1 - idx];
 			}
 
-			text1 = temp;
+			string[] textLines = temp.Split('\n');
+			System.Array.Reverse(textLines);
+			text1 = string.Join("\n", textLines);
 		}
 		
 		for(var i = 0; i < text1.Length; i++) {
@@ -393,5 +395,6 @@ public class GSUIText : MonoBehaviour
 		// This unsubscribes from the static event, which would otherwise keep a reference to this
 		// destroyed component.
 		Font.textureRebuilt -= OnFontTextureRebuilt;
+		GSUtils.DestroyObject(_mesh);
 	}
 }

@@ -1063,9 +1063,8 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
     {
         if (_spicture_id == spicture_id)
         {
-            // States 2, 3 and 4 start the load. Because 4 is matched here, the error branch below
-            // never runs.
-            if (pState == 2 || pState == 3 || pState == 4)
+            // States 2 and 3 start the load; state 4 is the failed download.
+            if (pState == 2 || pState == 3)
             {
                 GameUtils.activePictureId = internal_id;
                 _isMystery = isMystery;

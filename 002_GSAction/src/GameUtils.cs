@@ -188,6 +188,7 @@ public static class GameUtils {
             // autorotation takes over.
             Screen.orientation = ScreenOrientation.LandscapeLeft;
             Screen.orientation = ScreenOrientation.Portrait;
+            Screen.orientation = ScreenOrientation.AutoRotation;
         }
         
         TALNOZOPlugin.talnozoInitializeApplication();
@@ -271,7 +272,7 @@ public static class GameUtils {
                     return new Vector2(box1.x, (p.y / p.x) * box1.x);
                 } else {
                     p -= c; box0 -= c;
-                    lerp = p.x / box1.x;
+                    lerp = p.y / box0.y;
                     return new Vector2(p.x / p.y * box0.y, box0.y);
                 }
             }
@@ -292,9 +293,9 @@ public static class GameUtils {
                     lerp = p.x / box0.x;
                     return new Vector2(box0.x, (p.y / p.x) * box0.x);
                 } else {
-                    p -= c; box1 -= c;
-                    lerp = p.y / box1.y;
-                    return new Vector2(0.0f, box1.y);
+                    p -= c; box0 -= c;
+                    lerp = p.y / box0.y;
+                    return new Vector2((p.x / p.y) * box0.y, box0.y);
                 }
             }
         }

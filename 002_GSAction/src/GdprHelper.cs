@@ -105,7 +105,7 @@ public static class GdprHelper
 
         for (int i = 0; i < matches.Count; ++i)
         {
-            var match = matches[links.Length - 1 - i];
+            var match = matches[matches.Count - 1 - i];
             var link = links[i];
 
             // A link text with several words becomes one anchor per word, each paired with the
@@ -192,7 +192,7 @@ public static class GdprHelper
 
             // A single word wider than rectWidth still gets its own line; the line is never left
             // empty.
-            if (currWidth + curW <= rectWidth)
+            if (currWidth + curW <= rectWidth || words.Count == 0)
             {
                 currWidth += curW;
                 words.Add(split_item);

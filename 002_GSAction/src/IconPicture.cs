@@ -22,14 +22,18 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
 	[NonSerialized] public bool isPressedColor = true;
 
     /// <summary>
-    /// Each set subscribes again without unsubscribing the old store, so setting the same store
-    /// twice gives two price refreshes per load event.
+    /// Each set unsubscribes from the old store before subscribing to the new one, so one load
+    /// event gives one price refresh.
     /// </summary>
     public PuzzlesStore StoreProperty
     {
         get { return _store; }
         set
         {
+            if (_store != null)
+            {
+                _store.ProductsLoaded -= StoreOnProductsLoaded;
+            }
             _store = value;
 
             if (_store != null)
@@ -42,6 +46,14 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
     private void StoreOnProductsLoaded()
     {
         updateLabel(true);
+    }
+
+    private void OnDestroy()
+    {
+        if (_store != null)
+        {
+            _store.ProductsLoaded -= StoreOnProductsLoaded;
+        }
     }
 
     [SerializeField] public PuzzlesStore _store;
@@ -162,7 +174,7 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
                     if (!string.IsNullOrEmpty(storeId) && !_isPriceSet && productsLoaded)
                     {
                         var str = _store.GetPrice(storeId, false);
-                        Debug.LogError("GETTING PRICE 1");
+                        Debug.Log("GETTING PRICE 1");
                         if (!string.IsNullOrEmpty(str))
                         {
                             tLabel.text = str;
@@ -209,7 +221,7 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
                         if (!string.IsNullOrEmpty(storeId) && !_isPriceSet && productsLoaded)
                         {
                             string str = _store.GetPrice(storeId, false);
-                            Debug.LogError("GETTING PRICE 2");
+                            Debug.Log("GETTING PRICE 2");
                             if (!string.IsNullOrEmpty(str))
                             {
                                 _isPriceSet = true;
@@ -331,6 +343,7 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
         }
         this._labelState = enLabelType.none;
         this.labelType = enLabelType.none;
+        _isPriceSet = false;
         
         if (trSelect0 != null) {
             trSelect0.gameObject.SetActive(false);

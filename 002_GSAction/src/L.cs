@@ -31,6 +31,11 @@ public static class L {
 	  public static string textArabianFixed(string key, params object[] args) {
         string text = string.Empty;
         text = AndroidLocalizedJava.instance.GetLocalizedJava(key);
+
+	    if (text == null)
+	    {
+	        text = string.Empty;
+	    }
         
         bool isArabic = GameUtils.app_localization == "ar";
         

@@ -42,6 +42,8 @@ public class MaskedGradient : MonoBehaviour, GSLayoutV2.IHandler
     }
     void OnDestroy()
     {
+        GSUtils.DestroyObject(_material);
+        GSUtils.DestroyObject(_mesh);
     }
     public void _build()
     {
@@ -49,10 +51,13 @@ public class MaskedGradient : MonoBehaviour, GSLayoutV2.IHandler
         {
             return;
         }
+        // The material and mesh of an earlier build are released before new ones are made.
+        GSUtils.DestroyObject(_material);
         _material = new Material(_shader);
         _material.hideFlags = HideFlags.HideAndDontSave;
         _material.name = "MaskedGradient.material";
         GSUtils.renderer(this).material = _material;
+        GSUtils.DestroyObject(_mesh);
         GetComponent<MeshFilter>().mesh = _mesh = new Mesh();
         _mesh.hideFlags = HideFlags.HideAndDontSave;
         _mesh.name = "MaskedGradient.mesh";

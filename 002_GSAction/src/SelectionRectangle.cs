@@ -32,6 +32,11 @@ public class SelectionRectangle : MonoBehaviour
     [NonSerialized]
     public Color colorFill = new Color(0f, 0f, 0f, 0.7f);
 
+    void OnDestroy()
+    {
+        GSUtils.DestroyObject(_mesh);
+    }
+
     public void updateMesh(Vector2 tl, Vector2 br, Vector2 vfrom, Vector2 vto)
     {
         if (_mesh == null)

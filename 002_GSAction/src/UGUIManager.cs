@@ -95,9 +95,11 @@ public class UGUIManager : MonoBehaviour
 			}
 		}
 
+#if UNITY_ANDROID
 		_iphonePopups = _androidPhonePopups;
 		_landscapePopupsIPad = _androidPadPopups;
 		_portraitPopupsIPad = _androidPadPopups;
+#endif
 		_isCurrentLayoutPortrait = IsOrientationPortrait();
 	}
 

@@ -188,7 +188,8 @@ public class ViewController : MonoBehaviour
             _setPresentingState(0);
             GSPauseObject.resume(parentViewController.transform);
             isPresenting = false;
-            // Only the animated path paused this transform.
+            // Only the animated path paused this transform; an instant dismiss that cancels a push
+            // or pop resumes it below.
             if (animated)
             {
                 GSPauseObject.resume(transform);
@@ -240,6 +241,8 @@ public class ViewController : MonoBehaviour
                 parentViewController._actionPresenting.cancel();
                 GSActionHelper.StopAction(parentViewController.gameObject, parentViewController._actionPresenting);
                 parentViewController._actionPresenting = null;
+                // The cancelled push or pop paused this transform and never gets to resume it.
+                GSPauseObject.resume(transform);
             }
             onCompleted();
         }
@@ -322,7 +325,7 @@ public class ViewController : MonoBehaviour
         // transparent.
         if (_cmTitle2 != null)
         {
-            _cmTitle2.color = GameUtils.colora(_cmTitle.color, fade);
+            _cmTitle2.color = GameUtils.colora(_cmTitle2.color, fade);
             _cmTitle.color = new Color(1, 1, 1, 0);
         }
         else
@@ -397,7 +400,7 @@ public class ViewController : MonoBehaviour
                 _cmTitleLine.color = GameUtils.colora(_cmTitleLine.color, _titleLineVisible ? 1 : 0);
             }
         }
-        if (_cmTitleLine != null)
+        else if (_cmTitleLine != null)
         {
             _cmTitleLine.color = GameUtils.colora(_cmTitleLine.color, _titleLineVisible ? state * _stateInTop : 0);
         }

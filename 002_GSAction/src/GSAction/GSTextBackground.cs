@@ -54,8 +54,12 @@ namespace GSAction
 
     void OnEnable()
     {
+        // The sprite's own dimensions are taken once, before any fit has enlarged them.
         if (_minSizeFromDimention)
+        {
             _minSize = _background.dimensions;
+            _minSizeFromDimention = false;
+        }
         OnTextSizeChanged(this._text, this._text.textSize); // When layout has changed
         // textSize can still change during this frame, so it is checked again at end of frame and
         // applied only if it moved by more than 0.001.
@@ -138,6 +142,11 @@ namespace GSAction
             if (_text != null)
             {
                 _text.TextSizeChanged -= OnTextSizeChanged;
+            }
+            GSLayoutV2 layoutV2 = _background != null ? _background.GetComponent<GSLayoutV2>() : null;
+            if (layoutV2 != null)
+            {
+                layoutV2.LayoutUpdatedEventHandler -= OnLayoutUpdated;
             }
         }
 

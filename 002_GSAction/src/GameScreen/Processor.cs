@@ -516,16 +516,11 @@ namespace GameScreen
             _animationLockButton = new Sequence(
                 new Delegate(0f, delegate (Delegate a, GameObject b)
                 {
-                    SetLockButtonState(false);
+                    SetLockButtonState(true);
                 }),
                 new Delay(0.15f),
                 new Delegate(0f, delegate (Delegate a, GameObject b)
                 {
-                    SetLockButtonState(true);
-                }),
-                new Delay(0.15f),
-                new Delegate(0f, delegate(Delegate a, GameObject b)
-                {
                     SetLockButtonState(false);
                 }),
                 new Delay(0.15f),
@@ -542,6 +537,11 @@ namespace GameScreen
                 new Delegate(0f, delegate(Delegate a, GameObject b)
                 {
                     SetLockButtonState(true);
+                }),
+                new Delay(0.15f),
+                new Delegate(0f, delegate(Delegate a, GameObject b)
+                {
+                    SetLockButtonState(false);
                 }));
             // _pincher.isEnabledMode_1 is true here (set above), so the button starts in its
             // "unlocked" look.
@@ -1603,7 +1603,7 @@ namespace GameScreen
                         .param("count", moveInCount_)
                         .log();
 
-                    TALNOZOPlugin.talnozoAdsSetIsSomeInDeck(_evMoveInCounter > 0);
+                    TALNOZOPlugin.talnozoAdsSetIsSomeInDeck(_scrollElements.Count > 0);
                 }
                 #endregion
 
@@ -2135,7 +2135,7 @@ namespace GameScreen
 
             var k1 = 1.6f;
             
-            float scaleValue = Mathf.Min(pointB.x - pointA.x, pointB.y - pointA.y/2f);
+            float scaleValue = Mathf.Min(pointB.x - pointA.x, (pointB.y - pointA.y)/2f);
             float boardSize = Mathf.Min(_maxBoardPosition.x - _minBoardPosition.x, _maxBoardPosition.y - _minBoardPosition.y);
 
             Vector2 position;
@@ -4598,12 +4598,12 @@ namespace GameScreen
                     element.touchPerformer.boxSize = element.size;
                 }
             }
-            TALNOZOPlugin.talnozoAdsSetIsSomeInDeck(_scrollElements.Count > 0);
             if (reset)
             {
                 SaveScrollElementsPositions();
             }
             GSUtils.removeItems(ref _scrollElements, elements);
+            TALNOZOPlugin.talnozoAdsSetIsSomeInDeck(_scrollElements.Count > 0);
             var itemsToRemove = new List<GSScrollCtrl.Item>();
             foreach (var elem in elements)
             {
@@ -5035,12 +5035,12 @@ namespace GameScreen
                 
                 if (GameUtils.isIphoneSE)
                 {
-                    foreach (var VARIABLE in _currentPlatformLayout.iphoneSEVertlines)
+                    foreach (var VARIABLE in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEVertlines)
                     {
                         VARIABLE.dWidth.defaultValue = 0.03f;
                     }
 
-                    foreach (var VARIABLE in _currentPlatformLayout.iphoneSEHorislines)
+                    foreach (var VARIABLE in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEHorislines)
                     {
                         VARIABLE.dHeight.defaultValue = 0.03f;
                     }

@@ -94,12 +94,12 @@ namespace Gdpr
 		}
 
 		/// <summary>
-		/// The result is cached per key, including non-Arabic text only when first read in Arabic;
-		/// wrap width comes from the first text component that was shown.
+		/// Arabic results are cached per key and used only while the language is Arabic; wrap width
+		/// comes from the first text component that was shown.
 		/// </summary>
 		private string GetTextArabianFixed(string key)
 		{
-			if (_translations.ContainsKey(key))
+			if (GameUtils.app_localization == "ar" && _translations.ContainsKey(key))
 			{
 				return _translations[key];
 			}

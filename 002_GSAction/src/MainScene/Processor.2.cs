@@ -392,9 +392,9 @@ namespace MainScene
 		{
 			if (popup == _popupPreivew && !opened)
 			{
-				// The status bar hidden by the preview popup is shown again when the preview
-				// closes.
-				TALNOZOPlugin.IsStatusBar = true; 
+				// The status bar stays hidden while the preview shows; it is shown again when the
+				// preview closes.
+				TALNOZOPlugin.IsStatusBar = false; 
 			}
 
 			if (!opened)
@@ -465,6 +465,10 @@ namespace MainScene
 				else if (popupHandler == _popupInApp)
 				{
 					screenName = "discover-inapp";
+				}
+				else if (popupHandler == _subPopup)
+				{
+					screenName = "discover-innersubscription";
 				}
 				else if (popupHandler == _popupPopover)
 				{

@@ -98,7 +98,7 @@ namespace MainScene
                 if(j["dday"].asInt != 0)
                     return TALNOZOEvent.create("discover_featured_today").param<int>("number", number).param<int>("id", j["picture_id"].asInt);
                 else
-                    return TALNOZOEvent.create("discover_featured_single").param<int>("number_x", number).param<int>("id", j["picture_id"].asInt);
+                    return TALNOZOEvent.create("discover_featured_single").param<int>("number", number).param<int>("id", j["picture_id"].asInt);
             }
             else
             if(ltype == "collection")

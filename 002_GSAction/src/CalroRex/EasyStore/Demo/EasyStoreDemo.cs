@@ -79,6 +79,11 @@ namespace CalroRex.EasyStore.Demo
             InitStore();
         }
 
+        private void OnDestroy()
+        {
+            Application.logMessageReceived -= ApplicationOnLogMessageReceived;
+        }
+
         private void InitUI()
         {
             Application.logMessageReceived += ApplicationOnLogMessageReceived;
