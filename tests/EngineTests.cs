@@ -108,6 +108,12 @@ public class EngineTests
         Performer(root, "aside", 3, 0, log);
         Press();
         Assert.Equal(new[] { "began front", "began back", "moved front", "moved back", "ended front", "ended back" }, log);
+
+        // Turning touch off mid-press ends the press for every performer under it.
+        log.Clear();
+        Scenery.Touch(TouchPhase.Began, 540, 960);
+        GSTouchManager.shared.touchEnabled = false;
+        Assert.Equal(new[] { "began front", "began back", "ended front", "ended back" }, log);
     }
 
     [Fact]

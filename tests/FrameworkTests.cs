@@ -129,6 +129,7 @@ public class FrameworkTests : IDisposable
         header.dHeight.extendedValues = new[] { 1.8f, 1.4f };
         var footer = Kit.Layout(root.transform, "footer", 0, 1, GSLayoutV2.enAnchor.bottom);
         var side = Kit.Layout(root.transform, "side", 2, 0, GSLayoutV2.enAnchor.left);
+        var middle = Kit.Layout(root.transform, "middle", 0, 0, GSLayoutV2.enAnchor.center);
         var content = Kit.Layout(root.transform, "content", 0, 0, GSLayoutV2.enAnchor.fill);
         content.touchPerformer = content.gameObject.AddComponent<GSTouchPerformer>();
         root.layoutChilds();
@@ -136,6 +137,8 @@ public class FrameworkTests : IDisposable
         Near(new Vector2(0, -9.1f), footer.transform.localPosition);
         Near(new Vector2(-4.4f, -0.2f), side.transform.localPosition);
         Near(new Vector2(1, -0.2f), content.transform.localPosition);
+        // A centred child sits in the middle of the space its siblings left.
+        Near(new Vector2(1, -0.2f), middle.transform.localPosition);
         Near(new Vector2(10.8f, 1.4f), new Vector2(header.cwidth, header.cheight));
         Near(new Vector2(8.8f, 16.8f), content.touchPerformer.boxSize);
     }
@@ -169,6 +172,28 @@ public class FrameworkTests : IDisposable
         }
         // Meem (alone after alef), lam-alef, initial seen, from left to right.
         Assert.Equal("\uFEE1\uFEFC\uFEB3", glyphs);
+
+        // Lines keep their order: the first, of two letters, is drawn on top.
+        var two = Kit.Text(null, "lines", "\u0633\u0644\n\u0645").GetComponent<MeshFilter>().sharedMesh.vertices;
+        Assert.Equal(two[2].y, two[6].y);
+        Assert.True(two[6].y > two[10].y);
+    }
+
+    [Fact]
+    public void ScrollToBringsAnItemToTheStartRightToLeftAndToTheCentreInStrongMode()
+    {
+        GSUtils.rightToLeft = true;
+        var screen = Scenery.Screen();
+        var row = Kit.Scroll(screen.transform, "row", 4, 2, GSScrollCtrl.enDirection.FloatX, Kit.Pool(screen.transform, "cells", cell => { }));
+        for (int i = 0; i < 10; i++) row.addInstantiateItem(1);
+        row.scrollToIndex(3, false);
+        Assert.Equal(5f, row.moverPosition, 3);
+
+        GSUtils.rightToLeft = false;
+        var strong = Kit.Scroll(screen.transform, "strong", 4, 2, GSScrollCtrl.enDirection.StrongX, Kit.Pool(screen.transform, "tiles", cell => { }));
+        for (int i = 0; i < 10; i++) strong.addInstantiateItem(1);
+        strong.scrollTo(strong.items[3], false);
+        Assert.Equal(-3.5f, strong.mover.localPosition.x, 3);
     }
 
     [Fact]

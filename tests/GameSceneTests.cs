@@ -404,7 +404,8 @@ public class GameSceneTests
     {
         Start(3);
         var deck = Field<List<PuzzleElement>>("_scrollElements");
-        PuzzleElement a = deck[3], b = deck[5];
+        // Two pieces far apart on the board, wherever the shuffle put them in the deck.
+        PuzzleElement a = Piece(0, 0), b = Piece(2, 2);
         TakeOut(a, Loose(a));
         TakeOut(b, Loose(b) + new Vector2(0, 560));
         for (int i = 0; i < 4; i++) Swipe(new Vector2(100, 250), new Vector2(1000, 250));

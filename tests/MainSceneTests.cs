@@ -37,7 +37,7 @@ public class MainSceneTests
     static void Tap(string name) { Assert.True(Screens.TapNamed(name), name); Player.Frames(40); }
 
     // Taps the visible button whose link is ltype with this id (any id when null).
-    internal static void TapLink(string ltype, int? id = null)
+    internal static void TapLink(string ltype, int? id = null, int frames = 40)
     {
         foreach (var target in Screens.Targets())
         {
@@ -45,7 +45,7 @@ public class MainSceneTests
             if (b == null || b.valueof<string>("ltype") != ltype) continue;
             if (id != null && !new[] { "spicture_id", "collection_id", "category", "dmonth" }.Any(k => b.values.TryGetValue(k, out var v) && Equals(v, id))) continue;
             Player.Tap(target.Value.center.x, target.Value.center.y);
-            Player.Frames(40);
+            Player.Frames(frames);
             return;
         }
         Assert.Fail("no button " + ltype + " " + id + " on screen:\n" + Screen());
@@ -116,6 +116,16 @@ public class MainSceneTests
         string screen = Screen();
         Assert.Contains("text: Mountains", screen);
         foreach (int id in new[] { 1101, 1102, 1103, 1104 }) Assert.Contains("[inapp " + id + "]", screen);
+
+        // A link home while the collection still slides in takes it away; opened again, it answers taps.
+        Tap("back");
+        TapLink("collection", 11, 5);
+        TALNOZOPlugin.talnozoLinkSet("discover", 1);
+        Player.Frames(40);
+        ScrollDown();
+        TapLink("collection", 11);
+        TapLink("inapp", 1101);
+        Assert.Contains("popup: popupGameSettingsPhone (Visible)", Screen());
     }
 
     [Fact]
@@ -212,6 +222,7 @@ public class MainSceneTests
     {
         Start();
         TapLink("spicture", 1001);
+        Assert.Contains("discover_featured_single {number=1, id=1001}", _log.ToString());
         Assert.Contains("popup: popupGameSettingsPhone (Visible)", Screen());
         var sizer = Screens.Targets().First(t => t.Key.name == "sizer").Value.center;
         Player.Drag(sizer.x, sizer.y, sizer.x + 200, sizer.y);
@@ -237,6 +248,27 @@ public class MainSceneTests
         Assert.Equal(InternalId(1001), picture);
         Assert.Equal((int)size, gameSize);
         Assert.True(rotation);
+    }
+
+    [Fact]
+    public void APictureLinkOpensItsSettingsEvenWhileTheyCloseAndAFailedPictureAlerts()
+    {
+        Start();
+        TapLink("spicture", 1001);
+        // The link arrives while the settings popup is still closing: it opens again, for the linked picture.
+        Assert.True(Screens.TapNamed("cancel"));
+        Player.Frames(5);
+        TALNOZOPlugin.talnozoLinkSet("picture", 1002);
+        Player.Frames(60);
+        Assert.Contains("popup: popupGameSettingsPhone (Visible)", Screen());
+        Assert.Equal(InternalId(1002), GameUtils.activePictureId);
+
+        // A picture the server can't give closes the popup with an alert.
+        Tap("cancel");
+        TALNOZOPlugin.talnozoLinkSet("picture", 9999);
+        Player.Frames(60);
+        Assert.DoesNotContain("popup: popupGameSettingsPhone", Screen());
+        Assert.Contains("alert: ", _log.ToString());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using LunarConsolePlugin;
+using UnityEngine;
 using Xunit;
 
 public class SmallPartsTests
@@ -17,5 +18,18 @@ public class SmallPartsTests
         Assert.False(list.Remove(a.Id));
         Assert.Null(list.Find("volume"));
         Assert.Equal(1, list.Count);
+    }
+
+    // The clear button pushes a piece out along the ray from the board's centre, as far as its share of the way.
+    [Fact]
+    public void ABoxEdgeBelowTheCentreIsTheBottomEdgeOnEitherSide()
+    {
+        var box0 = new Vector2(-2, -2);
+        var box1 = new Vector2(2, 2);
+        float lerp;
+        Assert.Equal(new Vector2(1, -2), GameUtils.intersectBox(box0, box1, new Vector2(0.5f, -1), out lerp));
+        Assert.Equal(0.5f, lerp);
+        Assert.Equal(new Vector2(-1, -2), GameUtils.intersectBox(box0, box1, new Vector2(-0.5f, -1), out lerp));
+        Assert.Equal(0.5f, lerp);
     }
 }

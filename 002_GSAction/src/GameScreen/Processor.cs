@@ -516,16 +516,11 @@ namespace GameScreen
             _animationLockButton = new Sequence(
                 new Delegate(0f, delegate (Delegate a, GameObject b)
                 {
-                    SetLockButtonState(true);
+                    SetLockButtonState(false);
                 }),
                 new Delay(0.15f),
                 new Delegate(0f, delegate (Delegate a, GameObject b)
                 {
-                    SetLockButtonState(false);
-                }),
-                new Delay(0.15f),
-                new Delegate(0f, delegate(Delegate a, GameObject b)
-                {
                     SetLockButtonState(true);
                 }),
                 new Delay(0.15f),
@@ -542,6 +537,11 @@ namespace GameScreen
                 new Delegate(0f, delegate(Delegate a, GameObject b)
                 {
                     SetLockButtonState(false);
+                }),
+                new Delay(0.15f),
+                new Delegate(0f, delegate(Delegate a, GameObject b)
+                {
+                    SetLockButtonState(true);
                 }));
             // _pincher.isEnabledMode_1 is true here (set above), so the button starts in its
             // "unlocked" look.
