@@ -563,11 +563,7 @@ public class GSTouchManager : MonoBehaviour
 		// that was never stored.
 		List<GSTouch> touches = touchReAssign == null || _touches.Contains(touchReAssign)
 			? _touches
-			: (
-				touchReAssign != null
-					? new List<GSTouch>(){touchReAssign}
-					: new List<GSTouch>()
-			);
+			: new List<GSTouch>(){touchReAssign};
 		
 		foreach(GSTouch t in touches)
 		{

@@ -50,10 +50,7 @@ public class IconPicture : MonoBehaviour, GSButton.IHandler, GSInstantiatePoolIt
 
     private void OnDestroy()
     {
-        if (_store != null)
-        {
-            _store.ProductsLoaded -= StoreOnProductsLoaded;
-        }
+        StoreProperty = null;
     }
 
     [SerializeField] public PuzzlesStore _store;
