@@ -91,15 +91,15 @@ namespace TALNOZOCore
 
         private void _request(UPJThreadedSprite.Address a, float priority)
         {
-            IntPtr obj = new IntPtr(++_lastRequest);
-            a.request = obj;
-            _requests[obj] = a;
+            IntPtr request = new IntPtr(++_lastRequest);
+            a.request = request;
+            _requests[request] = a;
             switch (a.kind)
             {
-                case UPJThreadedSprite.Address.Kind.file: TALNOZOPlugin.talnozoFileTexture(obj, a.path, priority); break;
-                case UPJThreadedSprite.Address.Kind.url: TALNOZOPlugin.talnozoUrlTexture(obj, a.path, priority, a.eventName); break;
-                case UPJThreadedSprite.Address.Kind.photo: TALNOZOPlugin.talnozoPhotoTexture(obj, a.path, a.flag, priority); break;
-                case UPJThreadedSprite.Address.Kind.fbphoto: TALNOZOPlugin.talnozoFacebookPhotoTexture(obj, a.path, a.flag, priority); break;
+                case UPJThreadedSprite.Address.Kind.file: TALNOZOPlugin.talnozoFileTexture(request, a.path, priority); break;
+                case UPJThreadedSprite.Address.Kind.url: TALNOZOPlugin.talnozoUrlTexture(request, a.path, priority, a.eventName); break;
+                case UPJThreadedSprite.Address.Kind.photo: TALNOZOPlugin.talnozoPhotoTexture(request, a.path, a.flag, priority); break;
+                case UPJThreadedSprite.Address.Kind.fbphoto: TALNOZOPlugin.talnozoFacebookPhotoTexture(request, a.path, a.flag, priority); break;
             }
         }
 
@@ -107,17 +107,17 @@ namespace TALNOZOCore
         /// Registered by TALNOZOPlugin.talnozoInitializeApplication; a zero texture means the load failed.
         /// </summary>
         [MonoPInvokeCallback(typeof(TALNOZOPlugin.DelegateLoadedTexture))]
-        public static void __DelegateLoadedTexture(IntPtr obj, IntPtr texture, int width, int height, int picture_id)
+        public static void __DelegateLoadedTexture(IntPtr request, IntPtr texture, int width, int height, int picture_id)
         {
-            s_shared._DelegateLoadedTexture(obj, texture, width, height, picture_id);
+            s_shared._DelegateLoadedTexture(request, texture, width, height, picture_id);
         }
 
-        private void _DelegateLoadedTexture(IntPtr obj, IntPtr texture, int width, int height, int picture_id)
+        private void _DelegateLoadedTexture(IntPtr request, IntPtr texture, int width, int height, int picture_id)
         {
             UPJThreadedSprite.Address a;
-            if (!_requests.TryGetValue(obj, out a))
+            if (!_requests.TryGetValue(request, out a))
                 return;
-            _requests.Remove(obj);
+            _requests.Remove(request);
             a.request = IntPtr.Zero;
             if (texture != IntPtr.Zero)
             {
