@@ -97,10 +97,10 @@ public class NextPictures
 
         EBRJson j = EBRJson.create(data);
 
-        EBRJson array = j["items"];
-        for (int i = 0; i < array.count; ++i)
+        EBRJson items = j["items"];
+        for (int i = 0; i < items.count; ++i)
         {
-            EBRJson item = array[i];
+            EBRJson item = items[i];
             icons.Add(new Icon
             {
                 internal_id = item["iid"].asInt,
@@ -122,7 +122,7 @@ public class NextPictures
     /// Server icons sort before local ones; within each group the earlier list position wins.
     /// List.Sort is not stable, so this tiebreak is what keeps the order.
     /// </summary>
-    static Comparison<Icon> iw = (Icon a, Icon b) =>
+    static Comparison<Icon> s_iconOrder = (Icon a, Icon b) =>
     {
         return a.isServer == b.isServer ? 
             a._tmpIndex.CompareTo(b._tmpIndex) :
@@ -137,7 +137,7 @@ public class NextPictures
         foreach (var i in icons)
             i._tmpIndex = ++index;
 
-        icons.Sort(iw);
+        icons.Sort(s_iconOrder);
     }
 
     /// <summary>
