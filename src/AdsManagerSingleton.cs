@@ -27,7 +27,7 @@ public class AdsManagerSingleton : MonoBehaviour
 		DontDestroyOnLoad(this);
 	}
 
-	private void OnStateReceived(GdprController.GdprState obj)
+	private void OnStateReceived(GdprController.GdprState state)
 	{
 	}
 
