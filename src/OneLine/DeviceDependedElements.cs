@@ -38,25 +38,25 @@ namespace OneLine
 		/// </summary>
 		private void ScaleElements()
 		{
-			float deviceWidth = _referenceResolution.x / Screen.width;
+			float widthRatio = _referenceResolution.x / Screen.width;
 			
-			if (deviceWidth > 1)
+			if (widthRatio > 1)
 			{
 				for (int i = 0; i < _verticalScale.Length; i++)
 				{
 					RectTransform element = _verticalScale[i];
 					Vector3 localScale = element.localScale;
-					element.localScale = new Vector3(localScale.x, localScale.y * deviceWidth, localScale.z);
+					element.localScale = new Vector3(localScale.x, localScale.y * widthRatio, localScale.z);
 				}
 				
 				for (int i = 0; i < _horizontalScale.Length; i++)
 				{
 					RectTransform element = _horizontalScale[i];
 					Vector3 localScale = element.localScale;
-					element.localScale = new Vector3(localScale.x * deviceWidth, localScale.y, localScale.z);
+					element.localScale = new Vector3(localScale.x * widthRatio, localScale.y, localScale.z);
 				}
 			}
-			else if (deviceWidth % 1 > 0.01f)
+			else if (widthRatio % 1 > 0.01f)
 			{
 				for (int i = 0; i < _verticalScale.Length; i++)
 				{
@@ -79,8 +79,7 @@ namespace OneLine
 		/// </summary>
 		private void ChangeSprites()
 		{
-			int length = _deviceImageSettings.Length;
-			if (length == 0)
+			if (_deviceImageSettings.Length == 0)
 			{
 				return;
 			}
