@@ -92,7 +92,7 @@ public class EBRJson
     public float asFloat
     {
         get { return (float)TALNOZOPlugin.talnozoContentDouble(_content); }
-        set { TALNOZOPlugin.talnozoContentSetDouble(_content, (double)value); }
+        set { TALNOZOPlugin.talnozoContentSetDouble(_content, value); }
     }
     public bool asBool
     {
