@@ -104,11 +104,11 @@ public class GSTouch
     /// </summary>
     public Vector2 v0()
     {
-        Vector2 reuslt = Vector2.zero;
+        Vector2 result = Vector2.zero;
         float time = 0.0f;
         foreach(var item in _deltas)
         {
-            reuslt += item.position;
+            result += item.position;
             time += item.time;
         }
 
@@ -116,6 +116,6 @@ public class GSTouch
         {
             return Vector2.zero;
         }
-        return reuslt / time;
+        return result / time;
     }
 }
