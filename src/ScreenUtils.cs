@@ -23,8 +23,7 @@ public static class ScreenUtils
             Init();
             // Reads the device type fresh on every call; only "phone" gives Phone16x9, and every
             // other value gives Tablet. The cached _deviceType is not used here.
-            return (TypeOfMobileDevice)   
-                (GameUtils.GetDeviceType() == "phone" ? TypeOfMobileDevice.Phone16x9 : TypeOfMobileDevice.Tablet);
+            return GameUtils.GetDeviceType() == "phone" ? TypeOfMobileDevice.Phone16x9 : TypeOfMobileDevice.Tablet;
         }
     }
 
@@ -75,8 +74,7 @@ public static class ScreenUtils
         _screenAspect = Screen.height / (float)Screen.width;
         if(_screenAspect < 1f) _screenAspect = 1f / _screenAspect;
 
-        _deviceType =  (TypeOfMobileDevice)   
-            (GameUtils.GetDeviceType() == "phone" ? TypeOfMobileDevice.Phone16x9 : TypeOfMobileDevice.Tablet);
+        _deviceType = GameUtils.GetDeviceType() == "phone" ? TypeOfMobileDevice.Phone16x9 : TypeOfMobileDevice.Tablet;
     }
 
     #endregion
