@@ -40,12 +40,12 @@ public class GSBanner : MonoBehaviour
 	public void RecalculateTouchAreaSize()
 	{
 		//cast Vector3 from min bounds
-		Vector2 bannerTop = _backgroundPerformer.GetComponent<MeshFilter>().sharedMesh.bounds.min;
+		Vector2 bannerMin = _backgroundPerformer.GetComponent<MeshFilter>().sharedMesh.bounds.min;
 		//cast Vector3 from max bounds
-		Vector2 bannerDown = _backgroundPerformer.GetComponent<MeshFilter>().sharedMesh.bounds.max;
+		Vector2 bannerMax = _backgroundPerformer.GetComponent<MeshFilter>().sharedMesh.bounds.max;
 		//get positon of touch area
-		_backgroundPerformer.boxCenter = Vector2.Lerp(bannerTop, bannerDown, 0.5f);
+		_backgroundPerformer.boxCenter = Vector2.Lerp(bannerMin, bannerMax, 0.5f);
 		//get size of the mesh
-		_backgroundPerformer.boxSize = new Vector2(bannerDown.x - bannerTop.x, bannerDown.y - bannerTop.y);
+		_backgroundPerformer.boxSize = new Vector2(bannerMax.x - bannerMin.x, bannerMax.y - bannerMin.y);
 	}
 }
