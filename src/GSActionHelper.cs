@@ -48,12 +48,12 @@ public static class GSActionHelper
         bool removed = false;
         // Every component holding this same action instance is destroyed, so one shared action run
         // twice is removed from both.
-        GSActionComponent[] actionss = gobj.GetComponents<GSActionComponent>();
-        for (int i = 0; i < actionss.Length; i++)
+        GSActionComponent[] components = gobj.GetComponents<GSActionComponent>();
+        for (int i = 0; i < components.Length; i++)
         {
-            if (actionss[i].action == action)
+            if (components[i].action == action)
             {
-                GSUtils.DestroyObject(actionss[i], false);
+                GSUtils.DestroyObject(components[i], false);
                 removed = true;
             }
         }
@@ -72,14 +72,14 @@ public static class GSActionHelper
             return;
         }
 
-        GSActionComponent[] actionss = gobj.GetComponents<GSActionComponent>();
-        for (int i = 0; i < actionss.Length; i++)
+        GSActionComponent[] components = gobj.GetComponents<GSActionComponent>();
+        for (int i = 0; i < components.Length; i++)
         {
             // Matches the exact runtime type only; subclasses of T and actions wrapped in
             // Sequence, Spawn or Repeat are not matched.
-            if (actionss[i].action.GetType() == typeof(T))
+            if (components[i].action.GetType() == typeof(T))
             {
-                GSUtils.DestroyObject(actionss[i], false);
+                GSUtils.DestroyObject(components[i], false);
             }
         }
     }
@@ -92,10 +92,10 @@ public static class GSActionHelper
             return;
         }
 
-        GSActionComponent[] actionss = gobj.GetComponents<GSActionComponent>();
-        for (int i = 0; i < actionss.Length; i++)
+        GSActionComponent[] components = gobj.GetComponents<GSActionComponent>();
+        for (int i = 0; i < components.Length; i++)
         {
-            GSUtils.DestroyObject(actionss[i], false);
+            GSUtils.DestroyObject(components[i], false);
         }
     }
 }
