@@ -225,40 +225,40 @@ public static class GSUtils {
 	/// 아이템 리스트에서 items 리스트에 포함된 아이템들을 모두 제거
 	/// </summary>
 	/// <param name="items">원본 리스트</param>
-	/// <param name="eitems">제거할 아이템들</param>
-	public static void removeItems<T>(ref List<T> items, System.Collections.Generic.IEnumerable<T> eitems, DelegateRemoveItem<T> delegateRemoveItem = null) 
+	/// <param name="toRemove">제거할 아이템들</param>
+	public static void removeItems<T>(ref List<T> items, System.Collections.Generic.IEnumerable<T> toRemove, DelegateRemoveItem<T> delegateRemoveItem = null) 
 	where T : IRemovableItem {
 		// Items absent from the list keep index 0. List items are stamped from 1, so those absent
 		// items sort first and the scan skips them.
-		var itemsEvents = new List<T>();
-		itemsEvents.AddRange(eitems);
-		foreach(var ev in itemsEvents) {
-			ev._tmpRemoveIndex = 0;
+		var sortedToRemove = new List<T>();
+		sortedToRemove.AddRange(toRemove);
+		foreach(var item in sortedToRemove) {
+			item._tmpRemoveIndex = 0;
 		}
 		int n = 0;
-		foreach(var ev in items) {
-			ev._tmpRemoveIndex = ++n;
+		foreach(var item in items) {
+			item._tmpRemoveIndex = ++n;
 		}
 		// Sorting by list position lets one forward pass match both sequences.
-		itemsEvents.Sort((T a, T b) => {
+		sortedToRemove.Sort((T a, T b) => {
 			return a._tmpRemoveIndex.CompareTo(b._tmpRemoveIndex);
 		});
-		int ietv = 0;
+		int iSorted = 0;
 		for(int i = 0; i < items.Count; i++) {
-			T ev = items[i];
-			while(ietv < itemsEvents.Count && ev._tmpRemoveIndex > itemsEvents[ietv]._tmpRemoveIndex) {
-				++ietv;
+			T item = items[i];
+			while(iSorted < sortedToRemove.Count && item._tmpRemoveIndex > sortedToRemove[iSorted]._tmpRemoveIndex) {
+				++iSorted;
 			}
-			if(ietv < itemsEvents.Count) {
-				if(ev._tmpRemoveIndex == itemsEvents[ietv]._tmpRemoveIndex) {
+			if(iSorted < sortedToRemove.Count) {
+				if(item._tmpRemoveIndex == sortedToRemove[iSorted]._tmpRemoveIndex) {
 					items.RemoveAt(i);
 					// Step back so the element shifted into slot i is checked too.
 					--i;
-					++ietv;
+					++iSorted;
 
 					if(delegateRemoveItem != null) {
 						// The callback runs after the item has left the list.
-						delegateRemoveItem(ev);
+						delegateRemoveItem(item);
 					}
 				}
 			}
