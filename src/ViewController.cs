@@ -41,8 +41,8 @@ public class ViewController : MonoBehaviour
     float _stateHeaderFade = 1;
     readonly Color _colorTitle = new Color(0, 0, 0, 1);
     readonly Color _colorBack = new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f);
-    readonly Color _colorBack3 = new Color(0.17254902f, 0.78039217f, 0.44313726f, 0.01f);
-    Color _colorBack2 = new Color(1, 1, 1, 1);
+    readonly Color _colorBackFaint = new Color(0.17254902f, 0.78039217f, 0.44313726f, 0.01f);
+    Color _colorBackground = new Color(1, 1, 1, 1);
     bool _isTitleInTop;
     float _stateInTop;
     bool _titleLineVisible;
@@ -262,12 +262,12 @@ public class ViewController : MonoBehaviour
         }
     }
 
-    public void SetTitleInTop(bool tit, bool strongForce = false)
+    public void SetTitleInTop(bool inTop, bool strongForce = false)
     {
         // strongForce snaps without animation even if the value is unchanged.
         if (strongForce)
         {
-            _isTitleInTop = tit;
+            _isTitleInTop = inTop;
             if (_actionTitle != null)
             {
                 GSActionHelper.StopAction(gameObject, _actionTitle);
@@ -276,9 +276,9 @@ public class ViewController : MonoBehaviour
             _stateInTop = _isTitleInTop ? 1 : 0;
             _setPresentingState(_stateAnimation);
         }
-        else if (tit != _isTitleInTop)
+        else if (inTop != _isTitleInTop)
         {
-            _isTitleInTop = tit;
+            _isTitleInTop = inTop;
             if (_actionTitle != null)
             {
                 GSActionHelper.StopAction(gameObject, _actionTitle);
@@ -287,13 +287,13 @@ public class ViewController : MonoBehaviour
             // 0.15 s fade of _stateInTop toward 1 when shown or 0 when hidden.
             _actionTitle = GSActionHelper.RunAction(gameObject, new GSAction.Delegate(0.15f, delegate (GSAction.Delegate action, GameObject target)
             {
-                float farg = action.time01;
+                float progress = action.time01;
                 if (action.completed)
                 {
-                    farg = 1;
+                    progress = 1;
                     _actionTitle = null;
                 }
-                _stateInTop = _isTitleInTop ? farg : 1 - farg;
+                _stateInTop = _isTitleInTop ? progress : 1 - progress;
                 _setPresentingState(_stateAnimation);
             }, null)).action;
         }
@@ -344,7 +344,7 @@ public class ViewController : MonoBehaviour
 
     public void SetBackColor(Color c)
     {
-        _colorBack2 = c;
+        _colorBackground = c;
         _setPresentingState(_stateAnimation);
     }
 
@@ -380,14 +380,14 @@ public class ViewController : MonoBehaviour
         // state 1.
         if (_isHeaderCollection && _sArrow.gameObject.activeSelf && state != 0)
         {
-            _btnBack.colorUnPressed = state == 1 ? _colorBack : _colorBack3;
-            _sArrow.color = state == 1 ? _colorBack : _colorBack3;
+            _btnBack.colorUnPressed = state == 1 ? _colorBack : _colorBackFaint;
+            _sArrow.color = state == 1 ? _colorBack : _colorBackFaint;
             _sArrow.transform.localPosition = new Vector3(_sArrow.transform.localPosition.x, _sArrow.transform.localPosition.y, -4.6f);
         }
 
         // Header collections fade the top title by both push state and title-in-top state.
         _titleInTop.color = _isHeaderCollection ? GameUtils.colora(_colorTitle, state * _stateInTop) : _colorTitle;
-        Color colorBack = _colorBack2;
+        Color colorBack = _colorBackground;
 
         if (parentViewController != null && _cmTitleLine != null)
         {
