@@ -199,13 +199,13 @@ public static class GameUtils {
         {
             bool has42 = false;
             int maxSize = TALNOZOPlugin.talnozoGetMaxTextureSize(ref has42);
-            string name0 = null;
+            string bankName = null;
             // Phones always take the 4096 bank; other devices need both a 4096 max size and has42.
             if ((maxSize >= 4096 && has42) || isIphone) {
-                name0 = "t4096";
+                bankName = "t4096";
                 isRetinaQuality = true;
             } else {
-                name0 = "t2048";
+                bankName = "t2048";
                 isRetinaQuality = false;
             }
             int qualitySettingIndex = -1;
@@ -213,7 +213,7 @@ public static class GameUtils {
             // quality level stays as it was.
             foreach (string name in QualitySettings.names) {
                 ++qualitySettingIndex;
-                if (name == name0) {
+                if (name == bankName) {
                     QualitySettings.SetQualityLevel(qualitySettingIndex, true);
                     break;
                 }
@@ -484,10 +484,9 @@ public static class GameUtils {
 
     public static IEnumerable<GameScreen.PuzzleElement> elementsDeckSorted(GameScreen.PuzzleElement[,] elements) {
         List<GameScreen.PuzzleElement> buffElements = new List<GameScreen.PuzzleElement>();
-        GameScreen.PuzzleElement buff;
         for (int i = 0; i < elements.GetLength(0); i++) {
             for (int j = 0; j < elements.GetLength(1); j++) {
-                buff = elements[i, j]; buffElements.Add(buff);
+                buffElements.Add(elements[i, j]);
             }
         }
         // Sorts by group_id from highest to lowest.
