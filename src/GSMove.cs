@@ -56,15 +56,15 @@ public class GSMove : MonoBehaviour {
 			}
 			if (path != null)
 			{
-				float ws = speed * Time.deltaTime;
+				float distance = speed * Time.deltaTime;
 				Vector3 prevp = gameObject.transform.position;
 				while (path.Count > 0)
 				{
 					Vector3 np = path[0];
 					float mag = (np - prevp).magnitude;
-					if (ws < mag)
+					if (distance < mag)
 					{
-						transform.position = Vector3.MoveTowards(prevp, np, ws);
+						transform.position = Vector3.MoveTowards(prevp, np, distance);
 						if (rotate)
 						{
 							// Faces the direction of travel in the XY plane.
@@ -76,7 +76,7 @@ public class GSMove : MonoBehaviour {
 					
 					prevp = np;
 					path.RemoveAt (0);
-					ws -= mag;
+					distance -= mag;
 				}
 				
 				// An empty path ends the move in the same frame, including an empty list passed to
