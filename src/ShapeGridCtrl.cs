@@ -100,9 +100,9 @@ public class ShapeGridCtrl : MonoBehaviour, GSLayoutV2.IHandler
         // The arrays are cloned so that the sprite definition shared through the collection is
         // never changed.
         Vector2[] uvs = (gsprite.definition.uvs.Clone() as Vector2[]);
-        Vector3[] verti = (gsprite.definition.positions.Clone() as Vector3[]);
+        Vector3[] positions = (gsprite.definition.positions.Clone() as Vector3[]);
         
-        if (uvs.Length != 4 || verti.Length != 4)
+        if (uvs.Length != 4 || positions.Length != 4)
         {
             Debug.LogWarning("ShapeGridCtrl wrong vertex count");
             return;
@@ -110,8 +110,8 @@ public class ShapeGridCtrl : MonoBehaviour, GSLayoutV2.IHandler
 
         // Vertex 0 is taken as the bottom-left corner and vertex 3 as the top-right corner of the
         // sprite quad.
-        float pl = verti[0].x, pr = verti[3].x;
-        float pb = verti[0].y, pt = verti[3].y;
+        float pl = positions[0].x, pr = positions[3].x;
+        float pb = positions[0].y, pt = positions[3].y;
 
         // vertexClipRect.width and height are used as end fractions, not lengths, so the default
         // (0,0,1,1) keeps the whole sprite.
@@ -137,17 +137,17 @@ public class ShapeGridCtrl : MonoBehaviour, GSLayoutV2.IHandler
                     // segments start right after them.
                     int vertexIndex = (ix + iy * xcount) * 4;
 
-                    Vector2 sz = new Vector2(
-                            ((float)ix / (float)xcount - 0.5f) * this.size.x + 0.5f * this.size.x / (float)xcount,
-                            ((float)iy / (float)ycount - 0.5f) * this.size.y + this.size.y / (float)ycount);
+                    Vector2 center = new Vector2(
+                            ((float)ix / xcount - 0.5f) * this.size.x + 0.5f * this.size.x / xcount,
+                            ((float)iy / ycount - 0.5f) * this.size.y + this.size.y / ycount);
 
                     // A random sign flips the tab's y extent, so each edge bulges to a random
                     // side.
                     float side = UnityEngine.Random.Range(0, 2) == 0 ? 1f : -1f;
-                    vertices[vertexIndex] = new Vector3(sz.x + px1, sz.y + py1 * side, 0f);
-                    vertices[vertexIndex + 1] = new Vector3(sz.x + px2, sz.y + py1 * side, 0f);
-                    vertices[vertexIndex + 2] = new Vector3(sz.x + px1, sz.y + py2 * side, 0f);
-                    vertices[vertexIndex + 3] = new Vector3(sz.x + px2, sz.y + py2 * side, 0f);
+                    vertices[vertexIndex] = new Vector3(center.x + px1, center.y + py1 * side, 0f);
+                    vertices[vertexIndex + 1] = new Vector3(center.x + px2, center.y + py1 * side, 0f);
+                    vertices[vertexIndex + 2] = new Vector3(center.x + px1, center.y + py2 * side, 0f);
+                    vertices[vertexIndex + 3] = new Vector3(center.x + px2, center.y + py2 * side, 0f);
 
                     for (int i = 0; i < 4; ++i)
                         outUVs[vertexIndex + i] = uvs[i];
@@ -167,16 +167,16 @@ public class ShapeGridCtrl : MonoBehaviour, GSLayoutV2.IHandler
                     // range maps to y and its y range to x.
                     int vertexIndex = (iy + ix * ycount) * 4 + xcount * (ycount - 1) * 4;
 
-                    Vector2 sz = new Vector2(
-                        ((float)ix / (float)xcount - 0.5f) * this.size.x + this.size.x / (float)xcount,
-                        ((float)iy / (float)ycount - 0.5f) * this.size.y + 0.5f * this.size.y / (float)ycount);
+                    Vector2 center = new Vector2(
+                        ((float)ix / xcount - 0.5f) * this.size.x + this.size.x / xcount,
+                        ((float)iy / ycount - 0.5f) * this.size.y + 0.5f * this.size.y / ycount);
 
                     float side = UnityEngine.Random.Range(0, 2) == 0 ? 1f : -1f;
 
-                    vertices[vertexIndex + 2] = new Vector3(sz.x + py2 * side, sz.y + px1, 0f);
-                    vertices[vertexIndex + 3] = new Vector3(sz.x + py2 * side, sz.y + px2, 0f);
-                    vertices[vertexIndex + 1] = new Vector3(sz.x + py1 * side, sz.y + px2, 0f);
-                    vertices[vertexIndex] = new Vector3(sz.x + py1 * side, sz.y + px1, 0f);
+                    vertices[vertexIndex + 2] = new Vector3(center.x + py2 * side, center.y + px1, 0f);
+                    vertices[vertexIndex + 3] = new Vector3(center.x + py2 * side, center.y + px2, 0f);
+                    vertices[vertexIndex + 1] = new Vector3(center.x + py1 * side, center.y + px2, 0f);
+                    vertices[vertexIndex] = new Vector3(center.x + py1 * side, center.y + px1, 0f);
 
                     for (int i = 0; i < 4; ++i)
                         outUVs[vertexIndex + i] = uvs[i];
