@@ -61,15 +61,15 @@ public class MaskedGradient : MonoBehaviour, GSLayoutV2.IHandler
         GetComponent<MeshFilter>().mesh = _mesh = new Mesh();
         _mesh.hideFlags = HideFlags.HideAndDontSave;
         _mesh.name = "MaskedGradient.mesh";
-        Color cc = new Color(0.0F, 0.0F, 0.0F, 0.0F);
+        Color transparent = new Color(0.0F, 0.0F, 0.0F, 0.0F);
 
         Color[] colors = new Color[12];
 
         for (int ii = 0; ii < 4; ii++)
         {
             colors[ii * 3] = _color;
-            colors[ii * 3 + 1] = Color.Lerp(_color, cc, _slicedSize/_clippingSize);
-            colors[ii * 3 + 2] = cc;
+            colors[ii * 3 + 1] = Color.Lerp(_color, transparent, _slicedSize/_clippingSize);
+            colors[ii * 3 + 2] = transparent;
         }
 
         float[] xValues = new float[] { -_size.x * 0.5f, -_size.x * 0.5f + _slicedSize, _size.x * 0.5f - _slicedSize, _size.x * 0.5f };
