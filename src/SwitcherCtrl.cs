@@ -104,13 +104,13 @@ public class SwitcherCtrl : MonoBehaviour, GSTouchPerformer.IHandler
         {
             // Only the dot position is mirrored for right-to-left layouts; the colours follow the
             // raw state.
-            float _procstate = GSUtils.rightToLeft ? 1.0f - _animstate : _animstate;
+            float dotState = GSUtils.rightToLeft ? 1.0f - _animstate : _animstate;
 
             _spriteBackground.color = Color.Lerp(_colorOff, _colorOn, _animstate);
             _spriteFill.color = new Color(_spriteFill.color.r, _spriteFill.color.g, _spriteFill.color.b, _animstate);
 
             var lc = _trDot.localPosition;
-            lc.x = Mathf.Lerp(_dotMoveLeft, _dotMoveRight, _procstate);
+            lc.x = Mathf.Lerp(_dotMoveLeft, _dotMoveRight, dotState);
             _trDot.localPosition = lc;
         }
     }
