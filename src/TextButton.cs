@@ -70,35 +70,35 @@ public class TextButton : MonoBehaviour, GSButton.IHandler {
 
             uiText.text = value;
 
-            Bounds b = uiText.bounds;
-            _textSize = b.size;
+            Bounds bounds = uiText.bounds;
+            _textSize = bounds.size;
 
-			Vector3 s = b.size;
+			Vector3 boxSize = bounds.size;
 
             // additive grows the bounds by additiveZone, minimum lifts each side to at least
             // additiveZone, and strong uses additiveZone alone. For bounds of 2x1 with a zone of
             // 3x0.5, the results are 5x1.5, 3x1 and 3x0.5.
             switch( additiveMode ) {
             	case enAdditiveMode.additive:
-				s += new Vector3( additiveZone.x, additiveZone.y, 0 );
+				boxSize += new Vector3( additiveZone.x, additiveZone.y, 0 );
 				break;
 
 				case enAdditiveMode.minimum: 
-				if( s.x < additiveZone.x )
-					s.x = additiveZone.x;
-				if( s.y < additiveZone.y )
-					s.y = additiveZone.y;
+				if( boxSize.x < additiveZone.x )
+					boxSize.x = additiveZone.x;
+				if( boxSize.y < additiveZone.y )
+					boxSize.y = additiveZone.y;
 				break;
 
 				case enAdditiveMode.strong: 
-				s.x = additiveZone.x;
-                s.y = additiveZone.y;
+				boxSize.x = additiveZone.x;
+                boxSize.y = additiveZone.y;
 				break;
             }
 
             if( additiveMode != enAdditiveMode.none ) {
-            	_touchPerformer.boxCenter = b.center;
-            	_touchPerformer.boxSize = s;
+            	_touchPerformer.boxCenter = bounds.center;
+            	_touchPerformer.boxSize = boxSize;
             }
         }
     }
