@@ -94,37 +94,37 @@ public class TabsCtrl : MonoBehaviour {
 
 		// The text term is multiplied by zero, so _mwidth equals the padded width alone.
 		_mwidth = additive_width + maxTextWidth * 0.0f;
-		float capacity = additive_width*buttons.Length;
+		float totalWidth = additive_width*buttons.Length;
 
 		// ctrlWidth keeps the padded width times the button count, measured before the fixed
-		// layout below replaces capacity.
-		ctrlWidth = capacity;
+		// layout below replaces totalWidth.
+		ctrlWidth = totalWidth;
 		selectedTitle = string.Empty;
 
 		if ( ScreenUtils.DeviceType == ScreenUtils.TypeOfMobileDevice.Tablet ) {
 			slicedBack.dimensions = new Vector2( Screen.width, slicedBack.dimensions.y );
 
-			capacity = Screen.width/ 100.0f;
-			additive_width =  _mwidth = capacity/3;
+			totalWidth = Screen.width/ 100.0f;
+			additive_width =  _mwidth = totalWidth/3;
 		} else {
 			slicedBack.dimensions = new Vector2(1022.4f, slicedBack.dimensions.y );
 
 			// The screen-based value is overwritten at once; phones always use 10.8 units, giving
 			// 3.6 per tab.
-			capacity = Screen.width/ 100.0f;
-			capacity = 10.8f;
-			additive_width =  _mwidth = capacity/3;
+			totalWidth = Screen.width/ 100.0f;
+			totalWidth = 10.8f;
+			additive_width =  _mwidth = totalWidth/3;
 		}
 
-		// Buttons are laid out left to right from -capacity/2, each centred in its slot; with 10.8
+		// Buttons are laid out left to right from -totalWidth/2, each centred in its slot; with 10.8
 		// units the centres are -3.6, 0 and 3.6. Right-to-left mirrors the x.
-		float x = -capacity*0.5f;
+		float x = -totalWidth*0.5f;
 		for( int i = 0; i < buttons.Length; i++ ) {
 			buttons[i].transform.localPosition = new Vector3( GSUtils.rightToLeft? -(x + additive_width*0.5f) : x + additive_width*0.5f, 0, -0.02f );
 
-			// Touch width is always a third of capacity, so the layout assumes three tabs; height
+			// Touch width is always a third of totalWidth, so the layout assumes three tabs; height
 			// converts sprite pixels to units at 0.01.
-			buttons[i].GetComponent<GSTouchPerformer>().boxSize = new Vector2( (capacity/3), slicedBack.dimensions.y*0.01f );
+			buttons[i].GetComponent<GSTouchPerformer>().boxSize = new Vector2( (totalWidth/3), slicedBack.dimensions.y*0.01f );
 			
 
 			x += additive_width;
