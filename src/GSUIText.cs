@@ -162,9 +162,9 @@ public class GSUIText : MonoBehaviour
 		if(_initializeText())
 			return;
 		
-		string text1 = GSUtils.rightToLeft ? ArabicFixer.Fix(_text, false, false) : _text;
+		string shownText = GSUtils.rightToLeft ? ArabicFixer.Fix(_text, false, false) : _text;
 		
-		dfont.RequestCharactersInTexture(text1);
+		dfont.RequestCharactersInTexture(shownText);
 		if(_mesh == null) {
 			_mesh = new Mesh();
 			_mesh.hideFlags = HideFlags.HideAndDontSave;
@@ -185,35 +185,35 @@ public class GSUIText : MonoBehaviour
 		// the lines are put back in their order. Each line is reversed back once wrapping is done.
 		if (GSUtils.rightToLeft)
 		{
-			string temp = string.Empty;
-			for (int idx = 0; idx < text1.Length; idx++)
+			string reversed = string.Empty;
+			for (int idx = 0; idx < shownText.Length; idx++)
 			{
-				temp += text1[text1.Length - 1 - idx];
+				reversed += shownText[shownText.Length - 1 - idx];
 			}
 
-			string[] textLines = temp.Split('\n');
+			string[] textLines = reversed.Split('\n');
 			System.Array.Reverse(textLines);
-			text1 = string.Join("\n", textLines);
+			shownText = string.Join("\n", textLines);
 		}
 		
-		for(var i = 0; i < text1.Length; i++) {
-			if(text1[i] == '\n') {
+		for(var i = 0; i < shownText.Length; i++) {
+			if(shownText[i] == '\n') {
 				lines.Add(line = new line_t());
 				emptyLine = true;
 				continue;
 			}
 			
 			CharacterInfo cinfo;
-			dfont.GetCharacterInfo(text1[i], out cinfo);
+			dfont.GetCharacterInfo(shownText[i], out cinfo);
 			
 			float kerning = 0;
 			if (!emptyLine)
-			    kerning = GSUITextUtils.kerning(text1[i-1], text1[i], cinfo.advance);
+			    kerning = GSUITextUtils.kerning(shownText[i-1], shownText[i], cinfo.advance);
 			
 			var s = new symbol_t();
 			
 			s.cinfo = cinfo;
-			s.c = text1[i];
+			s.c = shownText[i];
 			s.pkerning = Mathf.RoundToInt(kerning);
 			line.symbols.Add(s);
 			// Glyph metrics are in font pixels and the mesh is scaled by 0.01, so limitWidth and
@@ -354,11 +354,11 @@ public class GSUIText : MonoBehaviour
 		
 		if(!string.IsNullOrEmpty (localizationKey)) 
 		{
-			string tmptext = L.text(localizationKey);
+			string localizedText = L.text(localizationKey);
 			if(shouldCapitalize)
-				tmptext = tmptext.ToUpper();
-			if(tmptext != text)
-				text = tmptext;
+				localizedText = localizedText.ToUpper();
+			if(localizedText != text)
+				text = localizedText;
 			else
 				RebuildMesh();
 			
