@@ -252,8 +252,8 @@ public class GSTouchManager : MonoBehaviour
                                 GSTouchPerformer p = child.GetComponent<GSTouchPerformer>();
                                 if (p != null)
                                 {
-                                    Vector3 scale = child.InverseTransformPoint(pointWorld);
-                                    if (p.isInTouchRegion(scale))
+                                    Vector3 localPoint = child.InverseTransformPoint(pointWorld);
+                                    if (p.isInTouchRegion(localPoint))
                                     {
                                         if (p.isActive && p.handler != null)
                                         {
@@ -392,8 +392,8 @@ public class GSTouchManager : MonoBehaviour
                                                                 child.GetComponent<GSTouchPerformer>();
                                                             if (p != null)
                                                             {
-                                                                Vector3 scale = child.InverseTransformPoint(pointWorld);
-                                                                if (p.isInTouchRegion(scale))
+                                                                Vector3 localPoint = child.InverseTransformPoint(pointWorld);
+                                                                if (p.isInTouchRegion(localPoint))
                                                                 {
                                                                     castedPerformers.Add(p);
                                                                 }
@@ -447,7 +447,7 @@ public class GSTouchManager : MonoBehaviour
 										if (join.performer.rayCastEnded && castedPerformers == null)
 										{
 											castedPerformers = new List<GSTouchPerformer>();
-											Vector3 pointWorld2 = cam.ScreenToWorldPoint(t.beganPositionTouch);
+											Vector3 pointWorld = cam.ScreenToWorldPoint(t.beganPositionTouch);
                                             if (activeRoot != null)
                                             {
                                                 GSUtils.enumChilds(activeRoot, child =>
@@ -466,8 +466,8 @@ public class GSTouchManager : MonoBehaviour
                                                     GSTouchPerformer p = child.GetComponent<GSTouchPerformer>();
                                                     if (p != null)
                                                     {
-                                                        Vector3 scale = child.InverseTransformPoint(pointWorld2);
-                                                        if (p.isInTouchRegion(scale))
+                                                        Vector3 localPoint = child.InverseTransformPoint(pointWorld);
+                                                        if (p.isInTouchRegion(localPoint))
                                                         {
                                                             castedPerformers.Add(p);
                                                         }
