@@ -16,7 +16,7 @@ namespace GSAction
         /// Each curve is held once as a static delegate so adding it to actions allocates no new
         /// delegate each time.
         /// </summary>
-        static Modifier fa = new Modifier(onem);
+        static Modifier onemModifier = new Modifier(onem);
         public static float onem(float time01)
         {
             // Reverses progress: at time 0.25 the action sits at 0.75 of its duration.
@@ -24,11 +24,11 @@ namespace GSAction
         }
         public static Action onem(Action action)
         {
-            action.addModifier(fa);
+            action.addModifier(onemModifier);
             return action;
         }
 
-        static Modifier fb = new Modifier(mone);
+        static Modifier moneModifier = new Modifier(mone);
         public static float mone(float time01)
         {
             // Gives values from -1 up to 0, so the modified time is negative until the end.
@@ -36,11 +36,11 @@ namespace GSAction
         }
         public static Action mone(Action action)
         {
-            action.addModifier(fb);
+            action.addModifier(moneModifier);
             return action;
         }
 
-        static Modifier fc = new Modifier(sin1);
+        static Modifier sin1Modifier = new Modifier(sin1);
         public static float sin1(float time01)
         {
             // Ease-out over a quarter sine: 0.5 maps to about 0.707.
@@ -48,11 +48,11 @@ namespace GSAction
         }
         public static Action sin1(Action action)
         {
-            action.addModifier(fc);
+            action.addModifier(sin1Modifier);
             return action;
         }
 
-        static Modifier fd = new Modifier(sin2);
+        static Modifier sin2Modifier = new Modifier(sin2);
         public static float sin2(float time01)
         {
             // Rises and falls back: 0 at both ends and 1 at the middle, so the action ends where
@@ -61,11 +61,11 @@ namespace GSAction
         }
         public static Action sin2(Action action)
         {
-            action.addModifier(fd);
+            action.addModifier(sin2Modifier);
             return action;
         }
 
-        static Modifier fe = new Modifier(sin4);
+        static Modifier sin4Modifier = new Modifier(sin4);
         public static float sin4(float time01)
         {
             // A full sine wave, going negative in the second half and back to 0 at the end.
@@ -73,11 +73,11 @@ namespace GSAction
         }
         public static Action sin4(Action action)
         {
-            action.addModifier(fe);
+            action.addModifier(sin4Modifier);
             return action;
         }
 
-        static Modifier ff = new Modifier(cos1);
+        static Modifier cos1Modifier = new Modifier(cos1);
         public static float cos1(float time01)
         {
             // Runs from 1 down to 0; at 0.5 it is about 0.707.
@@ -85,11 +85,11 @@ namespace GSAction
         }
         public static Action cos1(Action action)
         {
-            action.addModifier(ff);
+            action.addModifier(cos1Modifier);
             return action;
         }
 
-        static Modifier fg = new Modifier(cos2);
+        static Modifier cos2Modifier = new Modifier(cos2);
         public static float cos2(float time01)
         {
             // Runs from 1 through 0 at the middle to -1 at the end.
@@ -97,11 +97,11 @@ namespace GSAction
         }
         public static Action cos2(Action action)
         {
-            action.addModifier(fg);
+            action.addModifier(cos2Modifier);
             return action;
         }
 
-        static Modifier fh = new Modifier(cos4);
+        static Modifier cos4Modifier = new Modifier(cos4);
         public static float cos4(float time01)
         {
             // Starts and ends at 1 and dips to -1 at the middle.
@@ -109,11 +109,11 @@ namespace GSAction
         }
         public static Action cos4(Action action)
         {
-            action.addModifier(fh);
+            action.addModifier(cos4Modifier);
             return action;
         }
 
-        static Modifier fi = new Modifier(expout);
+        static Modifier expoutModifier = new Modifier(expout);
         public static float expout(float time01)
         {
             // Exponential ease-out clamped to exactly 1 at the end; at 0.5 it gives about 0.969.
@@ -121,7 +121,7 @@ namespace GSAction
         }
         public static Action expout(Action action)
         {
-            action.addModifier(fi);
+            action.addModifier(expoutModifier);
             return action;
         }
     }

@@ -63,11 +63,11 @@ namespace GSAction
 
                 _realProgressedTime += dTime;
                 // Time into the current loop: at 1.3s with a 0.5s child and two loops done, 0.3s.
-                float _timeShouldComplete = (_realProgressedTime - _action.duration * _loop);
-                while (_timeShouldComplete >= _action.duration)
+                float timeInLoop = (_realProgressedTime - _action.duration * _loop);
+                while (timeInLoop >= _action.duration)
                 {
                     _loop++;
-                    _timeShouldComplete -= _action.duration;
+                    timeInLoop -= _action.duration;
                     // Finishes the child's current loop with exactly its remaining time before
                     // counting it.
                     _action.process(target, _action.duration - _action.realProgressedTime, true);
@@ -87,7 +87,7 @@ namespace GSAction
                 }
                 // Sends what is left of the step into the new loop, taking away what the child
                 // already ran.
-                _action.process(target, _timeShouldComplete - _action.realProgressedTime, true);
+                _action.process(target, timeInLoop - _action.realProgressedTime, true);
             }
         }
     }

@@ -54,11 +54,11 @@ namespace GSAction
                 float dtime = deltaTime;
                 while (_iAction < _actions.Length)
                 {
-                    float deltaTime = _actions[_iAction].duration - _actions[_iAction].realProgressedTime;
+                    float childTimeLeft = _actions[_iAction].duration - _actions[_iAction].realProgressedTime;
                     _actions[_iAction].process(target, dtime, true);
                     if (_actions[_iAction].completed)
                     {
-                        dtime -= deltaTime;
+                        dtime -= childTimeLeft;
                         _iAction += 1;
 
                         if (_iAction > _actions.Length)
