@@ -482,7 +482,7 @@ public class GSLayoutV2 : MonoBehaviour {
 				{
 				case enAnchor.top:
 
-					bool t_top_ext = _updateChild (lc, true, remainw - x0, false, remainh - y0);
+					_updateChild (lc, true, remainw - x0, false, remainh - y0);
 					lc._ratio ();
 					float py_top = remainh;
 					
@@ -509,7 +509,7 @@ public class GSLayoutV2 : MonoBehaviour {
 					
 				case enAnchor.bottom:
 					
-					bool t_bottom_ext = _updateChild (lc, true, remainw - x0, false, remainh - y0);
+					_updateChild (lc, true, remainw - x0, false, remainh - y0);
 					lc._ratio ();
 					float py_bottom = y0;
 					
@@ -533,7 +533,7 @@ public class GSLayoutV2 : MonoBehaviour {
 					
 				case enAnchor.right:
 					
-					bool t_right_ext = _updateChild (lc, false, remainw - x0, true, remainh - y0);
+					_updateChild (lc, false, remainw - x0, true, remainh - y0);
 					lc._ratio ();
 					float px_right = remainw;
 					
@@ -556,7 +556,7 @@ public class GSLayoutV2 : MonoBehaviour {
 					
 				case enAnchor.left:
 					
-					bool t_left_ext = _updateChild (lc, false, remainw - x0, true, remainh - y0);
+					_updateChild (lc, false, remainw - x0, true, remainh - y0);
 					lc._ratio ();
 					float px_left = x0;
 					
@@ -579,7 +579,7 @@ public class GSLayoutV2 : MonoBehaviour {
 					
 				case enAnchor.fill:
 					
-					bool t_fill_ext = _updateChild (lc, true, remainw - x0, true, remainh - y0);
+					_updateChild (lc, true, remainw - x0, true, remainh - y0);
 					
 					if (lc.isSkipPosition == false)
 					{					
@@ -598,7 +598,7 @@ public class GSLayoutV2 : MonoBehaviour {
 				// Ignores the space used by siblings and covers the whole layout.
 				case enAnchor.fillOver:
 					
-					bool t_fillover_ext = _updateChild (lc, true, this.cwidth, true, this.cheight);
+					_updateChild (lc, true, this.cwidth, true, this.cheight);
 					
 					if (lc.isSkipPosition == false)
 					{					
