@@ -513,19 +513,18 @@ public class GSSprite : MonoBehaviour
     {
         get
         {
-			Material mat = null;
-			mat = GSUtils.renderer(this).material;
+			Material mat = GSUtils.renderer(this).material;
 			return mat == null ? null : mat.mainTexture as Texture2D;
         }
         set
         {
-			Material mat1 = GSUtils.materialOf(gameObject);
-			if(mat1 == null)
+			Material mat = GSUtils.materialOf(gameObject);
+			if(mat == null)
 			{
 				Debug.Log("First set shader!");
 				return;
 			}			
-			mat1.mainTexture = value;
+			mat.mainTexture = value;
 			
 			Debug.LogError("Size invoke");
 			
