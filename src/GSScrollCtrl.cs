@@ -375,19 +375,19 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		
 		Vector2     c= _moverStartPosition + (Vector2)transform.InverseTransformPoint(touch.positionWorld(null)) - (Vector2)transform.InverseTransformPoint(touch.beganPositionWorld(null));
 
-		float       nm= 0;
+		float       dragged= 0;
 		switch (direction)
 		{
-			case enDirection.FloatX: 	nm = c.x - _moverStartPosition.x;	position.x = c.x;	break;
-			case enDirection.FloatY:	nm = c.y - _moverStartPosition.y;	position.y = c.y;	break;
-			case enDirection.StrongX:	nm = c.x - _moverStartPosition.x;	position.x = c.x;	break;
-			case enDirection.StrongY:	nm = c.y - _moverStartPosition.y;	position.y = c.y;	break;
+			case enDirection.FloatX: 	dragged = c.x - _moverStartPosition.x;	position.x = c.x;	break;
+			case enDirection.FloatY:	dragged = c.y - _moverStartPosition.y;	position.y = c.y;	break;
+			case enDirection.StrongX:	dragged = c.x - _moverStartPosition.x;	position.x = c.x;	break;
+			case enDirection.StrongY:	dragged = c.y - _moverStartPosition.y;	position.y = c.y;	break;
 		}
 		if (moveOnlyAfterDirection && (_wasActionAtBegan == false) && (_enteredMove == false))
 		{
 			// With moveOnlyAfterDirection, the drag must first exceed 0.15 units before moving,
 			// unless a fling was in progress when the touch began.
-			if ((nm >= 0.15f) || (nm <= -0.15f))
+			if ((dragged >= 0.15f) || (dragged <= -0.15f))
 			{
 				_enteredMove = true;
 			}
@@ -614,8 +614,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 					if (_items.Count > 0 && _items[0] != null) {
 						Item item = _items[0];
 						// In right-to-left mode the upper limit is extended by one item size
-						// unless the count is 1 more than a multiple of 3. This reproduces the
-						// shown condition exactly.
+						// unless the count is 1 more than a multiple of 3.
 						if (_items.Count % 3 != 1) {
 							max = Mathf.Max(s.x / 2, -s.x / 2 + _activeSize + item.size);
 						}
@@ -905,20 +904,20 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	}
 	public Item itemNearOffset(float offset, bool relative= true)
 	{
-		Item    ri= null;
+		Item    nearest= null;
 		float   dist= 0;
 		foreach (Item i in _items)
 		{
 			float       d= Mathf.Abs(offset - itemOffset(i, relative));
 			// Spaces are never returned, so an empty or all-space list gives null.
 			if (i.isSpace == false)
-				if ((ri == null) || (d < dist))
+				if ((nearest == null) || (d < dist))
 				{
-					ri = i;
+					nearest = i;
 					dist = d;
 				}
 		}
-		return ri;
+		return nearest;
 	}
     
     	
@@ -975,12 +974,12 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	}
 	void _autoActivateItem(Item item, bool strong)
 	{
-		bool       aa= isItemInAutoActivateBounds(item);
+		bool       inBounds= isItemInAutoActivateBounds(item);
 		// With strong, the item is reparented even when its state did not change; this is used
 		// when an item is first added.
-		if ((strong == true) || (item.isAutoActive != aa))
+		if ((strong == true) || (item.isAutoActive != inBounds))
 		{
-			if (aa == false)
+			if (inBounds == false)
 			{
 				item.gobj.transform.parent = _transformInactive;
 			}
@@ -995,7 +994,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 					case enDirection.StrongY:	item.gobj.transform.localPosition = new Vector3(0, item.offsetFromMover, item.z);							break;
 				}
 			}
-			item.isAutoActive = aa;
+			item.isAutoActive = inBounds;
 		}
 	}
 	// HANDLER
