@@ -45,7 +45,7 @@ public class GSLabelFont : MonoBehaviour
 	/// </summary>
 	public Vector2 letterSize (char cLetter, bool untrimmed)
 	{
-		Letter ll = null;
+		Letter letter = null;
 		
 		// Linear scan, and the first entry matching the character code wins, so a duplicate entry
 		// for the same character is never used.
@@ -53,27 +53,27 @@ public class GSLabelFont : MonoBehaviour
 		{
 			if (l.iLetter == cLetter)
 			{
-				ll = l;
+				letter = l;
 				break;
 			}
 		}
 		
-		if (ll == null)
+		if (letter == null)
 		{
 			return Vector2.zero;
 		}
 		
-		switch (ll.type)
+		switch (letter.type)
 		{
 		case LetterType.Letter:
-			tk2dSpriteDefinition sprd = spriteCollection.spriteDefinitions[ll.spriteId];
+			tk2dSpriteDefinition sprd = spriteCollection.spriteDefinitions[letter.spriteId];
 			// Untrimmed bounds include the transparent border that was cut away when the sprite
 			// was packed.
 			Bounds b = untrimmed ? sprd.GetUntrimmedBounds () : sprd.GetBounds ();
 			return new Vector2 (b.max.x - b.min.x, b.max.y - b.min.y);
 			
 		case LetterType.Space:
-			return new Vector2 (ll.spaceSize, 0.0f);
+			return new Vector2 (letter.spaceSize, 0.0f);
 		}
 
 		return Vector2.zero;
