@@ -272,10 +272,10 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         }
         else if (_wait == enWait.fbLoadPage)
         {
-            bool fbHavetNext = false;
+            bool fbHasNext = false;
             __activeReceiver = this;
             _fbPhotos.Clear();
-            switch (TALNOZOPlugin.talnozoFacebookLoadPictures(_fbPicturesPage, ref fbHavetNext, __DelegateFacebookEnumerateAlbumPictures))
+            switch (TALNOZOPlugin.talnozoFacebookLoadPictures(_fbPicturesPage, ref fbHasNext, __DelegateFacebookEnumerateAlbumPictures))
             {
                 case 1: break;
                 // Result codes 1, 2 and 3 come from the plugin. On 3, the loading row is removed
@@ -305,7 +305,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                             index = 0;
                     }
                     _wait = enWait.none;
-                    if (fbHavetNext)
+                    if (fbHasNext)
                     {
                         _fbPicturesPage++;
                         GSScrollCtrl.Item iLoading = _scrollFacebook.addInstantiateItem(1.5f);
@@ -413,7 +413,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
             _minSize = (GameUtils.GameSize)((_isDaily ? EBRJson.settings("/min_game_size_daily").asInt : EBRJson.settings("/min_game_size_default").asInt) - 1);
             // The index is clamped to 2..19, so the smallest offered grid is 3 × 3 and the largest
             // is 20 × 20.
-            _minSize = (GameUtils.GameSize)Mathf.Clamp((int)_minSize, 2, 19);
+            _minSize = (GameUtils.GameSize)Mathf.Clamp((int)_minSize, (int)GameUtils.GameSize._3x3, (int)GameUtils.GameSize._20x20);
             if ((int)GameUtils.activeGameSize < (int)_minSize)
                 GameUtils.activeGameSize = _minSize;
             // The sizer covers indices from _minSize up to 20, which is 18 - (_minSize - 2)
@@ -547,15 +547,15 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
         float root_width = _pictureSize.x;
         float root_height = _pictureSize.y;
         Vector2 p_size = thSpritePicture.sprite.size;
-        // If the scaled sprite is narrower than the frame, x_1 ends up greater than x_2.
-        // Mathf.Clamp then returns x_1, which moves the picture off centre.
-        float x_1 = root_width * 0.5f - p_size.x * 0.5f * scale;
-        float x_2 = p_size.x * 0.5f * scale - root_width * 0.5f;
-        float y_1 = root_height * 0.5f - p_size.y * 0.5f * scale;
-        float y_2 = p_size.y * 0.5f * scale - root_height * 0.5f;
+        // If the scaled sprite is narrower than the frame, minX ends up greater than maxX.
+        // Mathf.Clamp then returns minX, which moves the picture off centre.
+        float minX = root_width * 0.5f - p_size.x * 0.5f * scale;
+        float maxX = p_size.x * 0.5f * scale - root_width * 0.5f;
+        float minY = root_height * 0.5f - p_size.y * 0.5f * scale;
+        float maxY = p_size.y * 0.5f * scale - root_height * 0.5f;
 
-        position.x = Mathf.Clamp(position.x, x_1, x_2);
-        position.y = Mathf.Clamp(position.y, y_1, y_2);
+        position.x = Mathf.Clamp(position.x, minX, maxX);
+        position.y = Mathf.Clamp(position.y, minY, maxY);
     }
 
     public virtual void pincherPositioned(TouchPincher pincher, float scale, Vector2 position)
@@ -1063,8 +1063,8 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
     {
         if (_spicture_id == spicture_id)
         {
-            // States 2 and 3 start the load; state 4 is the failed download.
-            if (pState == 2 || pState == 3)
+            // Downloaded and active states start the load; fails is the failed download.
+            if (pState == (int)enPictureState.downloaded || pState == (int)enPictureState.active)
             {
                 GameUtils.activePictureId = internal_id;
                 _isMystery = isMystery;
@@ -1079,7 +1079,7 @@ public class GameSettingsPopup : MonoBehaviour, GSPopupManager.IHandler, Switche
                     Processor.shared.loadSpriteFile(thSpriteIcon, icon);
                 }
             }
-            else if (pState == 4)
+            else if (pState == (int)enPictureState.fails)
             {
                 _wait = enWait.none;
                 if (GameUtils.isIphone)
