@@ -340,13 +340,13 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
 
         Vector2 pictSize = thSpritePicture.sprite.size;
 
-        float maxX = screenWidth * 0.5f - pictSize.x * 0.5f * scale;
-        float minX = pictSize.x * 0.5f * scale - screenWidth * 0.5f;
+        float minX = screenWidth * 0.5f - pictSize.x * 0.5f * scale;
+        float maxX = pictSize.x * 0.5f * scale - screenWidth * 0.5f;
         float minY = screenHeight * 0.5f - pictSize.y * 0.5f * scale;
         float maxY = pictSize.y * 0.5f * scale - screenHeight * 0.5f;
 
 
-        position.x = Mathf.Clamp(position.x, maxX, minX);
+        position.x = Mathf.Clamp(position.x, minX, maxX);
         position.y = Mathf.Clamp(position.y, minY, maxY);
     }
     public virtual void pincherPositioned(TouchPincher pincher, float scale, Vector2 position)
@@ -743,10 +743,8 @@ public class GameSubscriptionPopup : MonoBehaviour, GSPopupManager.IHandler, Tou
                     GSPopupManager.shared.popupClose(this, true);
                 }
 
-                string bodyText = string.Empty;
-                string buttonText = string.Empty;
-                bodyText = AndroidLocalizedJava.instance.GetLocalizedJava("some_error_occured");
-                buttonText = AndroidLocalizedJava.instance.GetLocalizedJava("pregame_error_ok");
+                string bodyText = AndroidLocalizedJava.instance.GetLocalizedJava("some_error_occured");
+                string buttonText = AndroidLocalizedJava.instance.GetLocalizedJava("pregame_error_ok");
                 TALNOZOPlugin.talnozoAlert1(bodyText, buttonText);
             }
         }
