@@ -12,7 +12,7 @@ using System.Linq;
 /// </summary>
 public class SubsScreen : MonoBehaviour
 {
-    private const string _BEBEFIT_KEY = "subs_premium_benefit_";
+    private const string _BENEFIT_KEY = "subs_premium_benefit_";
     private const string _SUBS_INNER_TITLE = "subs_inner_title";
     private const string _SUBS_START_TITLE = "subs_start_title";
     private const string _SUBS_START_PRICE = "subs_start_price";
@@ -89,7 +89,7 @@ public class SubsScreen : MonoBehaviour
         {
             var child = (RectTransform)_benefitsList.GetChild(i);
             var text = child.GetComponentInChildren<Text>();
-            var textKey = _BEBEFIT_KEY + i;
+            var textKey = _BENEFIT_KEY + i;
             // Benefit keys are numbered from child index: child 0 reads subs_premium_benefit_0, so
             // the key count must match the child count.
             var rawText = L.textArabianFixed(textKey);

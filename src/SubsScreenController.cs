@@ -29,7 +29,7 @@ public class SubsScreenController : SingletonMonoBehaviour<SubsScreenController>
     private bool _isLandscape;
     private SubsScreen _phoneScreen;
     private SubsScreen _tabletScreen;
-    private SubsScreen _tablteLandScreen;
+    private SubsScreen _tabletLandScreen;
     private SubsScreen _activeScreen;
     private CanvasScaler _loader;
     private bool _isTablet;
@@ -134,13 +134,13 @@ public class SubsScreenController : SingletonMonoBehaviour<SubsScreenController>
     {
         get
         {
-            if (_tablteLandScreen == null)
+            if (_tabletLandScreen == null)
             {
-                _tablteLandScreen = GetUI<SubsScreen>(_TABLET_LANDSCAPE_UI);
-                _tablteLandScreen.Init(OnMonthButtonClick, OnYearButtonClick, OnCloseButtonClick);
+                _tabletLandScreen = GetUI<SubsScreen>(_TABLET_LANDSCAPE_UI);
+                _tabletLandScreen.Init(OnMonthButtonClick, OnYearButtonClick, OnCloseButtonClick);
             }
 
-            return _tablteLandScreen;
+            return _tabletLandScreen;
         }
     }
 
@@ -250,19 +250,19 @@ public class SubsScreenController : SingletonMonoBehaviour<SubsScreenController>
             _isTablet = true;
             // Both tablet layouts are created up front so a later rotation can switch without
             // building UI mid-frame.
-            var run = TabletScreen;
-            var landRun = TabletLandScreen;
+            var portraitScreen = TabletScreen;
+            var landscapeScreen = TabletLandScreen;
             _isLandscape = ScreenUtils.IsLandscape;
             if (ScreenUtils.IsLandscape)
             {
-                _activeScreen = landRun;
-                run.Hide();
+                _activeScreen = landscapeScreen;
+                portraitScreen.Hide();
                 _isLandscape = true;
             }
             else
             {
-                _activeScreen = run;
-                landRun.Hide();
+                _activeScreen = portraitScreen;
+                landscapeScreen.Hide();
             }
         }
         else
