@@ -54,8 +54,8 @@ public class UGUIManager : MonoBehaviour
 	private void Start()
 	{
 		_isIphone = GameUtils.isIphone;
-		bool isSuitableLocation = GSUtils.rightToLeft;
-		if (isSuitableLocation)
+		bool isRightToLeft = GSUtils.rightToLeft;
+		if (isRightToLeft)
 		{
 			for (int i = 0; i < _landscapePopupsIPad.Count; i++)
 			{
@@ -72,7 +72,7 @@ public class UGUIManager : MonoBehaviour
 		{
 			foreach (var item in _landscapePopupsIPad)
 			{
-				if(isSuitableLocation)
+				if(isRightToLeft)
 					item.GetComponent<RectTransform>().anchoredPosition = new Vector2(item.GetComponent<RectTransform>().anchoredPosition.x, 35);
 				else
 					item.GetComponent<RectTransform>().anchoredPosition = new Vector2(item.GetComponent<RectTransform>().anchoredPosition.x, 31.76f);
@@ -127,19 +127,19 @@ public class UGUIManager : MonoBehaviour
 		}
 	}
 
-	private void SwitchCollections(List<GameObject> collA, List<GameObject> collB)
+	private void SwitchCollections(List<GameObject> fromPopups, List<GameObject> toPopups)
 	{
-		for (int i = 0; i < collA.Count; i++)
+		for (int i = 0; i < fromPopups.Count; i++)
 		{
-			GameObject popup = collA[i];
+			GameObject popup = fromPopups[i];
 
 			if (popup.activeSelf)
 			{
 				popup.SetActive(false);
 				popup.GetComponent<CanvasGroup>().alpha = 0;
 
-				collB[i].SetActive(true);
-				collB[i].GetComponent<CanvasGroup>().alpha = 1;
+				toPopups[i].SetActive(true);
+				toPopups[i].GetComponent<CanvasGroup>().alpha = 1;
 			}
 		}
 	}
