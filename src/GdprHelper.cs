@@ -153,8 +153,7 @@ public static class GdprHelper
         var outputLinks = new string[links.Count];
         for (int i = 0; i < links.Count; ++i)
         {
-            string val = pairs.First(x => x.Text == links[i].Value).Link;
-            outputLinks[i] = val;
+            outputLinks[i] = pairs.First(x => x.Text == links[i].Value).Link;
         }
         return outputLinks;
     }
@@ -173,7 +172,7 @@ public static class GdprHelper
 
         var generator = textComp.cachedTextGenerator;
         var settings = textComp.GetGenerationSettings(Vector2.zero);
-        var strokes = new List<string>();
+        var lines = new List<string>();
         float currWidth = 0;
 
         var words = new List<string>();
@@ -199,9 +198,9 @@ public static class GdprHelper
             }
             else
             {
-                var builded = CreateLine(words);
+                var line = CreateLine(words);
                 words.Clear();
-                strokes.Add(builded);
+                lines.Add(line);
                 words.Add(split_item);
                 currWidth = curW;
             }
@@ -209,16 +208,16 @@ public static class GdprHelper
 
         if (words.Count != 0)
         {
-            var builded = CreateLine(words);
+            var line = CreateLine(words);
             words.Clear();
-            strokes.Add(builded);
+            lines.Add(line);
         }
 
-        int lastIndex = strokes.Count - 1;
+        int lastIndex = lines.Count - 1;
         var build = new StringBuilder();
-        for (int i = 0; i < strokes.Count; ++i)
+        for (int i = 0; i < lines.Count; ++i)
         {
-            build.Append(strokes[i]);
+            build.Append(lines[i]);
             if (i != lastIndex)
                 build.Append("\n");
         }
@@ -245,8 +244,8 @@ public static class GdprHelper
             build.Append(value);
         }
 
-        string reminder = inputString.Substring(pos, inputString.Length - pos);
-        build.Append(reminder);
+        string remainder = inputString.Substring(pos, inputString.Length - pos);
+        build.Append(remainder);
 
         return build.ToString();
     }
@@ -270,8 +269,7 @@ public static class GdprHelper
             }
         }
 
-        var res = builder.ToString();
-        return res;
+        return builder.ToString();
     }
 
     public class LinkPair
