@@ -83,7 +83,7 @@ namespace Gdpr
 					LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)_layout.transform);
 					var rect = (RectTransform)_moreButton.transform;
 					_layout.padding.bottom = _layoutPaddingBottom + (int)rect.rect.height;
-					GdprEvents.GdprPresonalizePopup();
+					GdprEvents.GdprPersonalizePopup();
 					break;
 
 				default:
@@ -158,7 +158,7 @@ namespace Gdpr
 			}
 			else
 			{
-				GdprEvents.GdprPresonalizePopupClosed("close");
+				GdprEvents.GdprPersonalizePopupClosed("close");
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace Gdpr
 			Application.OpenURL(_POPUP_2_LINK);
 
 			Close();
-			GdprEvents.GdprPresonalizePopupClosed("lean_more");
+			GdprEvents.GdprPersonalizePopupClosed("lean_more");
 		}
 	}
 }

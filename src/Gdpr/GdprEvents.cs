@@ -17,7 +17,7 @@ namespace Gdpr
         /// Negative means the saved value has not been read yet; the getter loads it once and then
         /// serves the cached field.
         /// </summary>
-        private static float _timtFromStart = -1;
+        private static float _timeFromStart = -1;
         private static bool IsGdprOpenedSend
         {
             get { return PlayerPrefs.GetInt(_AD_GDPR_POPUP_OPENED, 0) == 1; }
@@ -28,12 +28,12 @@ namespace Gdpr
         {
             get
             {
-                if (_timtFromStart < 0)
+                if (_timeFromStart < 0)
                 {
-                    _timtFromStart = PlayerPrefs.GetFloat(_TIME_FROM_FIRST_START);
-                    Debug.LogFormat("Get time from start = {0}", _timtFromStart);
+                    _timeFromStart = PlayerPrefs.GetFloat(_TIME_FROM_FIRST_START);
+                    Debug.LogFormat("Get time from start = {0}", _timeFromStart);
                 }
-                return _timtFromStart;
+                return _timeFromStart;
             }
             // Writes only to PlayerPrefs and leaves the cached field unchanged, so later reads in
             // this session still return the value loaded at first read.
@@ -79,19 +79,19 @@ namespace Gdpr
                 .log();
         }
 
-        public static void GdprPresonalizeScreen()
+        public static void GdprPersonalizeScreen()
         {
             TALNOZOEvent.create("ad_gdpr_personalize_screen_opened")
                 .param("eu", _isEu? "yes" : "no")
                 .log();
         }
-        public static void GdprPresonalizePopup()
+        public static void GdprPersonalizePopup()
         {
             TALNOZOEvent.create("ad_gdpr_personalize_popup_opened")
                 .param("eu", _isEu? "yes" : "no")
                 .log();
         }
-        public static void GdprPresonalizePopupClosed(string button)
+        public static void GdprPersonalizePopupClosed(string button)
         {
             TALNOZOEvent.create("ad_gdpr_personalize_popup_close")
                 .param("eu", _isEu? "yes" : "no")

@@ -77,7 +77,7 @@ namespace Gdpr
         {
             CurrentScreen = 2;
             _active.Show(2);
-            GdprEvents.GdprPresonalizeScreen();
+            GdprEvents.GdprPersonalizeScreen();
         }
 
         private void InitUI()
@@ -176,10 +176,10 @@ namespace Gdpr
         
         private void LoadMainScene()
         {
-            StartCoroutine(DoStuff());
+            StartCoroutine(InitCoreAndLoadMainScene());
         }
 
-        private IEnumerator DoStuff()
+        private IEnumerator InitCoreAndLoadMainScene()
         {
             // Waits one frame before the native core is started.
             yield return null;
@@ -232,7 +232,7 @@ namespace Gdpr
                 }
                 else if (CurrentScreen == 2)
                 {
-                    GdprEvents.GdprPresonalizeScreen();
+                    GdprEvents.GdprPersonalizeScreen();
                 }
             }
         }
