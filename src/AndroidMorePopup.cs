@@ -60,7 +60,7 @@ public class AndroidMorePopup : UIPopupBase
 		OnCloseClick();
 		GSPauseObject.pause(FindObjectOfType<MainScene.Processor>().transform);
 		_settingsPopup.Play("show_popup");
-		StartCoroutine(CoLayoutStuff());
+		StartCoroutine(CoLayoutSettingsPopup());
 		GSUtils.PlaySound("tap");
 	}
 
@@ -68,7 +68,7 @@ public class AndroidMorePopup : UIPopupBase
 	/// Waits one frame so the show animation has started. It then forces a rebuild and waits
 	/// another frame before enabling the vertical group, so the group lays out sized children.
 	/// </summary>
-	IEnumerator CoLayoutStuff()
+	IEnumerator CoLayoutSettingsPopup()
 	{	yield return null;
 		var group = _settingsPopupTransform.GetComponent<VerticalLayoutGroup>();
 		
@@ -84,9 +84,9 @@ public class AndroidMorePopup : UIPopupBase
 		GSUtils.PlaySound("tap");
 
 		// The using block releases the Java class reference after the static call.
-		using (AndroidJavaClass ajcToast = new AndroidJavaClass("com.calrorex.puzzles.Helper"))
+		using (AndroidJavaClass ajcHelper = new AndroidJavaClass("com.calrorex.puzzles.Helper"))
 		{
-			ajcToast.CallStatic("CallZendesk");
+			ajcHelper.CallStatic("CallZendesk");
 		}
 	}
 

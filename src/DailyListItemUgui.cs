@@ -13,10 +13,10 @@ public class DailyListItemUgui : MonoBehaviour
     /// The counter hides when finished or not started (currentDay 0); the tick shows only when
     /// finished.
     /// </summary>
-    public void SetupValues(int currentDay, int numberOfDays, bool isFinished, string mounthName)
+    public void SetupValues(int currentDay, int numberOfDays, bool isFinished, string monthName)
     {
         isInited = true;
-        _mounthName.text = mounthName;
+        _mounthName.text = monthName;
         _counter.text = currentDay + "/" + numberOfDays;
 
         _counter.gameObject.SetActive(!isFinished && currentDay>0);

@@ -58,12 +58,12 @@ public class DailyPopupUgui : UIPopupBase
             int prevYear = 0;
             int yearCount = 0;
 
-            float mounthHeight = 144f;
+            float monthHeight = 144f;
             float yearHeight = 80f;
             // Estimates one header per 12 months plus one, e.g. 14 months gives 2 headers: 2*80 +
             // 14*144 = 2176 units.
             yearCount = _months.Count / 12 + 1;
-            float size = yearCount * yearHeight + _months.Count * mounthHeight;
+            float size = yearCount * yearHeight + _months.Count * monthHeight;
             RectTransform contentParentTransform = _contentParent.transform.parent.gameObject.GetComponent<RectTransform>();
             // Content is only grown, never shrunk below the viewport height.
             if (contentParentTransform.rect.size.y < size)
@@ -93,7 +93,7 @@ public class DailyPopupUgui : UIPopupBase
 
                 // Copied so each listener keeps its own index rather than the final loop value.
                 int index = i;
-                button.GetComponent<Button>().onClick.AddListener(() => OnMounthClicked(index));
+                button.GetComponent<Button>().onClick.AddListener(() => OnMonthClicked(index));
                 _listDailyItem.Add(button);
             }
             _isInited = true;
@@ -115,7 +115,7 @@ public class DailyPopupUgui : UIPopupBase
         }
     }
 
-        private void OnMounthClicked(int mounthIndex)
+        private void OnMonthClicked(int monthIndex)
     {
         if (_processor==null)
         {
@@ -123,7 +123,7 @@ public class DailyPopupUgui : UIPopupBase
         }
         // Sets the Processor flag before passing on the month's button.
         _processor._forse = true;
-        _processor.buttonClick(_months[mounthIndex].button);
+        _processor.buttonClick(_months[monthIndex].button);
         OnBackPressed();
     }
 
