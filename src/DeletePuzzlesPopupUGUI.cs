@@ -71,8 +71,7 @@ public class DeletePuzzlesPopupUGUI : UIPopupBase
 
         if (!(_shouldDelete))
         {
-            var ev = TALNOZOEvent.create(string.Concat("mp_", _processor._eventMyPuzzlesTabName(), "_deleteCancel"));
-            ev.log();
+            TALNOZOEvent.create(string.Concat("mp_", _processor._eventMyPuzzlesTabName(), "_deleteCancel")).log();
         }
         
         _shouldDelete = false;

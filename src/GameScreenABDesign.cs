@@ -69,10 +69,8 @@ public class GameScreenABDesign : MonoBehaviour
 				}
 				else
 				{
-					float num = 5.32f;
-					num = 6.8f;
 					// At state 0.5 the width is 0.52 + (6.8 - 0.52) * 0.5 = 3.66.
-					lControls.dWidth.defaultValue = Mathf.Lerp(0.52f, num, state);
+					lControls.dWidth.defaultValue = Mathf.Lerp(0.52f, 6.8f, state);
 				}
 			}
 			else
@@ -106,13 +104,12 @@ public class GameScreenABDesign : MonoBehaviour
 	{
 		if (_gobToHide != null)
 		{
-			GameObject[] gobToHide = _gobToHide;
-			foreach (GameObject gameObject in gobToHide)
+			foreach (GameObject gob in _gobToHide)
 			{
 				// Null slots in the array are skipped.
-				if (gameObject != null)
+				if (gob != null)
 				{
-					gameObject.SetActive(value: false);
+					gob.SetActive(value: false);
 				}
 			}
 		}

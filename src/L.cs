@@ -14,8 +14,7 @@ public static class L {
 	/// A missing key gives an empty string, so the format then returns empty.
 	/// </summary>
 	public static string text(string key, params object[] args) {
-        string text = string.Empty;
-        text = AndroidLocalizedJava.instance.GetLocalizedJava(key);
+        string text = AndroidLocalizedJava.instance.GetLocalizedJava(key);
 
 	    if (text == null)
 	    {
@@ -29,8 +28,7 @@ public static class L {
 	
 	  
 	  public static string textArabianFixed(string key, params object[] args) {
-        string text = string.Empty;
-        text = AndroidLocalizedJava.instance.GetLocalizedJava(key);
+        string text = AndroidLocalizedJava.instance.GetLocalizedJava(key);
 
 	    if (text == null)
 	    {
@@ -45,8 +43,8 @@ public static class L {
             {
                 // In Arabic, a slash after a placeholder is moved before it, for example "{0}/"
                 // becomes "/{0}", so after reversing the slash stays on the same side.
-                var mathesArray = Regex.Matches(text, "{.*?}/");
-                foreach (Match match in mathesArray)
+                var matches = Regex.Matches(text, "{.*?}/");
+                foreach (Match match in matches)
                 {
                     text = text.Replace(match.Value, string.Format("/{0}", match.Value.Remove(match.Value.Length - 1, 1)));
                 }

@@ -22,8 +22,7 @@ public class UiPopupChooseBackground : UIPopupBase
 
     void Awake()
     {
-        string doneStr = string.Empty;
-        doneStr = "daily_currentDay_done";
+        string doneStr = "daily_currentDay_done";
 
         if (GameUtils.app_localization == "ar")
         {
