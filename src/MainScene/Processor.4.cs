@@ -15,16 +15,16 @@ namespace MainScene
 			// The incoming button is always discarded; the choice acts on the button stored by the
 			// last preview or popover, so that must be set before this runs.
 			btn = _lastButton;
-			string text = btn.valueof<string>("ltype", null);
-			if (text != null)
+			string ltype = btn.valueof<string>("ltype", null);
+			if (ltype != null)
 			{
 				// Each branch is picked by the "ltype" value; any other value, or a missing one,
 				// does nothing.
-				if (!(text == "spicture"))
+				if (!(ltype == "spicture"))
 				{
-					if (!(text == "ipicture"))
+					if (!(ltype == "ipicture"))
 					{
-						if (text == "inapp")
+						if (ltype == "inapp")
 						{
 							// "inapp" items go through the protected-purchase path instead of
 							// opening game settings.
@@ -41,19 +41,19 @@ namespace MainScene
 						}
 						else
 						{
-							TALNOZOInProgress.Item item = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
-							if (item != null)
+							TALNOZOInProgress.Item saveFrom = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
+							if (saveFrom != null)
 							{
 								// Completion is reported in whole percent rounded down to a
 								// multiple of 5, e.g. 0.87 gives 87, then 85.
-								TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(item.completed * 100f) / 5 * 5).log();
+								TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(saveFrom.completed * 100f) / 5 * 5).log();
 							}
 							else
 							{
-								string text2 = btn.valueof<string>("event_name", null);
-								if (text2 != null)
+								string eventName = btn.valueof<string>("event_name", null);
+								if (eventName != null)
 								{
-									TALNOZOEvent.create(text2).log();
+									TALNOZOEvent.create(eventName).log();
 								}
 								else
 								{
@@ -85,19 +85,19 @@ namespace MainScene
 					TALNOZOEvent.talnozoEventSet_store_puzzle_purchase_from(btn.valueof<string>("event_from", null), btn.valueof<string>("event_category", null));
 					// The numeric id is read once and passed to both the download request and the
 					// two popups, so all three wait on the same picture.
-					int num = btn.valueofs("spicture_id", 0);
+					int spictureId = btn.valueofs("spicture_id", 0);
 					_reloadData();
-					TALNOZOInProgress.Item item2 = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
-					if (item2 != null)
+					TALNOZOInProgress.Item saveFrom = btn.valueof<TALNOZOInProgress.Item>("event_from_save", null);
+					if (saveFrom != null)
 					{
-						TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(item2.completed * 100f) / 5 * 5).log();
+						TALNOZOEvent.create("popup_inprogress_startNew").param("percent", (int)(saveFrom.completed * 100f) / 5 * 5).log();
 					}
 					else
 					{
-						string text3 = btn.valueof<string>("event_name", null);
-						if (text3 != null)
+						string eventName = btn.valueof<string>("event_name", null);
+						if (eventName != null)
 						{
-							TALNOZOEvent.create(text3).log();
+							TALNOZOEvent.create(eventName).log();
 						}
 						else
 						{
@@ -110,13 +110,13 @@ namespace MainScene
 					}
 					// The download is started before the popups wait on the id, so they can pick
 					// it up when it arrives.
-					TALNOZOPlugin.talnozoSPictureDownload(num, btn.valueof<string>("jContent", null));
+					TALNOZOPlugin.talnozoSPictureDownload(spictureId, btn.valueof<string>("jContent", null));
 					_popupGameSettings.setTempTexture(_tempSpriteOf(btn));
-					_popupGameSettings.waitSPicture(num, handle_time: true, btn.valueofs("dday", 0) != 0);
+					_popupGameSettings.waitSPicture(spictureId, handle_time: true, btn.valueofs("dday", 0) != 0);
 					_popupGameSettings.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
 					_popupGameSettings.inapp = null;
 					_subPopup.setTempTexture(_tempSpriteOf(btn));
-					_subPopup.waitSPicture(num, handle_time: true, btn.valueofs("dday", 0) != 0);
+					_subPopup.waitSPicture(spictureId, handle_time: true, btn.valueofs("dday", 0) != 0);
 					_subPopup.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
 					_subPopup.inapp = null;
 					OpenSettingsPopup(_popupGameSettings.inapp);
@@ -157,12 +157,12 @@ namespace MainScene
 					.log();
 				// On anything other than iPhone the full animated popup is used; only the
 				// iPhone/non-phone case takes the popover route.
-				bool flag = false;
+				bool notIphone = false;
 				if (!GameUtils.isIphone)
 				{
-					flag = true;
+					notIphone = true;
 				}
-				if (_isPhone || flag)
+				if (_isPhone || notIphone)
 				{
 					saveProgress = save.completed;
 					_lastButton = btn;
@@ -176,13 +176,13 @@ namespace MainScene
 				}
 				else
 				{
-					Color color = new Color(1f, 0.23137256f, 0.1882353f, 1f);
-					Color color2 = new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f);
+					Color startNewColor = new Color(1f, 0.23137256f, 0.1882353f, 1f);
+					Color continueColor = new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f);
 					_popupPopover.tTitle.text = L.text("popover_solved_text");
 					_popupPopover.clearButtons();
-					TextButton textButton = _popupPopover.addButton(color2);
-					textButton.text = L.text("popover_solved_continue");
-					textButton.button.values = new Dictionary<string, object>
+					TextButton continueButton = _popupPopover.addButton(continueColor);
+					continueButton.text = L.text("popover_solved_continue");
+					continueButton.button.values = new Dictionary<string, object>
 					{
 						{
 							"ltype",
@@ -205,21 +205,21 @@ namespace MainScene
 							btn.valueof<NextPictures>("nextPictures", null)
 						}
 					};
-					TextButton textButton2 = _popupPopover.addButton(color);
-					textButton2.text = L.text("popover_solved_startNew");
+					TextButton startNewButton = _popupPopover.addButton(startNewColor);
+					startNewButton.text = L.text("popover_solved_startNew");
 					// The start-new button copies the original values but clears "save" so that
 					// tapping it does not reopen this popover, and marks where it came from for
 					// analytics.
-					textButton2.button.values = new Dictionary<string, object>(btn.values);
-					if (textButton2.button.values != null)
+					startNewButton.button.values = new Dictionary<string, object>(btn.values);
+					if (startNewButton.button.values != null)
 					{
-						textButton2.button.values["save"] = null;
+						startNewButton.button.values["save"] = null;
 						// skip_mystery keeps the start-new path from showing the mystery preview
 						// again.
-						textButton2.button.values["is_locked"] = false;
-						textButton2.button.values["skip_mystery"] = true;
-						textButton2.button.values["link_sprite"] = btn.GetComponent<UPJThreadedSprite>();
-						textButton2.button.values["event_from_save"] = save;
+						startNewButton.button.values["is_locked"] = false;
+						startNewButton.button.values["skip_mystery"] = true;
+						startNewButton.button.values["link_sprite"] = btn.GetComponent<UPJThreadedSprite>();
+						startNewButton.button.values["event_from_save"] = save;
 					}
 					_popupPopover.layoutContent.layoutChilds();
 					_popupPopover.popoverLayout(btn.GetComponent<GSTouchPerformer>());
@@ -291,18 +291,18 @@ namespace MainScene
 		private void _mysteryPopover(EBRIPictures.Picture ipicture, GSButton btn)
 		{
 			TALNOZOEvent.create("popup_mystery_shown").param("from", btn.valueof<string>("event_from", null)).log();
-			bool flag = false;
+			bool notIphone = false;
 			if (!GameUtils.isIphone)
 			{
-				flag = true;
+				notIphone = true;
 			}
-			if (_isPhone || flag)
+			if (_isPhone || notIphone)
 			{
 				mysteryipicture = ipicture;
 				mysteryBtn = btn;
 				_lastButton = btn;
 				// The banner is hidden only on iPhone; on other platforms it is left as it is.
-				if (!flag)
+				if (!notIphone)
 				{
 					AdsManagerOld.updateBannerVisible(false, true, false);
 				}
@@ -311,14 +311,14 @@ namespace MainScene
 			}
 			else
 			{
-				GSTouchPerformer component = btn.GetComponent<GSTouchPerformer>();
-				Color color = new Color(1f, 0.23137256f, 0.1882353f, 1f);
-				Color color2 = new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f);
+				GSTouchPerformer touchPerformer = btn.GetComponent<GSTouchPerformer>();
+				Color startNewColor = new Color(1f, 0.23137256f, 0.1882353f, 1f);
+				Color previewColor = new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f);
 				_popupPopover.tTitle.text = L.text("popover_mystery_text");
 				_popupPopover.clearButtons();
-				TextButton textButton = _popupPopover.addButton(color2);
-				textButton.text = L.text("popover_mystery_preview");
-				textButton.button.values = new Dictionary<string, object>
+				TextButton previewButton = _popupPopover.addButton(previewColor);
+				previewButton.text = L.text("popover_mystery_preview");
+				previewButton.button.values = new Dictionary<string, object>
 				{
 					{
 						"ltype",
@@ -329,9 +329,9 @@ namespace MainScene
 						ipicture
 					}
 				};
-				TextButton textButton2 = _popupPopover.addButton(color);
-				textButton2.text = L.text("popover_mystery_startNew");
-				textButton2.button.values = new Dictionary<string, object>
+				TextButton startNewButton = _popupPopover.addButton(startNewColor);
+				startNewButton.text = L.text("popover_mystery_startNew");
+				startNewButton.button.values = new Dictionary<string, object>
 				{
 					{
 						"ltype",
@@ -355,7 +355,7 @@ namespace MainScene
 					}
 				};
 				_popupPopover.layoutContent.layoutChilds();
-				_popupPopover.popoverLayout(component);
+				_popupPopover.popoverLayout(touchPerformer);
 				_popupPopover.delegateCloseBackground = delegate
 				{
 					TALNOZOEvent.create("popup_mystery_close").log();
@@ -386,25 +386,25 @@ namespace MainScene
 				if (item == null)
 				{
 					// Offset of the content top from the view centre; the title docks once it
-					// passes 0.770 and shrinks while pulled down.
-					float num = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
-					_vcDiscover.SetTitleInTop(num >= 0.770f);
+					// passes 0.770 and grows while pulled down.
+					float topOffset = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
+					_vcDiscover.SetTitleInTop(topOffset >= 0.770f);
 					// Over-scroll of 0 to -2.5 scales the title from 1.0 up to 1.1, e.g. -1.25
 					// gives 1.05.
-					float y = Mathf.Clamp(num, -2.5f, 0f) / -2.5f * 0.1f + 1f;
-					_vcTitleMainDiscover.title.transform.localScale = new Vector3(y, y, 1f);
+					float titleScale = Mathf.Clamp(topOffset, -2.5f, 0f) / -2.5f * 0.1f + 1f;
+					_vcTitleMainDiscover.title.transform.localScale = new Vector3(titleScale, titleScale, 1f);
 				}
 			}
 			else if (ctrl == _scrollCategories)
 			{
 				if (item == null)
 				{
-					float num2 = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
-					_vcCategories.SetTitleInTop(num2 >= 0.770f);
-					float y2 = Mathf.Clamp(num2, -2.5f, 0f) / -2.5f * 0.1f + 1f;
+					float topOffset = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
+					_vcCategories.SetTitleInTop(topOffset >= 0.770f);
+					float titleScale = Mathf.Clamp(topOffset, -2.5f, 0f) / -2.5f * 0.1f + 1f;
 					if (_vcTitleCategories != null)
 					{
-						_vcTitleCategories.title.transform.localScale = new Vector3(y2, y2, 1f);
+						_vcTitleCategories.title.transform.localScale = new Vector3(titleScale, titleScale, 1f);
 					}
 				}
 			}
@@ -412,35 +412,35 @@ namespace MainScene
 			{
 				if (item == null)
 				{
-					ViewController obj = ((ctrl == _scrollCollection) ? _vcCollection : _vcCategoryCollection);
-					CollectionHeader obj2 = ((ctrl == _scrollCollection) ? _collectionHeader : _collectionCategoryHeader);
-					float num3 = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
+					ViewController vc = ((ctrl == _scrollCollection) ? _vcCollection : _vcCategoryCollection);
+					CollectionHeader header = ((ctrl == _scrollCollection) ? _collectionHeader : _collectionCategoryHeader);
+					float topOffset = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
 					// The header fades over its height minus 64 points, going from 0 at the top to
 					// 1 once scrolled by that distance.
-					float value = obj2.layout.dHeight.getActual() - 64f * GameUtils.PT;
-					float fade = Mathf.Clamp(num3, 0f, value) / value;
-					obj.SetHeaderFade(fade);
-					float num4 = 5.5f;
+					float fadeDistance = header.layout.dHeight.getActual() - 64f * GameUtils.PT;
+					float fade = Mathf.Clamp(topOffset, 0f, fadeDistance) / fadeDistance;
+					vc.SetHeaderFade(fade);
+					float headerHeight = 5.5f;
 					if (!_isPhone)
 					{
-						num4 = 4.2f + _statusBarHeight;
+						headerHeight = 4.2f + _statusBarHeight;
 					}
 					// Pulling down past the top stretches the header by the over-scroll amount and
 					// keeps it pinned to the top edge.
-					obj2.layout.dHeight.defaultValue = num4 + ((num3 < 0f) ? (0f - num3) : 0f);
-					obj2.transform.localPosition = GSUtils.vec3y(obj2.transform.localPosition, (0f - obj2.layout.dHeight.defaultValue) * 0.5f + ((num3 < 0f) ? (0f - num3) : 0f));
-					obj2.layout.layoutChilds();
-					obj.SetTitleInTop(num3 >= value);
+					header.layout.dHeight.defaultValue = headerHeight + ((topOffset < 0f) ? (0f - topOffset) : 0f);
+					header.transform.localPosition = GSUtils.vec3y(header.transform.localPosition, (0f - header.layout.dHeight.defaultValue) * 0.5f + ((topOffset < 0f) ? (0f - topOffset) : 0f));
+					header.layout.layoutChilds();
+					vc.SetTitleInTop(topOffset >= fadeDistance);
 				}
 			}
 			else if (ctrl == _scrollDaily && item == null)
 			{
-				float num5 = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
-				_vcDailyList.SetTitleInTop(num5 >= 0.770f);
-				float y3 = Mathf.Clamp(num5, -2.5f, 0f) / -2.5f * 0.1f + 1f;
+				float topOffset = ctrl.mover.localPosition.y - ctrl.size.y * 0.5f;
+				_vcDailyList.SetTitleInTop(topOffset >= 0.770f);
+				float titleScale = Mathf.Clamp(topOffset, -2.5f, 0f) / -2.5f * 0.1f + 1f;
 				if (_vcTitleDaily != null)
 				{
-					_vcTitleDaily.title.transform.localScale = new Vector3(y3, y3, 1f);
+					_vcTitleDaily.title.transform.localScale = new Vector3(titleScale, titleScale, 1f);
 				}
 			}
 			// Category rows are filled lazily: only items that have become active and still carry
@@ -449,28 +449,28 @@ namespace MainScene
 			{
 				return;
 			}
-			foreach (GSScrollCtrl.Item item2 in ctrl.items)
+			foreach (GSScrollCtrl.Item row in ctrl.items)
 			{
-				if (item2.isAutoActive && item2.jContent != null)
+				if (row.isAutoActive && row.jContent != null)
 				{
-					NextPictures nextPictures = item2.values.getat<NextPictures>("nextPictures", null);
-					for (int i = 0; i < item2.jContent.count; i++)
+					NextPictures nextPictures = row.values.getat<NextPictures>("nextPictures", null);
+					for (int i = 0; i < row.jContent.count; i++)
 					{
-						EBRJson eBRJson = item2.jContent[i];
-						float num6 = eBRJson["__itemSize1"].asFloat;
-						float num7 = eBRJson["__spaceSize"].asFloat;
-						float num8 = eBRJson["__x"].asFloat;
-						string category = eBRJson["__event_name"].asString;
+						EBRJson jItem = row.jContent[i];
+						float itemSize = jItem["__itemSize1"].asFloat;
+						float spaceSize = jItem["__spaceSize"].asFloat;
+						float itemX = jItem["__x"].asFloat;
+						string category = jItem["__event_name"].asString;
 						IconPicture iconPicture = null;
 						CollectionItem collectionItem = null;
-						if (eBRJson["ltype"].asString == "collection")
+						if (jItem["ltype"].asString == "collection")
 						{
-							collectionItem = _poolCollectionsItems.instantiatePool(item2.gobj.transform, new Vector3(num8, 0f, 0f)).GetComponent<CollectionItem>();
+							collectionItem = _poolCollectionsItems.instantiatePool(row.gobj.transform, new Vector3(itemX, 0f, 0f)).GetComponent<CollectionItem>();
 							iconPicture = collectionItem.iconPicture;
-							collectionItem.tText.text = localizedField(eBRJson["messages"]);
+							collectionItem.tText.text = localizedField(jItem["messages"]);
 							// Collection tiles span two item widths plus the gap between them.
-							iconPicture.layout.layoutChilds(num6 * 2f + num7, num6);
-							iconPicture.layout.layoutChilds(num6 * 2f + num7, num6);
+							iconPicture.layout.layoutChilds(itemSize * 2f + spaceSize, itemSize);
+							iconPicture.layout.layoutChilds(itemSize * 2f + spaceSize, itemSize);
 							iconPicture.button.values = new Dictionary<string, object>
 							{
 								{
@@ -479,7 +479,7 @@ namespace MainScene
 								},
 								{
 									"collection_id",
-									eBRJson["collection_id"].asInt
+									jItem["collection_id"].asInt
 								},
 								{
 									"event_from",
@@ -487,27 +487,27 @@ namespace MainScene
 								},
 								{
 									"event_category",
-									eBRJson["event_category"].asString
+									jItem["event_category"].asString
 								}
 							};
 						}
 						else
 						{
-							iconPicture = _poolPictures.instantiatePool(item2.gobj.transform, new Vector3(num8, 0f, 0f)).GetComponent<IconPicture>();
-							iconPicture.layout.layoutChilds(num6, num6);
-							TALNOZOInProgress.Item item3 = _buildLabel(iconPicture, eBRJson);
+							iconPicture = _poolPictures.instantiatePool(row.gobj.transform, new Vector3(itemX, 0f, 0f)).GetComponent<IconPicture>();
+							iconPicture.layout.layoutChilds(itemSize, itemSize);
+							TALNOZOInProgress.Item save = _buildLabel(iconPicture, jItem);
 							iconPicture.updateLabel();
-							iconPicture.button.values = _parseLink(eBRJson, null, item3, nextPictures);
+							iconPicture.button.values = _parseLink(jItem, null, save, nextPictures);
 						}
 						// The tap event records the position within the row, counted from 1.
 						iconPicture.button.values["event1"] = TALNOZOEvent.create("categories_itemTap").param("orientation", (GSPopupManager.shared.layoutOrientation != GSPopupManager.Orientation.PadLanscape) ? "portrait" : "landscape")
 							.param("number", i + 1)
 							.param("name", category)
-							.param("type", _event_content_type(eBRJson))
-							.param("id", _event_content_id(eBRJson));
-						item2.addPooledItem(iconPicture.GetComponent<GSInstantiatePoolItem>());
+							.param("type", _event_content_type(jItem))
+							.param("id", _event_content_id(jItem));
+						row.addPooledItem(iconPicture.GetComponent<GSInstantiatePoolItem>());
 						iconPicture.thSprite.priority = 100f;
-						TALNOZOCore.Processor.shared.loadSpriteUrl(iconPicture.thSprite, eBRJson["icon"].asString);
+						TALNOZOCore.Processor.shared.loadSpriteUrl(iconPicture.thSprite, jItem["icon"].asString);
 						if (collectionItem != null)
 						{
 							collectionItem.updateLabel();
@@ -516,14 +516,14 @@ namespace MainScene
 							// requests.
 							if (PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_off || PuzzlesAbSubscriptionManager.SubsGroup == AbSubscribtionKey.ab_subs_out)
 							{
-								collectionItem.iconPicture.storeId = eBRJson["inapp"].asString;
+								collectionItem.iconPicture.storeId = jItem["inapp"].asString;
 								collectionItem.iconPicture.StoreProperty = _store;
-								collectionItem.price = GetPrice(eBRJson, shouldDownload: false);
+								collectionItem.price = GetPrice(jItem, shouldDownload: false);
 							}
 						}
 					}
 					// Clearing jContent marks the row as built so later scroll callbacks skip it.
-					item2.jContent = null;
+					row.jContent = null;
 				}
 			}
 		}
@@ -534,39 +534,39 @@ namespace MainScene
 		}
 
 		/// <summary>
-		/// Snaps a scroll with flag bit 1 to the nearest non-space item when the scroll ends;
+		/// Snaps a scroll with the SNAP flag to the nearest non-space item when the scroll ends;
 		/// returns false to leave the position unchanged.
 		/// </summary>
 		public virtual bool scrollCtrlLimitPosition(GSScrollCtrl ctrl, ref float position, bool isend, GSScrollCtrl.enLimitFlags lflags)
 		{
-			if (isend && (ctrl.flags & 1) == 1)
+			if (isend && (ctrl.flags & (int)GSScrollCtrl.FLAGS.SNAP) == (int)GSScrollCtrl.FLAGS.SNAP)
 			{
 				float x = ctrl.size.x;
 				// The starting edge is mirrored for right-to-left layouts and inset by the side
 				// padding.
-				float num = (GSUtils.rightToLeft ? (x * 0.5f - _spaceLeftRight) : ((0f - x) * 0.5f + _spaceLeftRight));
-				float num2 = 0f;
-				GSScrollCtrl.Item item = null;
+				float itemOffset = (GSUtils.rightToLeft ? (x * 0.5f - _spaceLeftRight) : ((0f - x) * 0.5f + _spaceLeftRight));
+				float nearestDistance = 0f;
+				GSScrollCtrl.Item nearest = null;
 				float result = position;
-				foreach (GSScrollCtrl.Item item2 in ctrl.items)
+				foreach (GSScrollCtrl.Item scrollItem in ctrl.items)
 				{
-					if (!item2.isSpace)
+					if (!scrollItem.isSpace)
 					{
-						float num3 = Mathf.Abs(position - num);
-						if (item == null || num3 < num2)
+						float distance = Mathf.Abs(position - itemOffset);
+						if (nearest == null || distance < nearestDistance)
 						{
-							item = item2;
-							num2 = num3;
-							result = num;
+							nearest = scrollItem;
+							nearestDistance = distance;
+							result = itemOffset;
 						}
 						// Spacer items still advance the running offset but are never snap
 						// targets.
-						num = (GSUtils.rightToLeft ? (num + item2.size) : (num - item2.size));
+						itemOffset = (GSUtils.rightToLeft ? (itemOffset + scrollItem.size) : (itemOffset - scrollItem.size));
 						continue;
 					}
-					num = (GSUtils.rightToLeft ? (num + item2.size) : (num - item2.size));
+					itemOffset = (GSUtils.rightToLeft ? (itemOffset + scrollItem.size) : (itemOffset - scrollItem.size));
 				}
-				if (item != null)
+				if (nearest != null)
 				{
 					// While the position is within the start half-width, it snaps straight to the
 					// nearest item.
