@@ -27,7 +27,7 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
     // _forse is cleared on every tap that gets this far, so it never carries over to a later tap.
     _forse = false;
 
-    var loggerObject = "";
+    var eventFrom = "";
     if (button == _tbtnDiscover.button.asHandler) {
       AdsManagerOld.shared.placementShow("tab_discover", AdsManagerOld.PlacementInterstitial);
       AdsManagerOld.allowUpdateNative = true;
@@ -115,8 +115,8 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
       TALNOZOEvent.create("mp_" + _eventMyPuzzlesTabName() + "_deleteDelete").param<int>("count",_editSelected.Count).log();
       _confirmDeletePopover();
     }
-    else if (_isButton(button, ref _btnMore, ref loggerObject)) {
-      TALNOZOEvent.create("appbar_more").param<string>("from",loggerObject).log();
+    else if (_isButton(button, ref _btnMore, ref eventFrom)) {
+      TALNOZOEvent.create("appbar_more").param<string>("from",eventFrom).log();
       GSPauseObject.pause(Object.FindObjectOfType<Processor>().transform);
 
       var androidPopup = _androidMorePopup.GetComponent<AndroidMorePopup>();
@@ -198,9 +198,9 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
           continue;
         }
         
-        GSButton str = item.gobj.GetComponent<GSButton>();
-        if (str != null && str.valueofs<bool>("default",false)) {
-          today = str;
+        GSButton itemButton = item.gobj.GetComponent<GSButton>();
+        if (itemButton != null && itemButton.valueofs<bool>("default",false)) {
+          today = itemButton;
           todayItem = item;
         }
       }
@@ -247,14 +247,14 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
         
         // Any button may carry up to two ready-made events, "event1" and "event2". Both are logged
         // before the ltype dispatch.
-        TALNOZOEvent talnozo1 = btn.valueof<TALNOZOEvent>("event1",null);
-        if (talnozo1 != null) {
-          talnozo1.log();
+        TALNOZOEvent event1 = btn.valueof<TALNOZOEvent>("event1",null);
+        if (event1 != null) {
+          event1.log();
         }
         
-        TALNOZOEvent talnozo2 = btn.valueof<TALNOZOEvent>("event2",null);
-        if (talnozo2 != null) {
-          talnozo2.log();
+        TALNOZOEvent event2 = btn.valueof<TALNOZOEvent>("event2",null);
+        if (event2 != null) {
+          event2.log();
         }
         
         string ltype = btn.valueof<string>("ltype",null);
@@ -277,7 +277,7 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
               return;
             }
             
-            int spicute_id = btn.valueofs<int>("spicture_id",0);
+            int spicture_id = btn.valueofs<int>("spicture_id",0);
             EBRIPictures.Picture ipicture = null;
             
             // Data is reloaded before the search so the local picture list is current when
@@ -286,7 +286,7 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
             
             for (int i=0; i<_pictures.pictures.Count; i++) {
               EBRIPictures.Picture pict = _pictures.pictures[i];
-              if (pict.spicture_id == spicute_id) {
+              if (pict.spicture_id == spicture_id) {
                 ipicture = pict;
                 break;
               }
@@ -306,9 +306,9 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
               TALNOZOEvent.create("popup_inprogress_startNew").param<int>("percent", (((int)(saveFrom.completed*100))/5*5)).log();
             }
             else {
-              string onameEvent = btn.valueof<string>("event_name",null);
-              if (onameEvent != null) {
-                TALNOZOEvent.create(onameEvent).log();
+              string eventName = btn.valueof<string>("event_name",null);
+              if (eventName != null) {
+                TALNOZOEvent.create(eventName).log();
               }
               else {
                 // The default preview event is logged only when there is neither a save source nor
@@ -325,17 +325,17 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
             }
             
             // The download starts before both popups are told to wait for this spicture_id.
-            TALNOZOPlugin.talnozoSPictureDownload(spicute_id, btn.valueof<string>("jContent",null));
+            TALNOZOPlugin.talnozoSPictureDownload(spicture_id, btn.valueof<string>("jContent",null));
             
             // Both popups get the same temp sprite, wait state and next pictures, because either
             // one may be the one that opens. inapp is null because this picture is free.
             _popupGameSettings.setTempTexture(_tempSpriteOf(btn));
-            _popupGameSettings.waitSPicture(spicute_id,true, btn.valueofs<int>("dday", 0) != 0);
+            _popupGameSettings.waitSPicture(spicture_id,true, btn.valueofs<int>("dday", 0) != 0);
             _popupGameSettings.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
             _popupGameSettings.inapp = null;
 
             _subPopup.setTempTexture(_tempSpriteOf(btn));
-            _subPopup.waitSPicture(spicute_id,true, btn.valueofs<int>("dday", 0) != 0);
+            _subPopup.waitSPicture(spicture_id,true, btn.valueofs<int>("dday", 0) != 0);
             _subPopup.nextPictures = btn.valueof<NextPictures>("nextPictures", null);
             _subPopup.inapp = null;
             
@@ -379,9 +379,9 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
                 TALNOZOEvent.create("popup_inprogress_startNew").param<int>("percent", (((int)(saveFrom.completed*100))/5*5)).log();
               }
               else {
-                string onameEvent = btn.valueof<string>("event_name",null);
-                if (onameEvent != null) {
-                  TALNOZOEvent.create(onameEvent).log();
+                string eventName = btn.valueof<string>("event_name",null);
+                if (eventName != null) {
+                  TALNOZOEvent.create(eventName).log();
                 }
                 else {
                   // The preview type comes from the picture itself here, not from the button's
@@ -466,13 +466,13 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
                 continue;
               }
               
-              GSButton str = item.gobj.GetComponent<GSButton>();
-              if (str != null) {
+              GSButton itemButton = item.gobj.GetComponent<GSButton>();
+              if (itemButton != null) {
                 CategoryItem ci = item.gobj.GetComponent<CategoryItem>();
-                ci.cmSelected.gameObject.SetActive(str == btn);
-                ci.tName.color = str != btn?Color.black:Color.black;
+                ci.cmSelected.gameObject.SetActive(itemButton == btn);
+                ci.tName.color = itemButton != btn?Color.black:Color.black;
                 
-                if (str == btn) {
+                if (itemButton == btn) {
                   _activeCategory = activeId;
                 }
               }
@@ -667,12 +667,12 @@ public partial class Processor: MonoBehaviour, GSSceneLoader.IHandler, GSButton.
                 continue;
               }
               
-              GSButton str = item.gobj.GetComponent<GSButton>();
-              if (str != null) {
+              GSButton itemButton = item.gobj.GetComponent<GSButton>();
+              if (itemButton != null) {
                 CategoryItem ci = item.gobj.GetComponent<CategoryItem>();
-                ci.cmSelected.gameObject.SetActive(str == btn);
+                ci.cmSelected.gameObject.SetActive(itemButton == btn);
                 
-                if (str == btn) {
+                if (itemButton == btn) {
                   ci.tName.color = Color.black;
                 }
                 else {
