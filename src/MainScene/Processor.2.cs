@@ -245,11 +245,11 @@ namespace MainScene
 
 			// Runs every frame, because a header image can finish loading at any time after the
 			// header is shown.
-			_updateColelctionHeader(_collectionCategoryHeader, _vcCategoryCollection);
-			_updateColelctionHeader(_collectionHeader, _vcCollection);
+			_updateCollectionHeader(_collectionCategoryHeader, _vcCategoryCollection);
+			_updateCollectionHeader(_collectionHeader, _vcCollection);
 		}
 
-		private void _updateColelctionHeader(CollectionHeader header, ViewController vc)
+		private void _updateCollectionHeader(CollectionHeader header, ViewController vc)
 		{
 			if (header.gameObject.activeSelf)
 			{
@@ -587,7 +587,7 @@ namespace MainScene
 				}
 			}
 
-			var _layouts = new [] { _layoutRoot, 
+			var layouts = new [] { _layoutRoot, 
 				_layoutRootInApp, 
 				_layoutRootGameSettings, 
 				_layoutRootPopover, 
@@ -598,7 +598,7 @@ namespace MainScene
 
 			// Every root layout is stretched to the area between the two corner markers and
 			// centered, keeping its depth.
-			foreach (var layout in _layouts)
+			foreach (var layout in layouts)
 			{
 				layout.dWidth.defaultValue = (_trBottomRight.localPosition.x - _trTopLeft.localPosition.x);
 				layout.dHeight.defaultValue = (_trTopLeft.localPosition.y - _trBottomRight.localPosition.y);
