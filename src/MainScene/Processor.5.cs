@@ -79,7 +79,7 @@ namespace MainScene
 					var collectns = filter["items"];
 					// Leading padding item. A matching trailing one is added after the loop.
 					actualSection.scroll.addItem(null, _spaceLeftRight);
-					var nextPictures = _buildNextPicutres(collectns, "discover", EBRIPictures.Picture.Category1.regular, "featured", 0, "discoverFeatured");
+					var nextPictures = _buildNextPictures(collectns, "discover", EBRIPictures.Picture.Category1.regular, "featured", 0, "discoverFeatured");
 					for (int j = 0; j < collectns.count; ++j)
 					{
 						{
@@ -201,7 +201,7 @@ namespace MainScene
 					// a spacer before every picture, including the first.
 					actualPicturesSection.scroll.addItem(null, _spaceLeftRight); // spaceLeftRight = left padding
 
-					var nextPictures = _buildNextPicutres(pictures, "discover", EBRIPictures.Picture.Category1.regular, "filter", filter["fid"].asInt, filter["event_name"].asString);
+					var nextPictures = _buildNextPictures(pictures, "discover", EBRIPictures.Picture.Category1.regular, "filter", filter["fid"].asInt, filter["event_name"].asString);
 
 					SetScrollParameters(actualPicturesSection.scroll);
 
@@ -271,7 +271,7 @@ namespace MainScene
 					actualPicturesSection.scroll.handler = this;
 					var pictures = filter["items"];
 					actualPicturesSection.scroll.addItem(null, _spaceLeftRight); // spaceLeftRight = left padding
-					var nextPictures = _buildNextPicutres(pictures, "discover", EBRIPictures.Picture.Category1.regular, "filter", filter["fid"].asInt, filter["event_name"].asString);
+					var nextPictures = _buildNextPictures(pictures, "discover", EBRIPictures.Picture.Category1.regular, "filter", filter["fid"].asInt, filter["event_name"].asString);
 					int k = 0;
 					SetScrollParameters(actualPicturesSection.scroll);
 					for (int j = 0; j < pictures.count; ++j)

@@ -34,7 +34,7 @@ namespace MainScene {
             EBRJson active = j["active"];
             EBRJson days = j["days"];
 
-            NextPictures nexts = _buildNextPicutres(days, "daily", 1, "daily", 0, "daily");
+            NextPictures nexts = _buildNextPictures(days, "daily", 1, "daily", 0, "daily");
             _dailyContentHeader.icon.initialize();
 
             if( active.isNull ) {
@@ -371,7 +371,7 @@ namespace MainScene {
             float wp = _scrollCategoryContent.size.x;
             EBRJson items = j["items"];
 
-            NextPictures nexts = _buildNextPicutres(items, "category", _activeCategory, "category", _activeCategory, string.Format("category_{0}", j["event_name"].asString ));
+            NextPictures nexts = _buildNextPictures(items, "category", _activeCategory, "category", _activeCategory, string.Format("category_{0}", j["event_name"].asString ));
 
             MixedItems mis = new MixedItems();
 
@@ -499,7 +499,7 @@ namespace MainScene {
 
                         int cnt = 0;
                         GSScrollCtrl.Item scrollElem = null;
-                        NextPictures nexts = _buildNextPicutres(items, "discover", 1, "filter", _activeFilterId, "discoverSection"); 
+                        NextPictures nexts = _buildNextPictures(items, "discover", 1, "filter", _activeFilterId, "discoverSection"); 
 
                         for (int j2 = 0; j2 < items.count; j2++)
                         {

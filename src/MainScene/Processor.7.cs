@@ -132,7 +132,7 @@ namespace MainScene
 
             int k = 0;
             GSScrollCtrl.Item itemToAdd = null;
-            NextPictures nextPictures = _buildNextPicutres ( jItem["pictures"], "collection", _activeCollectionId, "collection", _activeCollectionId,
+            NextPictures nextPictures = _buildNextPictures ( jItem["pictures"], "collection", _activeCollectionId, "collection", _activeCollectionId,
                 "collectionStore" );
 
             for ( int i = 0; i < jItem["pictures"].count; i++ )
@@ -544,7 +544,7 @@ namespace MainScene
             }
         }
 
-        private NextPictures _buildNextPicutres ( EBRJson jItems, string link_name, int link_value, string source_type, int source_id, string event_from )
+        private NextPictures _buildNextPictures ( EBRJson jItems, string link_name, int link_value, string source_type, int source_id, string event_from )
         {
             if ( !jItems.isArray )
                 return null;
