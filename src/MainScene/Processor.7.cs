@@ -435,23 +435,23 @@ namespace MainScene
                 {
                     var collectionObj = _poolCollectionsItems.instantiatePool ( itemToAdd.gobj.transform,
                         new Vector3 ( GSUtils.rightToLeft ? -x : x, 0, 0 ) );
-                    CollectionItem condollectionItem = collectionObj.GetComponent<CollectionItem> ();
+                    CollectionItem collectionItem = collectionObj.GetComponent<CollectionItem> ();
 
-                    itemToAdd.addPooledItem ( condollectionItem.GetComponent<GSInstantiatePoolItem>() );
+                    itemToAdd.addPooledItem ( collectionItem.GetComponent<GSInstantiatePoolItem>() );
 
-                    condollectionItem.tText.text = collection.message;
+                    collectionItem.tText.text = collection.message;
 
-                    condollectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
-                    condollectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
+                    collectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
+                    collectionItem.iconPicture.layout.layoutChilds ( elementWidth, iconWidth );
 
                     TALNOZOCore.Processor.shared.loadSpriteFile (
-                        condollectionItem.iconPicture.thSprite,
+                        collectionItem.iconPicture.thSprite,
                         collection.icon
                     );
 
-                    condollectionItem.updateLabel ();
+                    collectionItem.updateLabel ();
 
-                    condollectionItem.iconPicture.button.values = new Dictionary<string, object> {
+                    collectionItem.iconPicture.button.values = new Dictionary<string, object> {
                         {"ltype", "collection-game"},
                         {"collection", collection}
                     };
@@ -568,10 +568,10 @@ namespace MainScene
             for (int i = 0; i < transformToSwitch.childCount; i++)
             {
                 Transform item = transformToSwitch.GetChild(i);
-                GSTouchPerformer touchs = item.GetComponent<GSTouchPerformer>();
-                if (touchs != null)
+                GSTouchPerformer touchPerformer = item.GetComponent<GSTouchPerformer>();
+                if (touchPerformer != null)
                 {
-                    touchs.isActive = state;
+                    touchPerformer.isActive = state;
                 }
 
                 SwitchTouches(item.transform, state);
@@ -666,10 +666,10 @@ namespace MainScene
 
                 if ( ltype == "ipicture" )
                 {
-                    EBRIPictures.Picture ititem = item["ipicture"] as EBRIPictures.Picture;
-                    EBRIPictures.Picture itvalues = values["ipicture"] as EBRIPictures.Picture;
+                    EBRIPictures.Picture previous = item["ipicture"] as EBRIPictures.Picture;
+                    EBRIPictures.Picture current = values["ipicture"] as EBRIPictures.Picture;
 
-                    if ( itvalues.internal_id == ititem.internal_id )
+                    if ( current.internal_id == previous.internal_id )
                     {
                         _editSelected.Add ( values );
 
@@ -678,10 +678,10 @@ namespace MainScene
                 }
                 else if ( ltype == "save" )
                 {
-                    TALNOZOInProgress.Item ititem = item["save"] as TALNOZOInProgress.Item;
-                    TALNOZOInProgress.Item itvalues = values["save"] as TALNOZOInProgress.Item;
+                    TALNOZOInProgress.Item previous = item["save"] as TALNOZOInProgress.Item;
+                    TALNOZOInProgress.Item current = values["save"] as TALNOZOInProgress.Item;
 
-                    if ( itvalues.save_id == ititem.save_id )
+                    if ( current.save_id == previous.save_id )
                     {
                         _editSelected.Add ( values );
 
@@ -690,10 +690,10 @@ namespace MainScene
                 }
                 else if ( ltype == "collection-game" )
                 {
-                    TALNOZOCollections.Collection ititem = item["collection"] as TALNOZOCollections.Collection;
-                    TALNOZOCollections.Collection itvalues = values["collection"] as TALNOZOCollections.Collection;
+                    TALNOZOCollections.Collection previous = item["collection"] as TALNOZOCollections.Collection;
+                    TALNOZOCollections.Collection current = values["collection"] as TALNOZOCollections.Collection;
 
-                    if ( itvalues.collection_id == ititem.collection_id )
+                    if ( current.collection_id == previous.collection_id )
                     {
                         _editSelected.Add ( values );
 
