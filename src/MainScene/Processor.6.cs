@@ -88,10 +88,10 @@ namespace MainScene {
 
             _vcDailyContent.SetTitleLineVisible(active.isNull);
 
-            GSLayoutV2 art = _vcDailyContent.GetComponent<GSLayoutV2>();
-            art.layoutChilds(art.cwidth, art.cheight);
-            art.dWidth.defaultValue = 0.0f;
-            art.dHeight.defaultValue = 0.0f;
+            GSLayoutV2 vcLayout = _vcDailyContent.GetComponent<GSLayoutV2>();
+            vcLayout.layoutChilds(vcLayout.cwidth, vcLayout.cheight);
+            vcLayout.dWidth.defaultValue = 0.0f;
+            vcLayout.dHeight.defaultValue = 0.0f;
 
             nexts = nexts.copy();
             nexts.event_from = "dailyScreen";
@@ -156,9 +156,9 @@ namespace MainScene {
                 }
 
                 int dday = j["tomorrow"]["dday"].asInt;
-                int _day = dday % 100;
-                int _month = dday / 100 % 100;
-                int _year = dday / 10000 % 100;
+                int tomorrowDay = dday % 100;
+                int month = dday / 100 % 100;
+                int year = dday / 10000 % 100;
 
                 if( cnt == 0 ) {
                     if( _scrollDailyContent.firstItem == null ) {
@@ -177,7 +177,7 @@ namespace MainScene {
 
                 p.thSprite.priority = 100.0f;
                 p.tDaily.gameObject.SetActive(true);
-                p.tDaily.text = string.Format("{0}", _day);
+                p.tDaily.text = string.Format("{0}", tomorrowDay);
                 TALNOZOCore.Processor.shared.loadSpriteUrl(p.thSprite, j["tomorrow"]["icon"].asString, null);
 
                 if( ++cnt >= col) cnt = 0;
@@ -186,10 +186,10 @@ namespace MainScene {
                 _dailyTomorrowText.transform.SetParent(scrollElem.gobj.transform);
                 _dailyTomorrowText.transform.localPosition = new Vector3(GSUtils.rightToLeft? -x : x, 0.0f, -0.5f);
 
-                int dim = DateTime.DaysInMonth(_year, _month);
+                int dim = DateTime.DaysInMonth(year, month);
 
                 // grey day icons
-                for( int day = _day + 1 ; day <= dim ; day ++ ) {
+                for( int day = tomorrowDay + 1 ; day <= dim ; day ++ ) {
                     if( cnt == 0 ) {
                         if( _scrollDailyContent.firstItem == null ) {
                             _scrollDailyContent.addItem(null, space);
@@ -245,11 +245,11 @@ namespace MainScene {
             EBRJson categories = store["categories"];
 
             float wp = _scrollCategories.size.x;
-            float _landscapeSpaceSize = _isPhone ? 0.65f : 0.32f;
-            _landscapeSpaceSize = _isPhone ? 0.85f : 0.32f;
+            float landscapeSpaceSize = _isPhone ? 0.65f : 0.32f;
+            landscapeSpaceSize = _isPhone ? 0.85f : 0.32f;
 
             if (_vcTitleCategories != null) {
-                _vcTitleCategories.setSpace(_landscapeSpaceSize);
+                _vcTitleCategories.setSpace(landscapeSpaceSize);
                 _vcTitleCategories.layout.layoutChilds(wp, _vcTitleCategories.layout.dHeight.getActual());
                 _scrollCategories.addItem(_vcTitleCategories.gameObject, _vcTitleCategories.layout.dHeight.getActual());
             }
@@ -290,8 +290,8 @@ namespace MainScene {
                 if (id == -1)
                     continue;
 
-                var item2 = _scrollCategories.addInstantiateItem(_isPhone ?  1.68f : 1.24f);
-                var cit = item2.gobj.GetComponent<CategoryItem>();
+                var row = _scrollCategories.addInstantiateItem(_isPhone ?  1.68f : 1.24f);
+                var cit = row.gobj.GetComponent<CategoryItem>();
                 cit.layout.dWidth.defaultValue = wp;
                 cit.layout.layoutChilds();
 
@@ -303,7 +303,7 @@ namespace MainScene {
                 }
                 TALNOZOCore.Processor.shared.loadSpriteUrl(ts, imgurl, null);
 
-                var button = item2.gobj.GetComponent<GSButton>();
+                var button = row.gobj.GetComponent<GSButton>();
                 var categoryName = item["name"].asString;
 
                 if (GameUtils.app_localization == "pt-PT")
@@ -411,8 +411,7 @@ namespace MainScene {
                         spaceTop = _isPhone ? 12.0f*GameUtils.PT : space;
                         _scrollCategoryContent.addItem(null, spaceTop);
                     }
-                    var is1 = ws;
-                    scrollElem = _scrollCategoryContent.addInstantiateItem(is1);
+                    scrollElem = _scrollCategoryContent.addInstantiateItem(ws);
                     _scrollCategoryContent.addItem(null, space);
                     scrollElem.jContent = EBRJson.create();
                     scrollElem.values = new GSValues();
@@ -422,9 +421,9 @@ namespace MainScene {
                 ni.copyFrom(item);
                 ni["__itemSize1"].asFloat = ws;
                 ni["__spaceSize"].asFloat = space;
-                float iTmp = mis.items[i].size >= 2 ? ws*2.0f+space : ws;
-                ni["__itemSize"].asFloat = iTmp;
-                float x = (ws + space)*cnt - (wp - space * 2.0f) * 0.5f + iTmp * 0.5f;
+                float itemSize = mis.items[i].size >= 2 ? ws*2.0f+space : ws;
+                ni["__itemSize"].asFloat = itemSize;
+                float x = (ws + space)*cnt - (wp - space * 2.0f) * 0.5f + itemSize * 0.5f;
                 ni["__x"].asFloat = GSUtils.rightToLeft? -x : x;
                 ni["__event_name"].asString = j["event_name"].asString;
 
