@@ -67,20 +67,20 @@ namespace MainScene
 					featuredSectionHeight = _isPhone ? 360 : 340;
 
 					var featuredSection = _scrollMainDiscover.addInstantiateItem(featuredSectionHeight * GameUtils.PT);
-					GameObject instFuturePicturesSection = _poolFeaturedSection.instantiatePool(featuredSection.gobj.transform, Vector3.zero);
-					var featuredSectionPoolItem = instFuturePicturesSection.GetComponent<GSInstantiatePoolItem>();
+					GameObject instFeaturedSection = _poolFeaturedSection.instantiatePool(featuredSection.gobj.transform, Vector3.zero);
+					var featuredSectionPoolItem = instFeaturedSection.GetComponent<GSInstantiatePoolItem>();
 					featuredSection.addPooledItem(featuredSectionPoolItem);
-					var actualSection = instFuturePicturesSection.GetComponent<FeaturedSection>();
+					var actualSection = instFeaturedSection.GetComponent<FeaturedSection>();
 					actualSection.layout.dWidth.defaultValue = width; 
 					actualSection.layout.layoutChilds();
 					actualSection.scroll.poolItems = _poolFeaturedItems;
 					actualSection.scroll.flags = (int)GSScrollCtrl.FLAGS.SNAP;
 					actualSection.scroll.handler = this;
-					var collectns = filter["items"];
+					var featuredItems = filter["items"];
 					// Leading padding item. A matching trailing one is added after the loop.
 					actualSection.scroll.addItem(null, _spaceLeftRight);
-					var nextPictures = _buildNextPictures(collectns, "discover", EBRIPictures.Picture.Category1.regular, "featured", 0, "discoverFeatured");
-					for (int j = 0; j < collectns.count; ++j)
+					var nextPictures = _buildNextPictures(featuredItems, "discover", EBRIPictures.Picture.Category1.regular, "featured", 0, "discoverFeatured");
+					for (int j = 0; j < featuredItems.count; ++j)
 					{
 						{
 							float spaceBetweenPicturesInSection = GameUtils.device(32, 32, 32, 32, 32) * GameUtils.PT; 
@@ -101,7 +101,7 @@ namespace MainScene
 							}
 						}
 
-						var featured = collectns[j];
+						var featured = featuredItems[j];
 						var ltype = featured["ltype"].isString ? featured["ltype"].asString : string.Empty;
 						TALNOZOInProgress.Item foundSave = null;
 						if (ltype == "picture" || ltype == "inapp")
@@ -122,8 +122,8 @@ namespace MainScene
 
 						int itemSize = 484;
 						itemSize = _isPhone ? 470 : 484;
-						var itemit = actualSection.scroll.addInstantiateItem(itemSize * GameUtils.PT);
-						var item = itemit.gobj.GetComponent<FeaturedItem>();
+						var featuredCell = actualSection.scroll.addInstantiateItem(itemSize * GameUtils.PT);
+						var item = featuredCell.gobj.GetComponent<FeaturedItem>();
 						item.iconPicture.isPressedColor = true;
 						item.iconPicture.pressedSprites = null;
 						item.iconPicture.thSprite.priority = 101;
@@ -207,11 +207,11 @@ namespace MainScene
 
 					for (int j = 0, k = 0; j < pictures.count; ++j)
 					{
-						var featured = pictures[j];
+						var picture = pictures[j];
 
 						// Items with a nonzero "ex" are skipped. k counts only the items shown, so
 						// number_x is the 1-based shown position and number_y is the filter index.
-						if (featured["ex"].asInt != 0)
+						if (picture["ex"].asInt != 0)
 							continue;
 
 						if (actualPicturesSection.scroll.itemsCount > 0)
@@ -221,17 +221,17 @@ namespace MainScene
 							actualPicturesSection.scroll.addItem(null, spaceBetweenPicturesInSection * GameUtils.PT);
 						}
 						float itemSizeNewOld = _isPhone ? 228 : 175;
-						var newPuzzleItemThis = actualPicturesSection.scroll.addInstantiateItem(itemSizeNewOld * GameUtils.PT).gobj.GetComponent<IconPicture>();
-						newPuzzleItemThis.layout.layoutChilds(itemSizeNewOld * GameUtils.PT, itemSizeNewOld * GameUtils.PT);
-						newPuzzleItemThis.thSprite.priority = 100;
-						TALNOZOCore.Processor.shared.loadSpriteUrl(newPuzzleItemThis.thSprite, featured["icon"].asString, null);
-						var ipicture = _buildLabel(newPuzzleItemThis, featured);
-						newPuzzleItemThis.updateLabel(false);
-						newPuzzleItemThis.button.values = _parseLink(featured, null, ipicture, nextPictures);
+						var iconPicture = actualPicturesSection.scroll.addInstantiateItem(itemSizeNewOld * GameUtils.PT).gobj.GetComponent<IconPicture>();
+						iconPicture.layout.layoutChilds(itemSizeNewOld * GameUtils.PT, itemSizeNewOld * GameUtils.PT);
+						iconPicture.thSprite.priority = 100;
+						TALNOZOCore.Processor.shared.loadSpriteUrl(iconPicture.thSprite, picture["icon"].asString, null);
+						var save = _buildLabel(iconPicture, picture);
+						iconPicture.updateLabel(false);
+						iconPicture.button.values = _parseLink(picture, null, save, nextPictures);
 
 						{
-							newPuzzleItemThis.button.values["event1"] =
-								TALNOZOEvent.create("discover_section_itemTap").param<string>("type", filter["event_type"].asString).param<int>("number_x", ++k).param<int>("number_y", i).param<int>("id", _event_content_id(featured));
+							iconPicture.button.values["event1"] =
+								TALNOZOEvent.create("discover_section_itemTap").param<string>("type", filter["event_type"].asString).param<int>("number_x", ++k).param<int>("number_y", i).param<int>("id", _event_content_id(picture));
 						}
 					}
 					actualPicturesSection.scroll.addItem(null, _spaceLeftRight);
