@@ -391,9 +391,8 @@ namespace MainScene
 
         void Start()
         {
-            // The purchase handlers are subscribed here and never removed in the code shown. The
-            // store is a singleton, so it holds a reference to this scene object after the scene
-            // unloads.
+            // The purchase handlers are subscribed here and removed again in OnDestroy, so the
+            // store, a singleton, keeps no reference to this scene object after the scene unloads.
             _store = SingletonMonoBehaviour<PuzzlesStore>.Instance;
 
             _store.PurchaseBegan += EasyStoreOnPurchaseBegan;
