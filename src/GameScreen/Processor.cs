@@ -2958,12 +2958,12 @@ namespace GameScreen
             _spritePreview.transform.localPosition = new Vector3(0.0f, 0.0f, _spritePreview.transform.localPosition.z);
             _spritePreview.gameObject.SetActive(false);
 
-            float result = 0f;
+            float distance = 0f;
             // A plugin-supplied join distance overrides the per-size table. Phones use larger
             // distances than tablets.
-            if (TALNOZOPlugin.talnozoGameConnectionDistance(ref result))
+            if (TALNOZOPlugin.talnozoGameConnectionDistance(ref distance))
             {
-                _connectSize = result;
+                _connectSize = distance;
             }
             else
             {
@@ -3150,19 +3150,19 @@ namespace GameScreen
             }
             int length = 0;
             GameUtils.gameSizeValues(GameUtils.activeGameSize, ref _xGrid, ref _yGrid, ref length);
-            string name2 = null;
+            string spriteNameFormat = null;
             // Sprite names are zero-padded to the digit count from gameSizeValues. Example: length
             // 2 and index 5 give "_06".
             switch (length)
             {
                 case 1:
-                    name2 = "_{0:0}";
+                    spriteNameFormat = "_{0:0}";
                     break;
                 case 2:
-                    name2 = "_{0:00}";
+                    spriteNameFormat = "_{0:00}";
                     break;
                 case 3:
-                    name2 = "_{0:000}";
+                    spriteNameFormat = "_{0:000}";
                     break;
             }
             _collectionData = Instantiate(Resources.Load<tk2dSpriteCollectionData>(name).gameObject).GetComponent<tk2dSpriteCollectionData>();
@@ -3180,16 +3180,16 @@ namespace GameScreen
                 for (int k = 0; k < _xGrid; k++)
                 {
                     index++;
-                    GameObject gameObject = _poolElements.instantiatePool();
-                    PuzzleElement puzzleElement = gameObject.GetComponent<PuzzleElement>();
+                    GameObject go = _poolElements.instantiatePool();
+                    PuzzleElement puzzleElement = go.GetComponent<PuzzleElement>();
                     puzzleElement.transform.parent = _rootElements.transform;
                     _elements[k, j] = puzzleElement;
                     _orderElements[index] = puzzleElement;
-                    Texture2D texture2D;
+                    Texture2D maskTexture;
                     Bounds bounds;
-                    int a, b, c, d, e, f;
-                    MaskCollectionCorrection.getSpriteCorrectInfo(GameUtils.activeGameSize, k, j, out a, out b, out c, out d, out e, out f);
-                    puzzleElement.initializeElement(k, j, _collectionData.GetSpriteDefinition(string.Format(name2, index + 1)), this, out texture2D, out bounds, a, b, c, d, e, f);
+                    int l, r, t, b, w, h;
+                    MaskCollectionCorrection.getSpriteCorrectInfo(GameUtils.activeGameSize, k, j, out l, out r, out t, out b, out w, out h);
+                    puzzleElement.initializeElement(k, j, _collectionData.GetSpriteDefinition(string.Format(spriteNameFormat, index + 1)), this, out maskTexture, out bounds, l, r, t, b, w, h);
                     // Starts at a random point within 70% of the board. Depth rises with index, so
                     // pieces never share a z.
                     puzzleElement.transform.localPosition = new Vector3(UnityEngine.Random.Range(-BOARD_HALF_SIZE.x * 0.7f + puzzleElement.size.x * 0.5f, BOARD_HALF_SIZE.x * 0.7f - puzzleElement.size.x * 0.5f), UnityEngine.Random.Range(-BOARD_HALF_SIZE.y * 0.7f + puzzleElement.size.y * 0.5f, BOARD_HALF_SIZE.y * 0.7f - puzzleElement.size.y * 0.5f), ELEMENTS_Z_UP - (index + 1) * ELEMENTS_Z_STEP);
@@ -3232,9 +3232,9 @@ namespace GameScreen
                     // One material per distinct mask texture, shared by every piece using that
                     // mask. Accent materials are kept in a field so SetAccentWhiteBlackValue can
                     // reach them all.
-                    if (bufferMasks.ContainsKey(texture2D))
+                    if (bufferMasks.ContainsKey(maskTexture))
                     {
-                        material = bufferMasks[texture2D];
+                        material = bufferMasks[maskTexture];
                     }
                     else
                     {
@@ -3242,25 +3242,25 @@ namespace GameScreen
                         material.hideFlags = HideFlags.DontSave;
                         material.name = "PuzzlesMask";
                         material.SetTexture("_PictureTex", (_isMystery ? _spriteBufferGame.sprite.texture : _spritePreview.sprite.texture));
-                        material.SetTexture("_MaskTex", texture2D);
-                        bufferMasks.Add(texture2D, material);
+                        material.SetTexture("_MaskTex", maskTexture);
+                        bufferMasks.Add(maskTexture, material);
                     }
                     GSUtils.renderer(puzzleElement).material = material;
-                    Material material2 = null;
-                    if (_accentMaterials.ContainsKey(texture2D))
+                    Material accentMaterial = null;
+                    if (_accentMaterials.ContainsKey(maskTexture))
                     {
-                        material2 = _accentMaterials[texture2D];
+                        accentMaterial = _accentMaterials[maskTexture];
                     }
                     else
                     {
-                        material2 = new Material(_shaderAccent);
-                        material2.hideFlags = HideFlags.DontSave;
-                        material2.name = "Accent";
-                        material2.SetTexture("_MaskTex", texture2D);
-                        _accentMaterials.Add(texture2D, material2);
+                        accentMaterial = new Material(_shaderAccent);
+                        accentMaterial.hideFlags = HideFlags.DontSave;
+                        accentMaterial.name = "Accent";
+                        accentMaterial.SetTexture("_MaskTex", maskTexture);
+                        _accentMaterials.Add(maskTexture, accentMaterial);
                     }
-                    puzzleElement.accentRenderer.material = material2;
-                    gameObject.SetActive(true);
+                    puzzleElement.accentRenderer.material = accentMaterial;
+                    go.SetActive(true);
                 }
             }
             _poolElements.destroyUnused();
