@@ -1887,8 +1887,8 @@ namespace GameScreen
                     GSButton key_ = button as GSButton;
                     if (key_ != null)
                     {
-                        string val_ = key_.valueof<string>("ltype", "");
-                        if (val_ == "clear")
+                        string ltype = key_.valueof<string>("ltype", "");
+                        if (ltype == "clear")
                         {
                             int moveCount = 0;
                             foreach (PuzzleElement puzzleElement in _elements)
@@ -2655,18 +2655,18 @@ namespace GameScreen
 
             // Deck items are re-sized for the new deck box. In the square-banner layout only every
             // third item takes space, so pieces stack three per column.
-            int removedCount = 0;
+            int itemIndex = 0;
             foreach (PuzzleElement puzzleElement in _scrollElements)
             {
                 if (_isBannerSquare)
                 {
                     bool horizontal_ = (_popupManager.layoutOrientation == GSPopupManager.Orientation.PadLanscape);
-                    float val_ = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
-                    puzzleElement.scrollItem.size = (removedCount % 3 == 0 ? val_ : 0f);
-                    puzzleElement.transform.localPosition = GSUtils.vec3z(CalcElementEndPosition(null, removedCount), -0.2f);
-                    float float_ = 0.85f * val_ / Mathf.Max(puzzleElement.rotatedSize.x, puzzleElement.rotatedSize.y);
-                    puzzleElement.scale = new Vector2(float_, float_);
-                    puzzleElement.touchPerformer.boxSize = puzzleElement.size * float_;
+                    float slotSize = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
+                    puzzleElement.scrollItem.size = (itemIndex % 3 == 0 ? slotSize : 0f);
+                    puzzleElement.transform.localPosition = GSUtils.vec3z(CalcElementEndPosition(null, itemIndex), -0.2f);
+                    float deckScale = 0.85f * slotSize / Mathf.Max(puzzleElement.rotatedSize.x, puzzleElement.rotatedSize.y);
+                    puzzleElement.scale = new Vector2(deckScale, deckScale);
+                    puzzleElement.touchPerformer.boxSize = puzzleElement.size * deckScale;
                 }
                 else
                 {
@@ -2675,16 +2675,16 @@ namespace GameScreen
                     // The scale fits 80% of the deck thickness, and the item length adds 20%
                     // spacing. Example: box height 2 and a 1x1 piece give a scale of 1.6 and an
                     // item size of 1 * 1.6 * 1.2 = 1.92.
-                    float float_ = 0.8f * (horizontal_ ?
+                    float deckScale = 0.8f * (horizontal_ ?
                         _tpScrollDeck.boxSize.x / puzzleElement.rotatedSize.x :
                         _tpScrollDeck.boxSize.y / puzzleElement.rotatedSize.y);
 
-                    puzzleElement.scrollItem.size = (horizontal_ ? puzzleElement.rotatedSize.y : puzzleElement.rotatedSize.x) * float_ * 1.2f;
+                    puzzleElement.scrollItem.size = (horizontal_ ? puzzleElement.rotatedSize.y : puzzleElement.rotatedSize.x) * deckScale * 1.2f;
                     puzzleElement.transform.localPosition = new Vector3(0f, 0f, -0.2f);
-                    puzzleElement.scale = new Vector2(float_, float_);
-                    puzzleElement.touchPerformer.boxSize = puzzleElement.size * float_;
+                    puzzleElement.scale = new Vector2(deckScale, deckScale);
+                    puzzleElement.touchPerformer.boxSize = puzzleElement.size * deckScale;
                 }
-                removedCount += 1;
+                itemIndex += 1;
             }
 
             _scrollDeck.refreshItems(false);
@@ -2884,12 +2884,12 @@ namespace GameScreen
             if (ctrl == _scrollDeck && _isBannerSquare)
             {
                 bool horizontal_ = (_popupManager.layoutOrientation == GSPopupManager.Orientation.PadLanscape);
-                float val_ = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
+                float slotSize = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
 
                 for (int i_ = 0; i_ < _scrollElements.Count; i_++)
                 {
                     var scrollElement_ = _scrollElements[i_];
-                    scrollElement_.scrollItem.size = i_ % 3 == 0 ? (val_) : 0f;
+                    scrollElement_.scrollItem.size = i_ % 3 == 0 ? (slotSize) : 0f;
                 }
             }
         }
@@ -3449,7 +3449,7 @@ namespace GameScreen
                         // Square layout: slots run three across and then down (landscape), or
                         // three down and then across. The nearest slot to the finger wins,
                         // including one past the end when the piece is new to the deck.
-                        Vector2 vld_ = _scrollDeck.mover.InverseTransformPoint(v);
+                        Vector2 dropPoint = _scrollDeck.mover.InverseTransformPoint(v);
 
                         int nearId_ = -1;
                         float nearDist_ = 0.0f;
@@ -3461,19 +3461,19 @@ namespace GameScreen
                                 notEnd = true;
                             }
                             k++;
-                            Vector2 vls_;
+                            Vector2 slotPosition;
                             if (horizontal_)
                             {
-                                float calc_ = _scrollDeck.size.x / 3f;
-                                vls_ = new Vector2((k % 3 - 1) * calc_, -(k / 3 + 0.5f) * calc_);
+                                float slotSize = _scrollDeck.size.x / 3f;
+                                slotPosition = new Vector2((k % 3 - 1) * slotSize, -(k / 3 + 0.5f) * slotSize);
                             }
                             else
                             {
-                                float calc_ = _scrollDeck.size.y / 3f;
-                                vls_ = new Vector2((k / 3 + 0.5f) * calc_, (1 - k % 3) * calc_);
+                                float slotSize = _scrollDeck.size.y / 3f;
+                                slotPosition = new Vector2((k / 3 + 0.5f) * slotSize, (1 - k % 3) * slotSize);
                             }
 
-                            float tempDist_ = (vls_ - vld_).sqrMagnitude;
+                            float tempDist_ = (slotPosition - dropPoint).sqrMagnitude;
                             if (tempDist_ < nearDist_ || nearId_ == -1)
                             {
                                 nearDist_ = tempDist_;
@@ -3483,20 +3483,20 @@ namespace GameScreen
                         if (!notEnd)
                         {
                             k++;
-                            Vector2 vls_;
+                            Vector2 slotPosition;
                             if (horizontal_)
                             {
-                                float calc_ = _scrollDeck.size.x / 3f;
-                                vls_ = new Vector2((k % 3 - 1) * calc_, -(k / 3 + 0.5f) * calc_);
+                                float slotSize = _scrollDeck.size.x / 3f;
+                                slotPosition = new Vector2((k % 3 - 1) * slotSize, -(k / 3 + 0.5f) * slotSize);
                             }
                             else
                             {
-                                float calc_ = _scrollDeck.size.y / 3f;
-                                vls_ = new Vector2((k / 3 + 0.5f) * calc_, (k % 3 - 1) * calc_);
+                                float slotSize = _scrollDeck.size.y / 3f;
+                                slotPosition = new Vector2((k / 3 + 0.5f) * slotSize, (k % 3 - 1) * slotSize);
                             }
 
 
-                            float tempDist_ = (vls_ - vld_).sqrMagnitude;
+                            float tempDist_ = (slotPosition - dropPoint).sqrMagnitude;
                             if (tempDist_ < nearDist_ || nearId_ == -1)
                             {
                                 nearDist_ = tempDist_;
@@ -3533,7 +3533,7 @@ namespace GameScreen
                     {
                         // Linear deck: the piece is inserted before the first item the finger is
                         // past along the scroll axis, otherwise at the end.
-                        Vector2 vld_ = _scrollDeck.transform.InverseTransformPoint(v);
+                        Vector2 dropPoint = _scrollDeck.transform.InverseTransformPoint(v);
                         int order__ = 0;
                         foreach (PuzzleElement puzzleElement2 in _scrollElements)
                         {
@@ -3549,13 +3549,13 @@ namespace GameScreen
                                 case GSScrollCtrl.enDirection.FloatX:
                                 case GSScrollCtrl.enDirection.StrongX:
                                     {
-                                        result = (vld_.x < p.x);
+                                        result = (dropPoint.x < p.x);
                                         break;
                                     }
                                 case GSScrollCtrl.enDirection.FloatY:
                                 case GSScrollCtrl.enDirection.StrongY:
                                     {
-                                        result = (vld_.y > p.y);
+                                        result = (dropPoint.y > p.y);
                                         break;
                                     }
                             }
@@ -4498,16 +4498,16 @@ namespace GameScreen
             if (_isBannerSquare)
             {
                 bool horizontal_ = (_popupManager.layoutOrientation == GSPopupManager.Orientation.PadLanscape);
-                float val_ = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
+                float slotSize = (horizontal_ ? _tpScrollDeck.boxSize.x : _tpScrollDeck.boxSize.y) / 3f;
                 
                 
                 // Square layout: only every third item takes space, so three pieces share a
                 // column.
-                element.scrollItem = _scrollDeck.addInstantiateItem(_scrollElements.Count % 3 == 0 ? val_ : 0f);
+                element.scrollItem = _scrollDeck.addInstantiateItem(_scrollElements.Count % 3 == 0 ? slotSize : 0f);
                 
                 Vector3 pos_ = GSUtils.vec3z(CalcElementEndPosition(null, _scrollElements.Count), -0.2f);
 
-                var float_ = 0.85f * val_ / Mathf.Max(element.rotatedSize.x, element.rotatedSize.y);
+                var deckScale = 0.85f * slotSize / Mathf.Max(element.rotatedSize.x, element.rotatedSize.y);
 
                 element.scrollItem.order = -element.group_id;
                 element.transform.SetParent(element.scrollItem.gobj.transform, true);
@@ -4515,18 +4515,18 @@ namespace GameScreen
                 element.transform.localPosition = pos_;
 
                 SaveScrollElementPosition(element, _scrollElements.Count);
-                element.scale = new Vector2(float_, float_);
-                element.touchPerformer.boxSize = element.size * float_;
+                element.scale = new Vector2(deckScale, deckScale);
+                element.touchPerformer.boxSize = element.size * deckScale;
             }
             else
             {
                 bool horizontal_ = _currentPlatformLayout.layoutDeck.dAnchor.defaultValue == GSLayoutV2.enAnchor.right || _currentPlatformLayout.layoutDeck.dAnchor.defaultValue == GSLayoutV2.enAnchor.left;
 
-                var float_ = 0.8f * (horizontal_ ?
+                var deckScale = 0.8f * (horizontal_ ?
                     _tpScrollDeck.boxSize.x / element.rotatedSize.x :
                     _tpScrollDeck.boxSize.y / element.rotatedSize.y);
                 
-                element.scrollItem = _scrollDeck.addInstantiateItem((horizontal_ ? element.rotatedSize.y : element.rotatedSize.x) * float_ * 1.2f);
+                element.scrollItem = _scrollDeck.addInstantiateItem((horizontal_ ? element.rotatedSize.y : element.rotatedSize.x) * deckScale * 1.2f);
                 
                 element.scrollItem.order = -element.group_id;
                 element.transform.SetParent(element.scrollItem.gobj.transform, true);
@@ -4535,8 +4535,8 @@ namespace GameScreen
 
                 SaveScrollElementPosition(element, _scrollElements.Count);
 
-                element.scale = new Vector2(float_, float_);
-                element.touchPerformer.boxSize = element.size * float_;
+                element.scale = new Vector2(deckScale, deckScale);
+                element.touchPerformer.boxSize = element.size * deckScale;
             }
 
             
@@ -4635,8 +4635,8 @@ namespace GameScreen
                 case GSScrollCtrl.enDirection.StrongX:
                     if (_isBannerSquare)
                     {
-                        float cp0 = _scrollDeck.size.y / 3f;
-                        element.scrollPushStartPosition = _scrollDeck.mover.TransformPoint(new Vector3((ind % 3 == 0 ? 0f : -cp0 * 0.5f) + element.scrollItem.offsetFromMover, (1 - ind % 3) * cp0, 0f));
+                        float slotSize = _scrollDeck.size.y / 3f;
+                        element.scrollPushStartPosition = _scrollDeck.mover.TransformPoint(new Vector3((ind % 3 == 0 ? 0f : -slotSize * 0.5f) + element.scrollItem.offsetFromMover, (1 - ind % 3) * slotSize, 0f));
                     }
                     else
                     {
@@ -4647,8 +4647,8 @@ namespace GameScreen
                 case GSScrollCtrl.enDirection.StrongY:
                     if (_isBannerSquare)
                     {
-                        float cp1 = _scrollDeck.size.x / 3f;
-                        element.scrollPushStartPosition = _scrollDeck.mover.TransformPoint(new Vector3((ind % 3 - 1) * cp1, (ind % 3 == 0 ? 0f : cp1 * 0.5f) + element.scrollItem.offsetFromMover, 0f));
+                        float slotSize = _scrollDeck.size.x / 3f;
+                        element.scrollPushStartPosition = _scrollDeck.mover.TransformPoint(new Vector3((ind % 3 - 1) * slotSize, (ind % 3 == 0 ? 0f : slotSize * 0.5f) + element.scrollItem.offsetFromMover, 0f));
                     }
                     else
                     {
@@ -4673,15 +4673,15 @@ namespace GameScreen
                 case GSScrollCtrl.enDirection.FloatX:
                 case GSScrollCtrl.enDirection.StrongX:
                     {
-                        var val_ = element.scrollItem.gobj.transform.localPosition.x;
+                        var itemX = element.scrollItem.gobj.transform.localPosition.x;
                         var toleft_ = GSUtils.rightToLeft;
                         if (toleft_)
                         {
-                            val_ = -val_;
+                            itemX = -itemX;
                         }
                         if (
-                            val_ + element.rotatedSize.x * element.scale.y * 0.5f < 0 ||
-                            val_ + element.rotatedSize.x * element.scale.x * 0.5f > _scrollDeck.size.x)
+                            itemX + element.rotatedSize.x * element.scale.y * 0.5f < 0 ||
+                            itemX + element.rotatedSize.x * element.scale.x * 0.5f > _scrollDeck.size.x)
                         {
                             CalcElementEndPosition(element, index);
                             return new Vector2(
@@ -4959,25 +4959,25 @@ namespace GameScreen
 
                 if (horizontal_)
                 {
-                    float calc_ = _scrollDeck.size.x / 3f;
-                    Vector2 vls_ = new Vector2((index % 3 - 1) * calc_, (index % 3 == 0 ? 0f : calc_ * 0.5f));
+                    float slotSize = _scrollDeck.size.x / 3f;
+                    Vector2 slotPosition = new Vector2((index % 3 - 1) * slotSize, (index % 3 == 0 ? 0f : slotSize * 0.5f));
                     if (element != null)
                     {
-                        element.scrollPushEndPosition = vls_;
+                        element.scrollPushEndPosition = slotPosition;
                         element.scrollPosition = element.scrollPushEndPosition;
                     }
-                    return vls_;
+                    return slotPosition;
                 }
                 else
                 {
-                    float calc_ = _scrollDeck.size.y / 3f;
-                    Vector2 vls_ = new Vector2((index % 3 == 0 ? 0f : -calc_ * 0.5f), (1 - index % 3) * calc_);
+                    float slotSize = _scrollDeck.size.y / 3f;
+                    Vector2 slotPosition = new Vector2((index % 3 == 0 ? 0f : -slotSize * 0.5f), (1 - index % 3) * slotSize);
                     if (element != null)
                     {
-                        element.scrollPushEndPosition = vls_;
+                        element.scrollPushEndPosition = slotPosition;
                         element.scrollPosition = element.scrollPushEndPosition;
                     }
-                    return vls_;
+                    return slotPosition;
                 }
             }
             else
