@@ -123,9 +123,9 @@ namespace GameScreen
         private float _timer;
         private float _timerStartedAt;
         private bool _wasCompleted;
-        private bool _wasCompleted2;
-        private bool _wasCompleted3;
-        private bool _isActionCompleted1;
+        private bool _isResultShown;
+        private bool _isBoardInResultPlace;
+        private bool _isBoardInCompletedPlace;
         private bool _isSave;
         private bool _isMystery;
         private int _dday;
@@ -984,7 +984,7 @@ namespace GameScreen
         {
             // Banners are suppressed from the moment the puzzle is solved through the result
             // screen.
-            return !_wasCompleted && !_wasCompleted2 && !_wasCompleted3;
+            return !_wasCompleted && !_isResultShown && !_isBoardInResultPlace;
         }
 
         /// <summary>
@@ -1022,7 +1022,7 @@ namespace GameScreen
                 if (!AdsManagerOld.adsRemoved)
                 {
                     var state = !_uguiManager.IsAnyPopupActive();
-                    if (_wasCompleted || _wasCompleted2 || _wasCompleted3)
+                    if (_wasCompleted || _isResultShown || _isBoardInResultPlace)
                     {
                         state = false;
                     }
@@ -1201,7 +1201,7 @@ namespace GameScreen
             
             // From here banners stay hidden (ShouldShowBanner) and the screen name becomes
             // "win_recommended".
-            _wasCompleted2 = true;
+            _isResultShown = true;
             GSActionHelper.RunAction(gameObject, new Delegate(0.5f, delegate(Delegate action, GameObject target)
             {
                 if (_isPhone)
@@ -1223,7 +1223,7 @@ namespace GameScreen
 
                 if (action.completed)
                 {
-                    _wasCompleted3 = true;
+                    _isBoardInResultPlace = true;
                 }
             }));
 
@@ -1565,7 +1565,7 @@ namespace GameScreen
 
                     // New deck ids continue after the last deck entry's id. Example: if the last
                     // is -4, added pieces get -5, -6, ... so they land at the end.
-                    int i = _scrollElements.Count > 0 ? _scrollElements[_scrollElements.Count - 1].group_id : 0;
+                    int deckId = _scrollElements.Count > 0 ? _scrollElements[_scrollElements.Count - 1].group_id : 0;
                     // Auto-activation is suspended while many items are added, then turned back
                     // on.
                     _scrollDeck.autoActivateItems = false;
@@ -1574,7 +1574,7 @@ namespace GameScreen
                     {
                         if (puzzleElement.group_id == 0 && puzzleElement.isVisible && !puzzleElement.isBordered)
                         {
-                            puzzleElement.group_id = --i;
+                            puzzleElement.group_id = --deckId;
 
                             puzzleElement.scrollTimeAnimated = 0f;
                             puzzleElement.scrollTimeAnimation = 0.25f;
@@ -1701,7 +1701,7 @@ namespace GameScreen
                             // Ascending order1, then order2.
                             return a.order1 != b.order1 ? a.order1 - b.order1 : a.order2 - b.order2;
                         });
-                        ElementsGroup _group = null;
+                        ElementsGroup hintGroup = null;
 
                         for (int i = 0; i < hintElements.Count; i++)
                         {
@@ -1714,11 +1714,11 @@ namespace GameScreen
                                     if (a.element.isConnectableTo(b.element))
                                     {
                                         // Two single pieces that fit form a new group.
-                                        _group = new ElementsGroup();
-                                        _group.Add(a.element);
-                                        _group.Add(b.element);
-                                        _group.groupId = _groupId++;
-                                        _joinedGroups.Add(_group);
+                                        hintGroup = new ElementsGroup();
+                                        hintGroup.Add(a.element);
+                                        hintGroup.Add(b.element);
+                                        hintGroup.groupId = _groupId++;
+                                        _joinedGroups.Add(hintGroup);
                                     }
                                 }
                                 else if ((a.element != null && b.group != null) || (b.element != null && a.group != null))
@@ -1732,10 +1732,10 @@ namespace GameScreen
                                             // Piece plus group: the new group holds only the loose
                                             // piece. Snapping it to its solved spot lets the join
                                             // pass attach it to the group.
-                                            _group = new ElementsGroup();
-                                            _group.Add(e);
-                                            _group.groupId = _groupId++;
-                                            _joinedGroups.Add(_group);
+                                            hintGroup = new ElementsGroup();
+                                            hintGroup.Add(e);
+                                            hintGroup.groupId = _groupId++;
+                                            _joinedGroups.Add(hintGroup);
                                             break;
                                         }
                                     }
@@ -1751,8 +1751,8 @@ namespace GameScreen
                                             {
                                                 // Two groups that fit are merged into a.group, and
                                                 // b.group is dropped from the list.
-                                                _group = a.group;
-                                                _group.AddRange(b.group);
+                                                hintGroup = a.group;
+                                                hintGroup.AddRange(b.group);
                                                 _joinedGroups.Remove(b.group);
                                                 hasIntersection = true;
                                                 break;
@@ -1763,17 +1763,17 @@ namespace GameScreen
                                     }
                                 }
 
-                                if (_group != null)
+                                if (hintGroup != null)
                                 {
                                     break;
                                 }
                             }
-                            if (_group != null)
+                            if (hintGroup != null)
                             {
                                 break;
                             }
                         }
-                        if (_group != null)
+                        if (hintGroup != null)
                         {
                             foreach (PuzzleElement element_ in _elements)
                             {
@@ -1781,7 +1781,7 @@ namespace GameScreen
                                 // pieces are marked.
                                 element_.flagSkipDistance = 0;
                             }
-                            foreach (PuzzleElement puzzleElement in _group)
+                            foreach (PuzzleElement puzzleElement in hintGroup)
                             {
                                 if (!puzzleElement.isVisible)
                                 {
@@ -1802,8 +1802,8 @@ namespace GameScreen
                                     Vector3 bottomRight = _rootElements.InverseTransformPoint(_scrollDeck.transform.TransformPoint(new Vector3(_scrollDeck.size.x * 0.5f, _scrollDeck.size.y * 0.5f, 0f)));
                                     puzzleElement.transform.localPosition = new Vector3(Mathf.Clamp(puzzleElement.transform.localPosition.x, topLeft.x, bottomRight.x), Mathf.Clamp(puzzleElement.transform.localPosition.y, topLeft.y, bottomRight.y), puzzleElement.transform.localPosition.z);
                                 }
-                                puzzleElement.group_id = _group.groupId;
-                                puzzleElement.inGroupedCount = _group.Count;
+                                puzzleElement.group_id = hintGroup.groupId;
+                                puzzleElement.inGroupedCount = hintGroup.Count;
                                 // Hinted pieces are forced upright at their solved location
                                 // (maskOffset), which guarantees the join test connects them.
                                 puzzleElement.rotation = PuzzleElement.Rotation.Up;
@@ -1811,7 +1811,7 @@ namespace GameScreen
                                 puzzleElement.flagSkipDistance = 1;
                                 puzzleElement.startAnimation(true, 0.15f, 0.15f);
                             }
-                            _draggingGroup = _group;
+                            _draggingGroup = hintGroup;
                             DraggingPuzzleGroupTransformed(true, false, 0.25f, true);
                             
                             if (!_wasCompleted)
@@ -2517,11 +2517,11 @@ namespace GameScreen
                 // On tablets, index 4 is the left-hand landscape toolbar, chosen only in landscape
                 // when the remote "toolbar_landscape" value is "left". Index 3 covers every other
                 // case. Both stay hidden after completion.
-                var orientation = (GSPopupManager.shared.layoutOrientation == GSPopupManager.Orientation.PadLanscape);
+                var isLandscape = (GSPopupManager.shared.layoutOrientation == GSPopupManager.Orientation.PadLanscape);
                 var toolbarLeft = (AdsManagerOld.shared.getParamString("toolbar_landscape", "left") == "left");
                 
-                _rootControls[3].gameObject.SetActive((!orientation || !toolbarLeft) && !_wasCompleted);
-                _rootControls[4].gameObject.SetActive(orientation && toolbarLeft && !_wasCompleted);
+                _rootControls[3].gameObject.SetActive((!isLandscape || !toolbarLeft) && !_wasCompleted);
+                _rootControls[4].gameObject.SetActive(isLandscape && toolbarLeft && !_wasCompleted);
             }
             else
             {
@@ -2618,7 +2618,7 @@ namespace GameScreen
 
 
 
-            if (_wasCompleted && _isActionCompleted1)
+            if (_wasCompleted && _isBoardInCompletedPlace)
             {
                 float sboard = Mathf.Min(_maxBoardPosition.x - _minBoardPosition.x, _maxBoardPosition.y - _minBoardPosition.y);
                 int layoutType_ = _popupManager.layoutOrientation == GSPopupManager.Orientation.PadLanscape ? 1 : 0;
@@ -2644,7 +2644,7 @@ namespace GameScreen
                 }
             }
             
-            if (_wasCompleted3)
+            if (_isBoardInResultPlace)
             {
                 if (!_isPhone)
                 {
@@ -3431,15 +3431,15 @@ namespace GameScreen
                 }
                 if (wasMoved)
                 {
-                    bool notAdded = false;
-                    bool notChanges = false;
+                    bool justAdded = false;
+                    bool changed = false;
                     bool notEnd = false;
                     if (puzzleElement.group_id >= 0)
                     {
                         SaveScrollElementsPositions();
                         ElementMovedInDeck(puzzleElement);
-                        notChanges = true;
-                        notAdded = true;
+                        changed = true;
+                        justAdded = true;
                     }
                     if (_isBannerSquare)
                     {
@@ -3518,7 +3518,7 @@ namespace GameScreen
                             if (puzzleElement2.scrollItem.order != ind)
                             {
                                 puzzleElement2.scrollItem.order = ind;
-                                notChanges = true;
+                                changed = true;
                             }
                         }
                         int nearInd = nearId_ + 1;
@@ -3526,7 +3526,7 @@ namespace GameScreen
                         if (puzzleElement.scrollItem.order != nearInd)
                         {
                             puzzleElement.scrollItem.order = nearInd;
-                            notChanges = true;
+                            changed = true;
                         }
                     }
                     else
@@ -3567,7 +3567,7 @@ namespace GameScreen
                                 if (puzzleElement.scrollItem.order != order__)
                                 {
                                     puzzleElement.scrollItem.order = order__;
-                                    notChanges = true;
+                                    changed = true;
                                 }
                             }
                             order__ += 1;
@@ -3581,13 +3581,13 @@ namespace GameScreen
                             if (puzzleElement.scrollItem.order != order__)
                             {
                                 puzzleElement.scrollItem.order = order__;
-                                notChanges = true;
+                                changed = true;
                             }
                         }
                     }
-                    if (notChanges)
+                    if (changed)
                     {
-                        if (!notAdded)
+                        if (!justAdded)
                         {
                             SaveScrollElementsPositions();
                         }
@@ -4249,13 +4249,13 @@ namespace GameScreen
                     if (action.completed)
                     {
                         _trAnchorControls.gameObject.SetActive(false);
-                        _isActionCompleted1 = true;
+                        _isBoardInCompletedPlace = true;
                     }
                 }));
                 // Set at once as well, so a layout pass during the 0.5 s animation already uses
                 // the solved placement.
                 _trAnchorControls.gameObject.SetActive(false);
-                _isActionCompleted1 = true;
+                _isBoardInCompletedPlace = true;
 
                 GSActionHelper.RunAction(_rootElements.gameObject, new Sequence(new Delay(0.5f), new Delegate(0.0f, delegate (Delegate a, GameObject b)
                 {
@@ -4287,23 +4287,23 @@ namespace GameScreen
             {
                 if (!limitSelections || puzzleElement.inSelection)
                 {
-                    Vector2 halfSize = puzzleElement.rotatedSize;
-                    if (v.x >= 0f && puzzleElement.positioned.x < -BOARD_HALF_SIZE.x + 0.5f * halfSize.x)
+                    Vector2 size = puzzleElement.rotatedSize;
+                    if (v.x >= 0f && puzzleElement.positioned.x < -BOARD_HALF_SIZE.x + 0.5f * size.x)
                     {
-                        v.x = Mathf.Max(v.x, -BOARD_HALF_SIZE.x + 0.5f * halfSize.x - puzzleElement.positioned.x);
+                        v.x = Mathf.Max(v.x, -BOARD_HALF_SIZE.x + 0.5f * size.x - puzzleElement.positioned.x);
                     }
-                    else if (v.x <= 0f && puzzleElement.positioned.x > BOARD_HALF_SIZE.x - 0.5f * halfSize.x)
+                    else if (v.x <= 0f && puzzleElement.positioned.x > BOARD_HALF_SIZE.x - 0.5f * size.x)
                     {
-                        v.x = Mathf.Min(v.x, BOARD_HALF_SIZE.x - 0.5f * halfSize.x - puzzleElement.positioned.x);
+                        v.x = Mathf.Min(v.x, BOARD_HALF_SIZE.x - 0.5f * size.x - puzzleElement.positioned.x);
                     }
 
-                    if (v.y >= 0f && puzzleElement.positioned.y < -BOARD_HALF_SIZE.y + 0.5f * halfSize.y)
+                    if (v.y >= 0f && puzzleElement.positioned.y < -BOARD_HALF_SIZE.y + 0.5f * size.y)
                     {
-                        v.y = Mathf.Max(v.y, -BOARD_HALF_SIZE.y + 0.5f * halfSize.y - puzzleElement.positioned.y);
+                        v.y = Mathf.Max(v.y, -BOARD_HALF_SIZE.y + 0.5f * size.y - puzzleElement.positioned.y);
                     }
-                    else if (v.y <= 0f && puzzleElement.positioned.y > BOARD_HALF_SIZE.y - 0.5f * halfSize.y)
+                    else if (v.y <= 0f && puzzleElement.positioned.y > BOARD_HALF_SIZE.y - 0.5f * size.y)
                     {
-                        v.y = Mathf.Min(v.y, BOARD_HALF_SIZE.y - 0.5f * halfSize.y - puzzleElement.positioned.y);
+                        v.y = Mathf.Min(v.y, BOARD_HALF_SIZE.y - 0.5f * size.y - puzzleElement.positioned.y);
                     }
                 }
             }
@@ -4405,9 +4405,9 @@ namespace GameScreen
             Rect boardLocation = GetBoardLocation();
             foreach (PuzzleElement puzzleElement in _accentElements)
             {
-                Vector2 halfSize = puzzleElement.rotatedSize;
+                Vector2 size = puzzleElement.rotatedSize;
                 // Overlays are clamped inside the visible board and drawn at z -47.
-                puzzleElement.accentRenderer.transform.position = new Vector3(Mathf.Clamp(puzzleElement.transform.position.x, boardLocation.x + halfSize.x * 0.5f * scale, boardLocation.x + boardLocation.width - halfSize.x * 0.5f * scale), Mathf.Clamp(puzzleElement.transform.position.y, boardLocation.y + halfSize.y * 0.5f * scale, boardLocation.y + boardLocation.height - halfSize.y * 0.5f * scale), -47f);
+                puzzleElement.accentRenderer.transform.position = new Vector3(Mathf.Clamp(puzzleElement.transform.position.x, boardLocation.x + size.x * 0.5f * scale, boardLocation.x + boardLocation.width - size.x * 0.5f * scale), Mathf.Clamp(puzzleElement.transform.position.y, boardLocation.y + size.y * 0.5f * scale, boardLocation.y + boardLocation.height - size.y * 0.5f * scale), -47f);
             }
         }
 
@@ -5001,7 +5001,7 @@ namespace GameScreen
             string screenName = null;
             if (popup == _popupGameResult)
             {
-                if (_wasCompleted2)
+                if (_isResultShown)
                 {
                     screenName = "win_recommended";
                 }
