@@ -334,17 +334,17 @@ namespace GameScreen
 
             foreach (GSLayoutV2 gsl in _gameResultLayouts)
             {
-                GameResultPopup popup1 = gsl.gameObject.GetComponent<GameResultPopup>();
-                popup1._layoutRoot = _layoutRoot;
-                popup1.gameObject.SetActive(false);
-                _gameResultPopups.Add(popup1);
+                GameResultPopup popup = gsl.gameObject.GetComponent<GameResultPopup>();
+                popup._layoutRoot = _layoutRoot;
+                popup.gameObject.SetActive(false);
+                _gameResultPopups.Add(popup);
             }
 
             foreach (GSLayoutV2 gsl in _gameSettingsLayouts)
             {
-                GameSettingsPopup popup1 = gsl.gameObject.GetComponent<GameSettingsPopup>();
-                popup1.gameObject.SetActive(false);
-                _gameSettingsPopups.Add(popup1);
+                GameSettingsPopup popup = gsl.gameObject.GetComponent<GameSettingsPopup>();
+                popup.gameObject.SetActive(false);
+                _gameSettingsPopups.Add(popup);
             }
 
             GameUtils.applicationEntered();
@@ -1447,8 +1447,8 @@ namespace GameScreen
                     // Deck rectangle corners in _rootElements space. A piece whose deck position
                     // lies outside them on an axis gets a random coordinate inside the rectangle
                     // on that axis.
-                    Vector3 e11 = _rootElements.InverseTransformPoint(_scrollDeck.transform.TransformPoint(new Vector3(_scrollDeck.size.x * -0.5f, _scrollDeck.size.y * -0.5f, 0f)));
-                    Vector3 e22 = _rootElements.InverseTransformPoint(_scrollDeck.transform.TransformPoint(new Vector3(_scrollDeck.size.x * 0.5f, _scrollDeck.size.y * 0.5f, 0f)));
+                    Vector3 deckMin = _rootElements.InverseTransformPoint(_scrollDeck.transform.TransformPoint(new Vector3(_scrollDeck.size.x * -0.5f, _scrollDeck.size.y * -0.5f, 0f)));
+                    Vector3 deckMax = _rootElements.InverseTransformPoint(_scrollDeck.transform.TransformPoint(new Vector3(_scrollDeck.size.x * 0.5f, _scrollDeck.size.y * 0.5f, 0f)));
                     List<PuzzleElement> movedOut = new List<PuzzleElement>();
 
                     foreach (PuzzleElement puzzleElement in _elements)
@@ -1465,13 +1465,13 @@ namespace GameScreen
                             puzzleElement.scrollItem = null;
                             movedOut.Add(puzzleElement);
                             Vector3 newPosition = puzzleElement.transform.localPosition;
-                            if (newPosition.x < e11.x || newPosition.x > e22.x)
+                            if (newPosition.x < deckMin.x || newPosition.x > deckMax.x)
                             {
-                                newPosition.x = UnityEngine.Random.Range(e11.x, e22.x);
+                                newPosition.x = UnityEngine.Random.Range(deckMin.x, deckMax.x);
                             }
-                            if (newPosition.y < e11.y || newPosition.y > e22.y)
+                            if (newPosition.y < deckMin.y || newPosition.y > deckMax.y)
                             {
-                                newPosition.y = UnityEngine.Random.Range(e11.y, e22.y);
+                                newPosition.y = UnityEngine.Random.Range(deckMin.y, deckMax.y);
                             }
                             puzzleElement.transform.localPosition = newPosition;
                             // The visual start is near the deck, but the target is a random spot
@@ -3534,7 +3534,7 @@ namespace GameScreen
                         // Linear deck: the piece is inserted before the first item the finger is
                         // past along the scroll axis, otherwise at the end.
                         Vector2 dropPoint = _scrollDeck.transform.InverseTransformPoint(v);
-                        int order__ = 0;
+                        int order = 0;
                         foreach (PuzzleElement puzzleElement2 in _scrollElements)
                         {
                             if (puzzleElement2 == puzzleElement)
@@ -3562,25 +3562,25 @@ namespace GameScreen
                             if (result && !notEnd)
                             {
                                 notEnd = true;
-                                order__++;
-                                puzzleElement.group_id = -order__;
-                                if (puzzleElement.scrollItem.order != order__)
+                                order++;
+                                puzzleElement.group_id = -order;
+                                if (puzzleElement.scrollItem.order != order)
                                 {
-                                    puzzleElement.scrollItem.order = order__;
+                                    puzzleElement.scrollItem.order = order;
                                     changed = true;
                                 }
                             }
-                            order__ += 1;
-                            puzzleElement2.group_id = -order__;
-                            puzzleElement2.scrollItem.order = order__;
+                            order += 1;
+                            puzzleElement2.group_id = -order;
+                            puzzleElement2.scrollItem.order = order;
                         }
                         if (!notEnd)
                         {
-                            order__ += 1;
-                            puzzleElement.group_id = -order__;
-                            if (puzzleElement.scrollItem.order != order__)
+                            order += 1;
+                            puzzleElement.group_id = -order;
+                            if (puzzleElement.scrollItem.order != order)
                             {
-                                puzzleElement.scrollItem.order = order__;
+                                puzzleElement.scrollItem.order = order;
                                 changed = true;
                             }
                         }
@@ -3704,15 +3704,15 @@ namespace GameScreen
                 // exist. The settings flag makes it a one-time tip.
                 if (_draggingGroup != null && _needSelectionTip)
                 {
-                    uint num = 0u;
+                    uint looseCount = 0u;
                     foreach (PuzzleElement puzzleElement in _elements)
                     {
                         if (puzzleElement.group_id >= 0 && !puzzleElement.isBordered)
                         {
-                            num += 1u;
+                            looseCount += 1u;
                         }
                     }
-                    if (num >= 5u)
+                    if (looseCount >= 5u)
                     {
                         _needSelectionTip = false;
                         TALNOZOPlugin.talnozoSettingsSetBool("tips_group_selection", true);
@@ -3774,16 +3774,16 @@ namespace GameScreen
         {
             Rect boardLocation = GetBoardLocation();
 
-            float k1 = Mathf.Max(boardLocation.width / (2f * BOARD_HALF_SIZE.x), boardLocation.height / (2f * BOARD_HALF_SIZE.y));
+            float minScale = Mathf.Max(boardLocation.width / (2f * BOARD_HALF_SIZE.x), boardLocation.height / (2f * BOARD_HALF_SIZE.y));
 
-            float k2 = 1.4f;
-            scale = Mathf.Clamp(scale, k1, k2);
-            float f11 = boardLocation.x + boardLocation.width - BOARD_HALF_SIZE.x * scale;
-            float f12 = boardLocation.x + BOARD_HALF_SIZE.x * scale;
-            float f21 = boardLocation.y + boardLocation.height - BOARD_HALF_SIZE.y * scale;
-            float f22 = boardLocation.y + BOARD_HALF_SIZE.y * scale;
-            position.x = Mathf.Clamp(position.x, f11 < f12 ? f11 : f12, f11 < f12 ? f12 : f11);
-            position.y = Mathf.Clamp(position.y, f21 < f22 ? f21 : f22, f21 < f22 ? f22 : f21);
+            float maxScale = 1.4f;
+            scale = Mathf.Clamp(scale, minScale, maxScale);
+            float xRightLimit = boardLocation.x + boardLocation.width - BOARD_HALF_SIZE.x * scale;
+            float xLeftLimit = boardLocation.x + BOARD_HALF_SIZE.x * scale;
+            float yTopLimit = boardLocation.y + boardLocation.height - BOARD_HALF_SIZE.y * scale;
+            float yBottomLimit = boardLocation.y + BOARD_HALF_SIZE.y * scale;
+            position.x = Mathf.Clamp(position.x, xRightLimit < xLeftLimit ? xRightLimit : xLeftLimit, xRightLimit < xLeftLimit ? xLeftLimit : xRightLimit);
+            position.y = Mathf.Clamp(position.y, yTopLimit < yBottomLimit ? yTopLimit : yBottomLimit, yTopLimit < yBottomLimit ? yBottomLimit : yTopLimit);
         }
 
         public virtual void pincherPositioned(TouchPincher pincher, float scale, Vector2 position)
@@ -4730,10 +4730,10 @@ namespace GameScreen
                     element.transform.localPosition = GSUtils.vec3z(element.scrollPushEndPosition, -0.2f);
                     continue;
                 }
-                Vector3 pos__ = element.transform.parent.InverseTransformPoint(element.scrollPushStartPosition);
-                pos__.z = -0.2f;
-                element.transform.localPosition = pos__;
-                element.scrollPushStartPosition = pos__;
+                Vector3 startPosition = element.transform.parent.InverseTransformPoint(element.scrollPushStartPosition);
+                startPosition.z = -0.2f;
+                element.transform.localPosition = startPosition;
+                element.scrollPushStartPosition = startPosition;
 
                 CalcElementEndPosition(element, ind);
                 element.scrollTimeAnimated = 0f;
@@ -4911,13 +4911,13 @@ namespace GameScreen
 
             foreach (RootControl rootControl in _rootControls)
             {
-                GSButton item3 = rootControl.lockButtonSpriteContainer;
-                item3.spriteIdUnpressed = _isPhone ? spriteIdUnclockPhone : spriteIdUnclock;
-                item3.pressedSpriteId = _isPhone ? pressedSpriteIdUnclockPhone : pressedSpriteIdUnclock;
-                item3.spriteColorUnpressed = !isBoardMoveLocked ? new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f) : new Color(0.627451f, 0.627451f, 0.627451f, 1f);
-                item3.pressedColor = !isBoardMoveLocked ? new Color(0.17254902f, 0.78039217f, 0.44313726f, 0.5f) : new Color(0.627451f, 0.627451f, 0.627451f, 0.5f);
-                item3.sprite.color = item3.spriteColorUnpressed;
-                item3.refreshPressed();
+                GSButton lockIcon = rootControl.lockButtonSpriteContainer;
+                lockIcon.spriteIdUnpressed = _isPhone ? spriteIdUnclockPhone : spriteIdUnclock;
+                lockIcon.pressedSpriteId = _isPhone ? pressedSpriteIdUnclockPhone : pressedSpriteIdUnclock;
+                lockIcon.spriteColorUnpressed = !isBoardMoveLocked ? new Color(0.17254902f, 0.78039217f, 0.44313726f, 1f) : new Color(0.627451f, 0.627451f, 0.627451f, 1f);
+                lockIcon.pressedColor = !isBoardMoveLocked ? new Color(0.17254902f, 0.78039217f, 0.44313726f, 0.5f) : new Color(0.627451f, 0.627451f, 0.627451f, 0.5f);
+                lockIcon.sprite.color = lockIcon.spriteColorUnpressed;
+                lockIcon.refreshPressed();
             }
             
             foreach (RootControl rootControl in _rootControls)
@@ -5035,14 +5035,14 @@ namespace GameScreen
                 
                 if (GameUtils.isIphoneSE)
                 {
-                    foreach (var VARIABLE in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEVertlines)
+                    foreach (var line in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEVertlines)
                     {
-                        VARIABLE.dWidth.defaultValue = 0.03f;
+                        line.dWidth.defaultValue = 0.03f;
                     }
 
-                    foreach (var VARIABLE in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEHorislines)
+                    foreach (var line in _platformDeckLayouts[(int)PlatformType.AndroidPhone].iphoneSEHorislines)
                     {
-                        VARIABLE.dHeight.defaultValue = 0.03f;
+                        line.dHeight.defaultValue = 0.03f;
                     }
                 }
             }
