@@ -2019,8 +2019,7 @@ namespace GameScreen
             // The saved theme number is compared with the one active when the popup opened, so
             // "changed" reflects the whole visit.
             bool didChange = !(_currentThemeNumber == PlayerPrefs.GetInt("background_number"));
-            string changeState = didChange ? "yes" : "no";
-            TALNOZOEvent.create("gameScreen_theme_closed").param("changed", changeState).log();
+            TALNOZOEvent.create("gameScreen_theme_closed").param("changed", didChange ? "yes" : "no").log();
             if (didChange)
             {
                 TALNOZOEvent.create("theme_changed").param("new_theme", PlayerPrefs.GetInt("background_number") + 1).param("old_theme", _currentThemeNumber + 1).log();
@@ -2133,8 +2132,6 @@ namespace GameScreen
             Vector3 pointA = _layoutInitPlace.transform.TransformPoint(-_layoutInitPlace.cwidth * dAnchorPointActual.x, -_layoutInitPlace.cheight * dAnchorPointActual.y, 0f);
             Vector3 pointB = _layoutInitPlace.transform.TransformPoint(_layoutInitPlace.cwidth * (1f - dAnchorPointActual.x), _layoutInitPlace.cheight * (1f - dAnchorPointActual.y), 0f);
 
-            var k1 = 1.6f;
-            
             float scaleValue = Mathf.Min(pointB.x - pointA.x, (pointB.y - pointA.y)/2f);
             float boardSize = Mathf.Min(_maxBoardPosition.x - _minBoardPosition.x, _maxBoardPosition.y - _minBoardPosition.y);
 
@@ -2148,7 +2145,7 @@ namespace GameScreen
             }
             else if (GSPopupManager.shared.layoutOrientation == GSPopupManager.Orientation.PadLanscape)
             {
-                scaleValue *= k1;
+                scaleValue *= 1.6f;
                 
                 position = AdsManagerOld.adsRemoved ? _ipadLandscapeNoBanner : _ipadLandscapeBanner;
             }
