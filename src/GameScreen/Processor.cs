@@ -1942,8 +1942,8 @@ namespace GameScreen
         }
 
         /// <summary>
-        /// Same clear as the "clear" ltype button, with a longer 0.35 s animation. Presumably
-        /// called from the UGUI clear popup.
+        /// Same clear as the "clear" ltype button, with a longer 0.35 s animation. The UGUI
+        /// clear popup calls it.
         /// </summary>
         public void ClearElements()
         {
