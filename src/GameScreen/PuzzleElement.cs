@@ -278,8 +278,7 @@ namespace GameScreen
 			_mesh = new Mesh();
 			_mesh.hideFlags = HideFlags.HideAndDontSave;
 			
-			string name = string.Format("Puzzle_{0}x{1}", _xGrid, _yGrid);
-			_mesh.name = gameObject.name = name;
+			_mesh.name = gameObject.name = string.Format("Puzzle_{0}x{1}", _xGrid, _yGrid);
 			
 			GetComponent<MeshFilter>().mesh = _mesh;
 			accentRenderer.GetComponent<MeshFilter>().mesh = _mesh;
@@ -318,8 +317,8 @@ namespace GameScreen
                 meshColors[i] = new Color(0, 0, 0, 1);
 
 		        uv2[i] = new Vector2(
-                    (unc_correctionHalfSize.x + corrected.x) / (float) unc_imageSizeInPixels.x, 
-                    (unc_correctionHalfSize.y + corrected.y) / (float) unc_imageSizeInPixels.y);
+                    (unc_correctionHalfSize.x + corrected.x) / unc_imageSizeInPixels.x, 
+                    (unc_correctionHalfSize.y + corrected.y) / unc_imageSizeInPixels.y);
             }
 
 			_originalVertices = positions;
