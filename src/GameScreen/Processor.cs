@@ -275,18 +275,18 @@ namespace GameScreen
             }
 
             _tk2dcamera = FindObjectOfType<tk2dCamera>();
-            float _fillConvergence = _tk2dcamera.CurrentResolutionOverride.fillConvergence;
+            float fillConvergence = _tk2dcamera.CurrentResolutionOverride.fillConvergence;
 
             // Height and width here are the longer and shorter screen edges, so the result does
             // not depend on the orientation at startup.
             int heightToUse_ = Screen.height >= Screen.width ? Screen.height : Screen.width;
             int widthToUse_ = Screen.height >= Screen.width ? Screen.width : Screen.height;
-            float variableHeight = UnityEngine.Mathf.Lerp((float) widthToUse_ / 2048.0f, (float) heightToUse_ / 2048.0f, _fillConvergence);
-            float variableWidth = UnityEngine.Mathf.Lerp((float) heightToUse_ / 2048.0f, (float) widthToUse_ / 2048.0f, _fillConvergence);
+            float variableHeight = UnityEngine.Mathf.Lerp((float) widthToUse_ / 2048.0f, (float) heightToUse_ / 2048.0f, fillConvergence);
+            float variableWidth = UnityEngine.Mathf.Lerp((float) heightToUse_ / 2048.0f, (float) widthToUse_ / 2048.0f, fillConvergence);
 
 
             Debug.LogError("[Banner] banner Height is : " + cbannerHeight);
-            Debug.LogError("BW: " + widthToUse_ + "; BH: " + heightToUse_ + "; cov: " + _fillConvergence + "; SV: " + variableHeight + "; SH: " + variableWidth);
+            Debug.LogError("BW: " + widthToUse_ + "; BH: " + heightToUse_ + "; cov: " + fillConvergence + "; SV: " + variableHeight + "; SH: " + variableWidth);
 
             foreach (GameScreenABDesign platformDeckLayout in _platformDeckLayouts)
             {
@@ -1621,8 +1621,8 @@ namespace GameScreen
                         !showsAd_ &&
                         !AdsManagerOld.adsRemoved)
                     {
-                        var needsAd_ = AdsManagerOld.shared.rewardedReady("game_hint");
-                        if (needsAd_ || showsAd_)
+                        var adReady = AdsManagerOld.shared.rewardedReady("game_hint");
+                        if (adReady || showsAd_)
                         {
                             TALNOZOEvent.create("gameScreen_hint_add")
                                 .param("size", ((int)GameUtils.activeGameSize + 1) * ((int)GameUtils.activeGameSize + 1))
@@ -3451,9 +3451,9 @@ namespace GameScreen
                         int nearId_ = -1;
                         float nearDist_ = 0.0f;
                         int k = -1;
-                        foreach (PuzzleElement puzzleElement2 in _scrollElements)
+                        foreach (PuzzleElement deckElement in _scrollElements)
                         {
-                            if (puzzleElement2 == puzzleElement)
+                            if (deckElement == puzzleElement)
                             {
                                 notEnd = true;
                             }
@@ -3501,20 +3501,20 @@ namespace GameScreen
                             }
                         }
                         int m = -1;
-                        foreach (PuzzleElement puzzleElement2 in _scrollElements)
+                        foreach (PuzzleElement deckElement in _scrollElements)
                         {
                             m++;
-                            if (puzzleElement2 == puzzleElement)
+                            if (deckElement == puzzleElement)
                             {
                                 continue;
                             }
                             // Other deck pieces are renumbered 1..n, skipping the chosen slot. Ids
                             // are the negated slot numbers.
                             int ind = m < nearId_ ? m + 1 : m - 1 + 2;
-                            puzzleElement2.group_id = -ind;
-                            if (puzzleElement2.scrollItem.order != ind)
+                            deckElement.group_id = -ind;
+                            if (deckElement.scrollItem.order != ind)
                             {
-                                puzzleElement2.scrollItem.order = ind;
+                                deckElement.scrollItem.order = ind;
                                 changed = true;
                             }
                         }
@@ -3532,14 +3532,14 @@ namespace GameScreen
                         // past along the scroll axis, otherwise at the end.
                         Vector2 dropPoint = _scrollDeck.transform.InverseTransformPoint(v);
                         int order = 0;
-                        foreach (PuzzleElement puzzleElement2 in _scrollElements)
+                        foreach (PuzzleElement deckElement in _scrollElements)
                         {
-                            if (puzzleElement2 == puzzleElement)
+                            if (deckElement == puzzleElement)
                             {
                                 continue;
                             }
 
-                            Vector3 p = _scrollDeck.transform.InverseTransformPoint(puzzleElement2.transform.position);
+                            Vector3 p = _scrollDeck.transform.InverseTransformPoint(deckElement.transform.position);
                             bool result = false;
                             switch (_scrollDeck.direction)
                             {
@@ -3568,8 +3568,8 @@ namespace GameScreen
                                 }
                             }
                             order += 1;
-                            puzzleElement2.group_id = -order;
-                            puzzleElement2.scrollItem.order = order;
+                            deckElement.group_id = -order;
+                            deckElement.scrollItem.order = order;
                         }
                         if (!notEnd)
                         {
@@ -3659,16 +3659,16 @@ namespace GameScreen
                             element.rotation = PuzzleElement.Rotation.Down;
                             break;
                     }
-                    foreach (PuzzleElement puzzleElement2 in _draggingGroup)
+                    foreach (PuzzleElement member in _draggingGroup)
                     {
-                        puzzleElement2.group_id = _draggingGroup.groupId;
-                        if (element != puzzleElement2)
+                        member.group_id = _draggingGroup.groupId;
+                        if (element != member)
                         {
-                            puzzleElement2.rotation = element.rotation;
+                            member.rotation = element.rotation;
                             // Other group members are re-positioned around the tapped piece and
                             // follow its rotation, so the group turns as one.
-                            puzzleElement2.positioned = element.positioned + PuzzleElement.rotateOffset(puzzleElement2.maskOffset - element.maskOffset, element.rotation);
-                            puzzleElement2.relativeRotationElement = element;
+                            member.positioned = element.positioned + PuzzleElement.rotateOffset(member.maskOffset - element.maskOffset, element.rotation);
+                            member.relativeRotationElement = element;
                         }
                     }
                     DraggingPuzzleGroupTransformed(true, true, 0f, false);
@@ -3898,28 +3898,28 @@ namespace GameScreen
                     int yGrid = puzzleElement.yGrid + _dylist[k];
                     if (xGrid >= 0 && xGrid < _xGrid && yGrid >= 0 && yGrid < _yGrid)
                     {
-                        PuzzleElement puzzleElement2 = _elements[xGrid, yGrid];
-                        if (!puzzleElement2.flagSkip)
+                        PuzzleElement neighbour = _elements[xGrid, yGrid];
+                        if (!neighbour.flagSkip)
                         {
                             // Grid neighbours join only at the same rotation and within the
                             // squared connect distance.
-                            if (puzzleElement.rotation != puzzleElement2.rotation)
+                            if (puzzleElement.rotation != neighbour.rotation)
                             {
                                 continue;
                             }
-                            float mag = Vector2.SqrMagnitude(PuzzleElement.elementJoinDistance(puzzleElement, puzzleElement2, true));
+                            float mag = Vector2.SqrMagnitude(PuzzleElement.elementJoinDistance(puzzleElement, neighbour, true));
                             if (mag <= _connectSize)
                             {
-                                if (!puzzleElement2.flagSkip)
+                                if (!neighbour.flagSkip)
                                 {
-                                    puzzleElement2.flagSkipDistance = 2;
+                                    neighbour.flagSkipDistance = 2;
                                 }
-                                puzzleElement2.flagSkip = true;
+                                neighbour.flagSkip = true;
                                 if (targetGroup == null)
                                 {
                                     targetGroup = new List<PuzzleElement>();
                                 }
-                                targetGroup.Add(puzzleElement2);
+                                targetGroup.Add(neighbour);
                             }
                         }
                     }
@@ -4032,10 +4032,10 @@ namespace GameScreen
                                 int yGrid = puzzleElement.yGrid + _dylist[k];
                                 if (xGrid >= 0 && xGrid < _xGrid && yGrid >= 0 && yGrid < _yGrid)
                                 {
-                                    PuzzleElement puzzleElement2 = _elements[xGrid, yGrid];
-                                    if (!puzzleElement2.flagSkip && puzzleElement2.flagSkipDistance == 0)
+                                    PuzzleElement neighbour = _elements[xGrid, yGrid];
+                                    if (!neighbour.flagSkip && neighbour.flagSkipDistance == 0)
                                     {
-                                        puzzleElement2.flagSkipDistance = 3;
+                                        neighbour.flagSkipDistance = 3;
                                     }
                                 }
                             }
