@@ -292,8 +292,8 @@ namespace GameScreen
             Vector2 unc_minPositions, unc_maxPositions;
 			_calculateBounds(definition.positions, out unc_minPositions, out unc_maxPositions);
 
-            Vector2 unc_imageSizeInPixels = new Vector2(w * MaskCollectionCorrection.kppm, h * MaskCollectionCorrection.kppm);
-            Vector2 unc_correctionHalfSize = new Vector2(unc_imageSizeInPixels.x * 0.5f, unc_imageSizeInPixels.y * 0.5f);
+            Vector2 unc_imageSize = new Vector2(w * MaskCollectionCorrection.kppm, h * MaskCollectionCorrection.kppm);
+            Vector2 unc_correctionHalfSize = new Vector2(unc_imageSize.x * 0.5f, unc_imageSize.y * 0.5f);
 			
             Vector2 minPositions =
 				_correctPosition(unc_minPositions, ref unc_minPositions, ref unc_maxPositions, l, r, t, b, w, h);
@@ -317,8 +317,8 @@ namespace GameScreen
                 meshColors[i] = new Color(0, 0, 0, 1);
 
 		        uv2[i] = new Vector2(
-                    (unc_correctionHalfSize.x + corrected.x) / unc_imageSizeInPixels.x, 
-                    (unc_correctionHalfSize.y + corrected.y) / unc_imageSizeInPixels.y);
+                    (unc_correctionHalfSize.x + corrected.x) / unc_imageSize.x, 
+                    (unc_correctionHalfSize.y + corrected.y) / unc_imageSize.y);
             }
 
 			_originalVertices = positions;
