@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// One finger pans transformPinch (mode 1), two fingers zoom it about their midpoint (mode 2).
+/// One finger pans transformPinch, two fingers zoom it about their midpoint.
 /// Scale and position are local to its parent and pass the handler's limit before they are set.
 /// </summary>
 public class TouchPincher
@@ -16,8 +16,8 @@ public class TouchPincher
 
     public IHandler handler;
     public Transform transformPinch;
-    public bool isEnabledMode_1 = true;
-    public bool isEnabledMode_2 = true;
+    public bool isPanEnabled = true;
+    public bool isZoomEnabled = true;
 
     private readonly List<GSTouch> _touches = new List<GSTouch>();
     private readonly Vector2[] _startPoints = new Vector2[2];
@@ -30,7 +30,7 @@ public class TouchPincher
     public bool touchBegan(GSTouch touch)
     {
         if (_touches.Count >= 2) return false;
-        if (_touches.Count == 1 && !isEnabledMode_2)
+        if (_touches.Count == 1 && !isZoomEnabled)
         {
             if (handler != null) handler.pincherFailedStartZoom(this);
             return false;
@@ -47,7 +47,7 @@ public class TouchPincher
         Vector2 position = _startPosition;
         if (_touches.Count == 1)
         {
-            if (!isEnabledMode_1) return;
+            if (!isPanEnabled) return;
             position += _point(_touches[0]) - _startPoints[0];
         }
         else

@@ -220,7 +220,7 @@ public class FrameworkTests : IDisposable
     {
         Scenery.Screen();
         var limit = new Limit();
-        var pincher = new TouchPincher { handler = limit, transformPinch = Kit.Obj("board").transform, isEnabledMode_2 = false };
+        var pincher = new TouchPincher { handler = limit, transformPinch = Kit.Obj("board").transform, isZoomEnabled = false };
         var a = new GSTouch(TouchPhase.Began, 0, new Vector2(540, 960), false, 1, Vector2.zero, 0);
         pincher.touchBegan(a);
         Assert.False(pincher.touchBegan(new GSTouch(TouchPhase.Began, 1, new Vector2(640, 960), false, 1, Vector2.zero, 0)));

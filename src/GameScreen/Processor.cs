@@ -376,8 +376,8 @@ namespace GameScreen
                 _popupGameSettings = _gameSettingsPopups[2];
             }
 
-            _pincher.isEnabledMode_1 = true;
-            _pincher.isEnabledMode_2 = true;
+            _pincher.isPanEnabled = true;
+            _pincher.isZoomEnabled = true;
 
             _touchPerformerSelection.handler = this;
             _mainTouchPerformer.handler = this;
@@ -543,9 +543,9 @@ namespace GameScreen
                 {
                     SetLockButtonState(true);
                 }));
-            // _pincher.isEnabledMode_1 is true here (set above), so the button starts in its
+            // _pincher.isPanEnabled is true here (set above), so the button starts in its
             // "unlocked" look.
-            SetLockButtonState(_pincher.isEnabledMode_1);
+            SetLockButtonState(_pincher.isPanEnabled);
 
             _animationLockButtonZoom = new Sequence(
                             new Delegate(0.1f, delegate(Delegate action, GameObject target)
@@ -1292,9 +1292,9 @@ namespace GameScreen
 
                     // Locking disables both pinch modes together, so the board can be neither
                     // zoomed nor panned. "enabled" false means locked.
-                    bool enabled = !_pincher.isEnabledMode_1;
-                    _pincher.isEnabledMode_1 = enabled;
-                    _pincher.isEnabledMode_2 = enabled;
+                    bool enabled = !_pincher.isPanEnabled;
+                    _pincher.isPanEnabled = enabled;
+                    _pincher.isZoomEnabled = enabled;
 
                     if (!enabled)
                     {
@@ -2080,7 +2080,7 @@ namespace GameScreen
                         // board is locked.
                         if (casted.Count <= 1)
                         {
-                            bool enabled = !_pincher.isEnabledMode_1;
+                            bool enabled = !_pincher.isPanEnabled;
                             if (!enabled)
                             {
                                 Vector3 wp = touch.beganPositionWorld(null);
@@ -2333,7 +2333,7 @@ namespace GameScreen
                     _pincher.touchEnded(touch);
                     if (_animateLockButton)
                     {
-                        bool enabled = !_pincher.isEnabledMode_1;
+                        bool enabled = !_pincher.isPanEnabled;
                         if (!enabled)
                         {
                             _animationLockButton.reinit(null);
