@@ -35,7 +35,7 @@ public class GSTouch
     /// Only the start position and tap count are replaced; current position, phase and move history
     /// are kept.
     /// </summary>
-    public void _setRessign(Vector2 beganPositionTouch, int tapCount)
+    public void _setReassign(Vector2 beganPositionTouch, int tapCount)
     {
         this.beganPositionTouch = beganPositionTouch;
         this.tapCount = tapCount;

@@ -589,7 +589,7 @@ public class GSTouchManager : MonoBehaviour
 						{
 							join.performer = toPerformer;
 							join.z = toPerformer.transform.position.z;
-							t._setRessign(t.positionTouch, 1);
+							t._setReassign(t.positionTouch, 1);
 							if (!join.performer.handler.touchBegan(
 								toPerformer,
 								t, 
