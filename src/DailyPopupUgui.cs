@@ -51,7 +51,7 @@ public class DailyPopupUgui : UIPopupBase
     /// <summary>
     /// Builds the list only once; later data changes go through FillMonth into the existing items.
     /// </summary>
-    public void InitializeMounths(bool isGroups)
+    public void InitializeMonths(bool isGroups)
     {
         if (!_isInited)
         {

@@ -597,7 +597,7 @@ namespace MainScene
 				shouldWaitForDaily = false;
 			}
 			if (dailyPopup != null)
-				dailyPopup.InitializeMounths(hasYears);
+				dailyPopup.InitializeMonths(hasYears);
 		}
 	}
 }
