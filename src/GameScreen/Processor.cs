@@ -281,8 +281,8 @@ namespace GameScreen
             // not depend on the orientation at startup.
             int heightToUse_ = Screen.height >= Screen.width ? Screen.height : Screen.width;
             int widthToUse_ = Screen.height >= Screen.width ? Screen.width : Screen.height;
-            float variableHeight = UnityEngine.Mathf.Lerp((float) widthToUse_ / 2048.0f, (float) heightToUse_ / 2048.0f, fillConvergence);
-            float variableWidth = UnityEngine.Mathf.Lerp((float) heightToUse_ / 2048.0f, (float) widthToUse_ / 2048.0f, fillConvergence);
+            float variableHeight = UnityEngine.Mathf.Lerp(widthToUse_ / 2048.0f, heightToUse_ / 2048.0f, fillConvergence);
+            float variableWidth = UnityEngine.Mathf.Lerp(heightToUse_ / 2048.0f, widthToUse_ / 2048.0f, fillConvergence);
 
 
             Debug.LogError("[Banner] banner Height is : " + cbannerHeight);
