@@ -204,7 +204,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 				position = s.y/2;
 				break;
 		}
-		_reposition2(false, false, true, position, 0);
+		_reposition(false, false, true, position, 0);
 	}
 	public void scrollToLastOffset() {
 		switch (direction)
@@ -219,7 +219,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	}
 	public void scrollToPosition(float position, bool animated)
 	{
-		_reposition2(animated, false, true, position, 0);
+		_reposition(animated, false, true, position, 0);
 	}
 	public void scrollToOffset(float offset)
 	{
@@ -432,11 +432,11 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		switch (direction)
 		{
 			case enDirection.FloatX: 	case enDirection.StrongX:	
-				position.x = _limitPosition2(position.x, false, 0);
+				position.x = _limitPosition(position.x, false, 0);
 				position.y = 0;
 				break;
 			case enDirection.FloatY: 	case enDirection.StrongY: 
-				position.y = _limitPosition2(position.y, false, 0);
+				position.y = _limitPosition(position.y, false, 0);
 				position.x = 0;
 				break;
 		}
@@ -473,7 +473,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 				case enDirection.FloatY:	v0 = touch.v0().y*T5;	break;
 			}
 		}
-		_reposition2(true, true, false, 0, v0);
+		_reposition(true, true, false, 0, v0);
 	}
     
 	public virtual void touchDuplicate(GSTouchPerformer from, GSTouchPerformer to, GSTouchPerformer.enTouchDuplicate mode, ref bool canDuplicate) {
@@ -595,7 +595,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	private float _t4= 0;
 	private float _v04= 0;
 	[NonSerialized] public float _lastScrolledOffset= 0; // for keeping a scroll position after Reinit
-	private void _reposition2(bool animated, bool user, bool isPosition, float position, float v0)
+	private void _reposition(bool animated, bool user, bool isPosition, float position, float v0)
 	{
 		if (_mover == null)
 			return;
@@ -691,7 +691,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		}
 		float       position2= Mathf.Clamp(viewport + t1 + t2, min, max);
 		
-		position2 = _limitPosition2(position2, true, lflags);
+		position2 = _limitPosition(position2, true, lflags);
 		// With no bounce, the speed is re-derived from the limited target. Speeds below 1 in size
 		// are raised to ±1 and the times are scaled by k, so short moves still get a nonzero
 		// duration.
@@ -869,10 +869,10 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		Vector2         s= size;
 		switch (direction)
 		{
-			case enDirection.FloatX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
-			case enDirection.FloatY:	_reposition2(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
-			case enDirection.StrongX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);		break;
-			case enDirection.StrongY:	_reposition2(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);		break;
+			case enDirection.FloatX: 	_reposition(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
+			case enDirection.FloatY:	_reposition(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
+			case enDirection.StrongX: 	_reposition(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);		break;
+			case enDirection.StrongY:	_reposition(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);		break;
 		}
 	}
 	public void scrollToIndex(int index, bool animated)
@@ -896,10 +896,10 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		Vector2         s= size;
 		switch (direction)
 		{
-			case enDirection.FloatX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
-			case enDirection.FloatY:	_reposition2(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
-			case enDirection.StrongX: 	_reposition2(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);	break;
-			case enDirection.StrongY:	_reposition2(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);	break;
+			case enDirection.FloatX: 	_reposition(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - s.x/2), 0);				break;
+			case enDirection.FloatY:	_reposition(animated, false, true, +sizeFromBegin + s.y/2, 0);				break;
+			case enDirection.StrongX: 	_reposition(animated, false, true, GSUtils.rtlNegative(-sizeFromBegin - item.size*0.5f), 0);	break;
+			case enDirection.StrongY:	_reposition(animated, false, true, +sizeFromBegin + item.size*0.5f, 0);	break;
 		}
 	}
 	public Item itemNearOffset(float offset, bool relative= true)
@@ -927,7 +927,7 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		min		= 1,
 		max		= 2
 	};
-	private float _limitPosition2(float position, bool isend, enLimitFlags lflags)
+	private float _limitPosition(float position, bool isend, enLimitFlags lflags)
 	{
 		if (handler != null)
 		{
