@@ -139,11 +139,11 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			case enDirection.StrongX:
 				// Strong modes measure from the centre of the first item to the centre of the last
 				// one.
-				float w= (_activeSize - _sizeFirst2 - _sizeLast2);
-				return (w == 0) ? 0 : (-(position.x - _sizeFirst2))/w;
+				float w= (_activeSize - _firstHalfSize - _lastHalfSize);
+				return (w == 0) ? 0 : (-(position.x - _firstHalfSize))/w;
 			case enDirection.StrongY:
-				float h= (_activeSize - _sizeFirst2 - _sizeLast2);
-				return (h == 0) ? 0 : (position.y - _sizeFirst2)/h;
+				float h= (_activeSize - _firstHalfSize - _lastHalfSize);
+				return (h == 0) ? 0 : (position.y - _firstHalfSize)/h;
 		}
 		return 0;
 	}
@@ -168,10 +168,10 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 				pos.y = offset*(_activeSize - s.y) + s.y/2;
 				break;
 			case enDirection.StrongX:
-				pos.x = -(offset*(_activeSize - _sizeFirst2 - _sizeLast2) - _sizeFirst2);
+				pos.x = -(offset*(_activeSize - _firstHalfSize - _lastHalfSize) - _firstHalfSize);
 				break;
 			case enDirection.StrongY:
-				pos.y = offset*(_activeSize - _sizeFirst2 - _sizeLast2) + _sizeFirst2;
+				pos.y = offset*(_activeSize - _firstHalfSize - _lastHalfSize) + _firstHalfSize;
 				break;
 		}
 		switch (direction)
@@ -489,8 +489,8 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 	}
 	
 	// internals
-	private float _sizeFirst2;
-	private float _sizeLast2;
+	private float _firstHalfSize;
+	private float _lastHalfSize;
 	// detect of asActive for item
 	void _positionItem(Item item)
 	{
@@ -546,9 +546,9 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		_items.Add(item);
 		_positionItem(item);
 		_activeSize += sizeNew;
-		// _sizeFirst2 and _sizeLast2 are half sizes used by the strong-mode offset maths.
-		_sizeFirst2 = _items[0].size/2;
-		_sizeLast2 = sizeNew/2;
+		// The first and last items' half sizes are used by the strong-mode offset maths.
+		_firstHalfSize = _items[0].size/2;
+		_lastHalfSize = sizeNew/2;
 		_onScrolling(item, false, true);
         
         return item;
@@ -633,13 +633,13 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			// Strong modes stop with an item centred, from the first item to the last.
 			case enDirection.StrongX:
 				viewport = _mover.localPosition.x;
-				min = GSUtils.rightToLeft ? _sizeFirst2 : _sizeLast2 - _activeSize;
-				max = GSUtils.rightToLeft ? _activeSize - _sizeLast2 : -_sizeFirst2;
+				min = GSUtils.rightToLeft ? _firstHalfSize : _lastHalfSize - _activeSize;
+				max = GSUtils.rightToLeft ? _activeSize - _lastHalfSize : -_firstHalfSize;
 				break;
 			case enDirection.StrongY:
 				viewport = _mover.localPosition.y;
-				min = _sizeFirst2;
-				max = _activeSize - _sizeLast2;
+				min = _firstHalfSize;
+				max = _activeSize - _lastHalfSize;
 				break;
 		}
 		_needBack = false;
@@ -832,8 +832,8 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		
 		// calc size & reorder
 		_activeSize = 0;
-		_sizeFirst2 = 0;
-		_sizeLast2 = 0;
+		_firstHalfSize = 0;
+		_lastHalfSize = 0;
 		_scrollingFirstActive = null;
 		_scrollingLastActive = null;
 		// The handler is told after sorting and before positions are recomputed, so it can still
@@ -848,11 +848,11 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 		{
 			_positionItem(item);
 			_activeSize += item.size;
-			_sizeLast2 = item.size/2;
+			_lastHalfSize = item.size/2;
 			_onScrolling(item, false, true);
 		}
 		if (_items.Count != 0)
-			_sizeFirst2 = _items[0].size/2;
+			_firstHalfSize = _items[0].size/2;
 	}
 	public void scrollTo(Item item, bool animated)
 	{
