@@ -572,9 +572,9 @@ public class GSScrollCtrl: MonoBehaviour, GSTouchPerformer.IHandler, GSLayoutV2.
 			refreshItems(false);
 		}
 	}
-	public void removeItems(IEnumerable<Item> eitems)
+	public void removeItems(IEnumerable<Item> toRemove)
 	{
-		GSUtils.removeItems(ref _items, eitems, (Item item)=>{_onRemoveItem(item);});
+		GSUtils.removeItems(ref _items, toRemove, (Item item)=>{_onRemoveItem(item);});
 		refreshItems(false);
 	}
 	
